@@ -41,6 +41,13 @@ public sealed class DoorListener : IPieceWriter, IListener
 
     public IListenSession Open() => new PieceSession(this);
 
+    // The cloud reads a piece the same way while it is spoken and once it is done.
+    public Task<string> PreviewAsync(float[] samples, int piece, CancellationToken ct = default)
+        => TranscribeAsync(samples, ct);
+
+    public Task<string> FinalAsync(float[] samples, int piece, CancellationToken ct = default)
+        => TranscribeAsync(samples, ct);
+
     /// <summary>
     /// Sends one piece of speech to the cloud as a wav and returns the cleaned text, or its
     /// English translation when <see cref="English"/> is set.
@@ -99,7 +106,7 @@ public sealed class DoorListener : IPieceWriter, IListener
             {
                 throw new ListenerProblem("unauthorized", $"{(int)resp.StatusCode}");
             }
-            if (resp.StatusCode is HttpStatusCode.TooManyRequests or HttpStatusCode.ServiceUnavailable)
+            if (resp.StatusCode is (HttpStatusCode)429 or HttpStatusCode.ServiceUnavailable)
             {
                 throw new ListenerProblem("busy", $"{(int)resp.StatusCode}");
             }

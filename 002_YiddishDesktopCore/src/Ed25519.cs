@@ -107,7 +107,7 @@ public static class Ed25519
 
     static (BigInteger X, BigInteger Y, BigInteger Z, BigInteger T)? Decompress(ReadOnlySpan<byte> s)
     {
-        var v = new BigInteger(s, isUnsigned: true, isBigEndian: false);
+        var v = new BigInteger([.. s, (byte)0]);
         // Bit 255 is the x sign; the low 255 bits are y.
         int sign = (int)(v >> 255);
         var y = v & (((BigInteger)1 << 255) - 1);
@@ -124,11 +124,11 @@ public static class Ed25519
         var r = Decompress(signature[..32]);
         if (a == null || r == null) return false;
 
-        var s = new BigInteger(signature[32..], isUnsigned: true, isBigEndian: false);
+        var s = new BigInteger([.. signature[32..], (byte)0]);
         if (s >= Q) return false;   // the check that makes the signature unique
 
         // h = SHA-512(R ‖ A ‖ M) read little-endian, reduced mod Q.
-        var h = new BigInteger(SHA512.HashData([.. signature[..32], .. publicKey, .. message]), true, false) % Q;
+        var h = new BigInteger([.. SHA512.HashData([.. signature[..32], .. publicKey, .. message]), (byte)0]) % Q;
         var left = Mul(s, G);
         var right = Add(r.Value, Mul(h, a.Value));
         // Checks [s]B = R + [h]A, without cofactor multiplication.

@@ -202,8 +202,8 @@ public sealed class FeedSource : IUpdateSource
                 else if (have > 0 && r.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
                 { File.Delete(part); continue; }
                 r.EnsureSuccessStatusCode();
-                await using var src = await r.Content.ReadAsStreamAsync(ct);
-                await using var dst = new FileStream(part, have > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write);
+                using var src = await r.Content.ReadAsStreamAsync(ct);
+                using var dst = new FileStream(part, have > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write);
                 var buf = new byte[65536];
                 var got = have;
                 for (int k; 0 < (k = await src.ReadAsync(buf, ct));)

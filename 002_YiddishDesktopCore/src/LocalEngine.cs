@@ -41,7 +41,7 @@ public class LocalEngine : IAsyncDisposable
     /// Valid only once the listener has started, because before that LocalEndpoint carries port 0.
     /// </summary>
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-    public Uri Url => new($"ws://127.0.0.1:{Port}{Fleet.DictationPath}");
+    public Uri Url => new($"ws://127.0.0.1:{Port}{Protocol.Path}");
 
     public LocalEngine(byte[] secret, IListener ears)
     {
@@ -98,7 +98,7 @@ public class LocalEngine : IAsyncDisposable
             var key = lines.FirstOrDefault(l => l.StartsWith("Sec-WebSocket-Key:",
                 StringComparison.OrdinalIgnoreCase))?.Split(':', 2)[1].Trim();
 
-            if (key is null || !target.StartsWith(Fleet.DictationPath))
+            if (key is null || !target.StartsWith(Protocol.Path))
             {
                 await stream.WriteAsync("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n"u8.ToArray());
                 return;
@@ -107,7 +107,7 @@ public class LocalEngine : IAsyncDisposable
             // The accept value is base64(SHA-1(key + GUID)) as RFC 6455 requires; clients reject
             // any 101 without it.
             var accept = Convert.ToBase64String(
-                SHA1.HashData(Encoding.ASCII.GetBytes(key + Fleet.WebSocketGuid)));
+                SHA1.HashData(Encoding.ASCII.GetBytes(key + Protocol.WebSocketGuid)));
             await stream.WriteAsync(Encoding.ASCII.GetBytes(
                 "HTTP/1.1 101 Switching Protocols\r\n" +
                 "Upgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " +

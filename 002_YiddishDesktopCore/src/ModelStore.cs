@@ -169,10 +169,10 @@ public sealed class ModelStore(ModelFile[] set, HttpClient http)
             have = 0;
         }
 
-        await using var src = await resp.Content.ReadAsStreamAsync(stall.Token);
+        using var src = await resp.Content.ReadAsStreamAsync(stall.Token);
         // Create truncates the old .part when the server sent the whole file; Append adds to it
         // only after a 206.
-        await using var dst = new FileStream(part, have == 0 ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.None, 1 << 20);
+        using var dst = new FileStream(part, have == 0 ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.None, 1 << 20);
         var buf = new byte[1 << 20];
         long done = have, lastReport = 0;
         var source = new Uri(url).Host;
@@ -201,7 +201,7 @@ public sealed class ModelStore(ModelFile[] set, HttpClient http)
 
     private static async Task<string> HashAsync(string path, CancellationToken ct)
     {
-        await using var f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 1 << 20);
+        using var f = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 1 << 20);
         var sha = await SHA256.HashDataAsync(f, ct);
         // Lowercase hex, so ModelFile.Sha256 must be lowercase too or every download counts as
         // bad_file.

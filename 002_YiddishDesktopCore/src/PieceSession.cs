@@ -12,17 +12,14 @@ public interface IPieceWriter
     Task<string> TranscribeAsync(float[] samples, CancellationToken ct = default);
 
     /// True: Live piece reads go to PreviewAsync while a piece is spoken,
-    /// and to FinalAsync once it is done. Default off.
-    bool LiveWords => false;
+    /// and to FinalAsync once it is done.
+    bool LiveWords { get; }
 
-    /// A read of a piece still being spoken, in Live mode. Defaults to
-    /// TranscribeAsync, so a writer with one mode behaves as before.
-    Task<string> PreviewAsync(float[] samples, int piece, CancellationToken ct = default)
-        => TranscribeAsync(samples, ct);
+    /// A read of a piece still being spoken, in Live mode.
+    Task<string> PreviewAsync(float[] samples, int piece, CancellationToken ct = default);
 
-    /// The last read of a piece, in Live mode. Same default.
-    Task<string> FinalAsync(float[] samples, int piece, CancellationToken ct = default)
-        => TranscribeAsync(samples, ct);
+    /// The last read of a piece, in Live mode.
+    Task<string> FinalAsync(float[] samples, int piece, CancellationToken ct = default);
 }
 
 /// Typed so the loop can report its own code instead of "listener_failed".

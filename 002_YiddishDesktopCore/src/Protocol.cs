@@ -16,6 +16,9 @@ public static class Protocol
 
     public const string Path = "/v1/dictation/live";
 
+    // RFC 6455: appended to the client's key before the SHA-1 of the handshake answer.
+    public const string WebSocketGuid = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
+
     public const int CloseUnauthorized = 4001;
     public const int CloseBadSettings = 4002;
     public const int CloseBusy = 4003;

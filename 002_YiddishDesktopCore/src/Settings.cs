@@ -74,5 +74,3 @@ public static class Release098
 {
     public const bool BetterWordsOffered = true;
 }
-
-public enum UpdateLevel { None, Normal, Required, Blocked }

@@ -86,7 +86,7 @@ public sealed record ShortcutSpec(Mods Mods, int Vk)
         if (string.IsNullOrWhiteSpace(text)) return null;
         var mods = Mods.None;
         int? vk = null;
-        foreach (var part in text.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+        foreach (var part in text.Split('+').Select(p => p.Trim()).Where(p => p.Length > 0))
         {
             // Spaces are removed so "Page Up" and "PageUp" both match.
             var p = part.Replace(" ", "").ToLowerInvariant();

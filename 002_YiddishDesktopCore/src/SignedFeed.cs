@@ -5,11 +5,6 @@ using System.Text.RegularExpressions;
 
 namespace YiddishDesktop.Core;
 
-/// <summary>One release as the feed renders it. Devices is already lower-case
-/// and hashed (UpdatePolicy.DeviceTag) — the feed never names a device.</summary>
-public sealed record FeedRelease(Version Version, int Percent, IReadOnlyList<string> Devices,
-    IReadOnlyDictionary<string, string> Notes);
-
 public sealed record Feed(
     long Seq,                              // must never go down on this machine
     DateTime IssuedAt,                     // UTC

@@ -154,8 +154,8 @@ public sealed class SplitClient : IDisposable
         // Data goes to the ".part" file first, so a cut-off download never replaces the file at
         // path.
         var tmp = path + ".part";
-        await using var src = await r.Content.ReadAsStreamAsync(ct);
-        await using (var dst = File.Create(tmp))
+        using var src = await r.Content.ReadAsStreamAsync(ct);
+        using (var dst = File.Create(tmp))
         {
             var buf = new byte[65536];
             long done = 0, lastReport = 0;
@@ -472,7 +472,7 @@ public sealed class SplitClient : IDisposable
             { Pass = null; await RegisterAsync(ct); continue; }
             // Only a short wait of at most 3 s on the first attempt is waited out here. Longer
             // waits, and every 429 in live mode, surface as "busy" with the delay in the message.
-            if (st == System.Net.HttpStatusCode.TooManyRequests && attempt == 0 && !live
+            if (st == (System.Net.HttpStatusCode)429 && attempt == 0 && !live
                 && retryIn is { } waiting && waiting <= TimeSpan.FromSeconds(3))
             { await Task.Delay(waiting, ct); continue; }
             // 402 maps to minutes_used. The day caps keep their own code. Any status not listed
@@ -482,8 +482,8 @@ public sealed class SplitClient : IDisposable
                 System.Net.HttpStatusCode.PaymentRequired => new ListenerProblem("minutes_used", code),
                 System.Net.HttpStatusCode.Forbidden when code == "update_required" => new ListenerProblem("update_required", code),
                 System.Net.HttpStatusCode.Unauthorized or System.Net.HttpStatusCode.Forbidden => new ListenerProblem("unauthorized", code),
-                System.Net.HttpStatusCode.TooManyRequests when code is "day_cap" or "ip_day_cap" => new ListenerProblem(code, code),
-                System.Net.HttpStatusCode.TooManyRequests or System.Net.HttpStatusCode.ServiceUnavailable
+                (System.Net.HttpStatusCode)429 when code is "day_cap" or "ip_day_cap" => new ListenerProblem(code, code),
+                (System.Net.HttpStatusCode)429 or System.Net.HttpStatusCode.ServiceUnavailable
                     => new ListenerProblem("busy", code + (retryIn is { } t ? $" retry {t.TotalSeconds:0}s" : "")),
                 _ => new ListenerProblem("engine_error", $"{(int)st} {code}" + (r.Headers.TryGetValues("X-YD-Held", out var held) ? " held=" + held.FirstOrDefault() : ""))
             };

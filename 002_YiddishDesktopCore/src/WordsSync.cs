@@ -21,7 +21,7 @@ public static class WordsSync
         var ops = new List<Op>();
         // A reset plans against an empty server state, so every wanted pair is re-added and
         // nothing is removed.
-        var have = resetDue ? new Dictionary<string, string>() : new Dictionary<string, string>(sent);
+        var have = resetDue ? new Dictionary<string, string>() : sent.ToDictionary(p => p.Key, p => p.Value);
         if (resetDue)
             ops.Add(new Op("reset", Array.Empty<WordMarks.Pair>(), Array.Empty<string>()));
         var want = new Dictionary<string, WordMarks.Pair>();
