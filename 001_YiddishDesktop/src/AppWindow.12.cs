@@ -11,17 +11,13 @@ internal interface IAppHost
 
     /// An update that finished in the background, waiting for its chance.
     /// Null when there is nothing to offer.
-    string? UpdateReady => null;
-    /// <summary>
-    /// Default members let a host leave the update offer out. The window then has nothing to show,
-    /// and ShowUpdate does nothing.
-    /// </summary>
-    void ShowUpdate() { }
+    string? UpdateReady { get; }
+    void ShowUpdate();
 
-    (string Result, string Version) UpdateChecked => ("", "");
-    string UpdateCode => "";
+    (string Result, string Version) UpdateChecked { get; }
+    string UpdateCode { get; }
 
-    void WindowOpened() { }
+    void WindowOpened();
     string KeyName { get; }
     string EnglishKey { get; }
     string WordbookKey { get; }
@@ -73,11 +69,11 @@ internal interface IAppHost
 
     KeyHook Hook { get; }
     KeyStyle Style { get; set; }
-    bool HighIsDefault => false;
+    bool HighIsDefault { get; }
 
-    bool LiveWordsOn => true;
+    bool LiveWordsOn { get; }
     void FixSaved(IReadOnlyList<KeptPiece> book, string said, int at,
-        string wrong, string right) { }
+        string wrong, string right);
 
     string? TestingAction { get; set; }
     event Action<string> ShortcutTested;
@@ -92,15 +88,10 @@ internal interface IAppHost
     ShortcutSpec SuggestFree(string action);
     bool SetShortcut(string action, ShortcutSpec spec);
     void ResetShortcuts();
-    bool TermsTrain => false;
-    Task ReadNewTerms() => Task.CompletedTask;
+    bool TermsTrain { get; }
+    Task ReadNewTerms();
 
-    /// <summary>
-    /// Without the host's own version, the answer is "offline" with a count of zero and no deletion
-    /// time.
-    /// </summary>
-    Task<(string Action, int Count, DateTime? Deleted)> DeleteRecordings() =>
-        Task.FromResult(("offline", 0, (DateTime?)null));
+    Task<(string Action, int Count, DateTime? Deleted)> DeleteRecordings();
 }
 
 internal sealed partial class AppWindow : Form
