@@ -221,6 +221,9 @@ internal sealed class Pill : Control
         base.OnKeyDown(e);
     }
 
+    /// <summary>A click from code (Enter in a box beside it), through the Click handler as keys are.</summary>
+    public void PerformClick() => OnClick(EventArgs.Empty);
+
     protected override void OnPaint(PaintEventArgs e)
     {
         var g = e.Graphics;

@@ -39,7 +39,7 @@ internal sealed class KeyCaps : Control
     {
         // Empty pieces and spaces around '+' are dropped, so "Ctrl + +" yields one cap; an empty
         // shortcut gives no caps at all.
-        _keys = shortcut.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        _keys = shortcut.Split('+').Select(k => k.Trim()).Where(k => k != "").ToArray();
         AccessibleName = shortcut;
         var w = 0;
         var h = _chip ? _l.P(22) : _small ? _l.P(28) : TextRenderer.MeasureText("W", Font).Height + _l.P(12);

@@ -19,7 +19,7 @@ internal sealed class WayChip : Control
         _l = l; _glyph = glyph; Text = text;
         // "Ctrl + Shift + K" becomes Ctrl, Shift, K. A blank shortcut leaves no keys, and the chip
         // then shows glyph and text.
-        _keys = shortcut.Split('+', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
+        _keys = shortcut.Split('+').Select(k => k.Trim()).Where(k => k != "").ToArray();
         Font = Ui.F(9.75f);
         Cursor = Cursors.Hand;
         TabStop = true;
