@@ -17,15 +17,15 @@ sealed class Updater
     readonly C.FeedSource _src;
     readonly UpdateManager? _um;                 // null when not installed by Velopack
     /// <summary>
-    /// Without a plan, a server minimum alone still raises the level to Moving.
+    /// Without a plan, a server minimum alone still raises the level to Required.
     /// </summary>
-    public C.UpdateLevel Level => _src.Plan?.Level ?? (_serverRequired ? C.UpdateLevel.Moving : C.UpdateLevel.Steady);
+    public C.UpdateLevel Level => _src.Plan?.Level ?? (_serverRequired ? C.UpdateLevel.Required : C.UpdateLevel.None);
     /// <summary>
     /// The version is null until a download has completed and been checked.
     /// </summary>
     public string? ReadyVersion => _downloaded ? _src.Plan?.Target?.Version.ToString(3) : null;
     public bool Installed => _um?.IsInstalled == true;
-    public bool StopsDictation => Level == C.UpdateLevel.Blocking;
+    public bool StopsDictation => Level == C.UpdateLevel.Blocked;
 
     UpdateInfo? _info;
     readonly Version _me = typeof(Updater).Assembly.GetName().Version!;
@@ -92,7 +92,7 @@ sealed class Updater
             Log.Write("auto-undo: " + _me.ToString(3) + " did not start well twice, back to " + _st.UndoVersion);
             _host.Report($"auto-undo {_me.ToString(3)} -> {_st.UndoVersion} after {_st.Strikes} bad starts");
             _st.UpdatedTo = _st.UndoVersion; _st.Healthy = true; _st.Strikes = 0; _st.Running = false;
-            // BadVersion makes CheckAsync skip this version unless it is Blocking.
+            // BadVersion makes CheckAsync skip this version unless it is Blocked.
             _st.Refused = "undone " + _me.ToString(3); _st.BadVersion = _me.ToString(3);
             Save();
             // The mutex has to be gone before the installer starts this
@@ -183,9 +183,9 @@ sealed class Updater
             if (_st.ServerSeq > _src.Feed.Seq)
                 Log.Write($"update feed seq {_src.Feed.Seq} is behind our server's {_st.ServerSeq} (stale host?)");
 
-            if (plan.Level == C.UpdateLevel.Steady || plan.Target == null)
+            if (plan.Level == C.UpdateLevel.None || plan.Target == null)
             {
-                if (plan.Level >= C.UpdateLevel.Moving)
+                if (plan.Level >= C.UpdateLevel.Required)
                 {
                    Log.Write("update required, but the feed has nothing to move to: " + plan.Why);
                    _host.Needed(true);   // said out loud, or the human never learns the updates stopped
@@ -194,14 +194,14 @@ sealed class Updater
             }
             // A version undone here would otherwise be downloaded again on the
             // next check, unprompted.
-            if (plan.Target.Version.ToString(3) == _st.BadVersion && plan.Level != C.UpdateLevel.Blocking)
+            if (plan.Target.Version.ToString(3) == _st.BadVersion && plan.Level != C.UpdateLevel.Blocked)
             { Log.Write("update " + _st.BadVersion + " was undone here; waiting for a newer one"); return; }
-            if (plan.Level == C.UpdateLevel.Adopt && !_s.AutoUpdates && !asked) return;
+            if (plan.Level == C.UpdateLevel.Normal && !_s.AutoUpdates && !asked) return;
 
             if (_um is not { IsInstalled: true })
             {
                 // Not installed by the installer: it can only say so.
-                if (plan.Level >= C.UpdateLevel.Moving) { _host.Needed(false); return; }
+                if (plan.Level >= C.UpdateLevel.Required) { _host.Needed(false); return; }
                 _host.Ready(plan.Target.Version.ToString(3),
                     C.UpdateWords.Size(_src.Feed.Full(plan.Target.Version).Size),
                     plan.Target.Note(_host.Lang), false);
@@ -225,22 +225,22 @@ sealed class Updater
                 Log.Write($"update {info.TargetFullRelease.Version} ready");
                 _host.Changed();
             }
-            if (plan.Level == C.UpdateLevel.Adopt && !asked)
+            if (plan.Level == C.UpdateLevel.Normal && !asked)
             {
                 // Once for this version, and not again for a while - a card that
                 // says Ready once a day is the card people learn to dismiss,
                 // and then miss the one that mattered.
                 var ver = plan.Target!.Version.ToString(3);
-                if (C.UpdateTiming.Show(ver, _st.CardVersion, _st.CardShownUtc?.ToLocalTime(), DateTime.Now)
+                if (C.UpdateTiming.Show(ver, _st.CardVersion, _st.CardShownUtc?.ToLocalTime(), DateTime.Now, asked)
                     && C.ApplyRule.MayShowCard(Quiet, _host.Working))
                 {
                     _st.CardVersion = ver; _st.CardShownUtc = DateTime.UtcNow; Save();
                     _host.Ready(ver, C.UpdateWords.Size(C.UpdateWords.DownloadBytes(_src.Feed, plan, _me)),
-                                plan.Target.Note(_host.Lang));
+                                plan.Target.Note(_host.Lang), true);
                 }
             }
-            else if (asked && plan.Level == C.UpdateLevel.Adopt)
-                _host.Ready(plan.Target.Version.ToString(3), C.UpdateWords.Size(C.UpdateWords.DownloadBytes(_src.Feed, plan, _me)), plan.Target.Note(_host.Lang));
+            else if (asked && plan.Level == C.UpdateLevel.Normal)
+                _host.Ready(plan.Target.Version.ToString(3), C.UpdateWords.Size(C.UpdateWords.DownloadBytes(_src.Feed, plan, _me)), plan.Target.Note(_host.Lang), true);
             // Waiting for a good moment to restart, even when someone asked.
             _applyTimer.Start();
             TryApply(false);
@@ -249,8 +249,8 @@ sealed class Updater
         {
             _failed++; _st.FailedDownloads = _failed; Save();
             Log.Write(("update: " + e.GetType().Name + " " + e.Message).Trim());
-            // Moving needs the new one
-            if (Level >= C.UpdateLevel.Moving && _failed >= 3) _host.Needed(true);
+            // Required needs the new one
+            if (Level >= C.UpdateLevel.Required && _failed >= 3) _host.Needed(true);
         }
         finally
         {
@@ -292,16 +292,16 @@ sealed class Updater
     {
         if (!_downloaded || _um == null || _info == null) return;
         var plan = _src.Plan; if (plan == null) return;
-        // A server demand is treated as Blocking, whatever the feed level.
+        // A server demand is treated as Blocked, whatever the feed level.
         if (!C.ApplyRule.MayApply(plan.Why == "server_required"
-                     ? C.UpdateLevel.Blocking : plan.Level,
+                     ? C.UpdateLevel.Blocked : plan.Level,
                      asked, _host.Working, _host.MicOpen, Idle(), Quiet))
             return;
         _applyTimer.Stop();
         var target = _info.TargetFullRelease;
         try
         {
-            if (plan.Level >= C.UpdateLevel.Moving || asked) _host.Moving(target.Version.ToString());
+            if (plan.Level >= C.UpdateLevel.Required || asked) _host.Moving(target.Version.ToString());
             // Recorded before the handoff.
             C.UndoRule.Updating(_st, _me.ToString(3), target.Version.ToString(), _st.UndoPackage, DateTime.UtcNow);
             Save();
