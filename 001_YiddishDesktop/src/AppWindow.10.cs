@@ -10,12 +10,12 @@ namespace YiddishDesktop;
 sealed partial class AppWindow : Form
 {
     /// <summary>
-    /// A style other than LettersFirst counts as a change too, so the back-to-defaults pill also
+    /// A style other than Both counts as a change too, so the back-to-defaults pill also
     /// shows for it.
     /// </summary>
     bool AnyKeyChanged() => ShortcutActions.All.Where(_app.ActionAvailable)
               .Any(a => _app.ShortcutOf(a) != ShortcutActions.Default(a))
-        || _app.Style != KeyStyle.LettersFirst;
+        || _app.Style != KeyStyle.Both;
 
     /// <summary>Live: the explanation line, and the back-to-defaults pill.</summary>
     void ShortcutBits()
@@ -173,12 +173,12 @@ sealed partial class AppWindow : Form
         Deactivate += leave;
         SystemEvents.SessionSwitch += locked;
         timer.Start();
-        // StopPageWork runs this cleanup, which unhooks the window, session and timer handlers so
-        // a later recording does not also stop on them.
-        _pageWork.Add(() => { timer.Stop(); timer.Dispose(); Deactivate -= leave; SystemEvents.SessionSwitch -= locked; });
-        // The hook may call back off the UI flow. `InPlace` applies the result as an in-place page
-        // change.
-        _app.Hook.Record(r => InPlace(() => { Clear(msg); Choose(action, r.Spec, msg); }, null));
+        var z = new fz { akz = this, timer = timer, msg = msg, action = action, leave = leave, locked = locked };
+        // StopPageWork runs this cleanup, which ends the recording and unhooks the window, session
+        // and timer handlers so a later recording does not also stop on them.
+        _pageWork.Add(z.Cancel);
+        // What was recorded goes to Choose; nothing recorded offers to record again.
+        _app.Hook.Record(z.Done);
     }
 
     void Choose(string action, ShortcutSpec spec, FlowLayoutPanel msg)
@@ -196,7 +196,7 @@ sealed partial class AppWindow : Form
     {
         // Re-checked on the way in: an answer shown a few seconds ago can be stale, and the
         // key can still be taken by something else.
-        if (_app.TryShortcut(action, spec) != "" || !_app.SetShortcut(action, spec))
+        if (_app.TryShortcut(action, spec) != null || !_app.SetShortcut(action, spec))
         { InPlace(() => { Clear(msg); Refusal(msg, action, spec, "taken"); }, null); return; }
         // Only a row whose message panel still exists can be updated in place.
         var row = _keyRows.FirstOrDefault(r => r.Action == action && !r.Msg.IsDisposed);
@@ -276,7 +276,7 @@ sealed partial class AppWindow : Form
             line.Text = ok ? T("It works.")
                            : heard is null ? T("Nothing was heard. Some keyboards need the shortcut the quick way: hold Ctrl and press, while a program is open.")
                            : string.Format(T("That reached {0} instead. Some programs keep a key of their own."), T(ActionTitle(heard)));
-            line.ForeColor = ok ? _l.Ok : _l.Warn;
+            line.ForeColor = ok ? _l.Ok : _l.Ink;
         };
         timer.Tick += (_, _) => seen(null);
         // Marks which action is under test, so its key press is reported through ShortcutTested.
@@ -293,7 +293,7 @@ sealed partial class AppWindow : Form
         : string.Format(T("Kept for {0} days, only on this computer, locked to your Windows account."), d);
 
     /// <summary>Sends the contact details and shows how it went on the help page.</summary>
-    async void SendContact(Func<Task<string>> go)
+    async Task SendContact(Func<Task<string>> go)
     {
         _contactMsg = T("One moment…");
         _contactBad = false;

@@ -265,14 +265,29 @@ sealed partial class AppWindow : Form
         InPlace(() => Mark(qchips, chip), null);
     }
 
+    Action? Cancelled;
+
+    /// <summary>Three seconds from the microphone, then offered for playback. The microphone
+    /// is released the moment the recording is in.</summary>
     void MicTest(Pill go, FlowLayoutPanel msg)
     {
+        // _testing is also checked by LiveLevels, so while a test runs no meters are started.
+        if (_testing) return; // a second press would start a second counter
+        // The live meters have every microphone open. They are stopped first so the test can open
+        // the chosen one, which means the meters do not come back until the page is rebuilt.
+        StopPageWork(); // the level meters hold this microphone
+        Clear(msg);
+        if (_app.Busy)
+        {
+            msg.Controls.Add(_l.Text(T("Finish the dictation first, then test."), 10.5f, false, _l.Ink, msg.MaximumSize.Width, 8, 0));
+            return;
+        }
         const int secs = 3;
         var gate = new object();
         var bytes = new List<byte>();
         var pieces = new List<float>();
-        var mic = new Mic();
-        mic.Chunk += c =>
+        var mic = new Mic(_app.S.MicDevice);
+        mic.Data += c =>
         {
             var rms = MicCheck.Rms(c);
             // Chunks are added under the same gate that End copies them under, so the copy taken
@@ -280,6 +295,13 @@ sealed partial class AppWindow : Form
             lock (gate) { bytes.AddRange(c); pieces.Add(rms); }
             _testRms = rms;
         };
+        var failed = mic.Start();
+        if (failed != "")
+        {
+            mic.Dispose();
+            MicProblem(msg, failed);
+            return;
+        }
         _testing = true;
         go.Enabled = false;
 
@@ -343,7 +365,9 @@ sealed partial class AppWindow : Form
         count.Tick += tick;
         timer.Tick += (_, _) => End(true);
         Cancelled = () => End(false);
-        mic.Start();
+        // Leaving the page ends the test, or a tick after the page is gone would touch go and msg,
+        // which no longer exist, and would leave _testing set.
+        _pageWork.Add(() => Cancelled?.Invoke()); // LEAVING MID-TEST MUST NOT FIRE LATER
         timer.Start();
         count.Enabled = true;
     }

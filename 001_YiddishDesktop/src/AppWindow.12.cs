@@ -92,12 +92,21 @@ internal interface IAppHost
     Task ReadNewTerms();
 
     Task<(string Action, int Count, DateTime? Deleted)> DeleteRecordings();
+    void StartVoicePractice();
 }
 
 internal sealed partial class AppWindow : Form
 {
     private sealed partial class fz
     {
+        public AppWindow akz = null!;
+        public System.Windows.Forms.Timer timer = null!;
+        public FlowLayoutPanel msg = null!;
+        public string action = "";
+        public EventHandler leave = null!;
+        public SessionSwitchEventHandler locked = null!;
+        Action? alb;
+
         /// <summary>
         /// Every way out of recording passes here. SystemEvents is static, so a SessionSwitch
         /// handler left attached would keep this object alive and could fire after the window has

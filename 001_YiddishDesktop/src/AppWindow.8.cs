@@ -30,7 +30,7 @@ internal sealed partial class AppWindow : Form
             {
                 Pill? chip = null;
                 chip = new Pill(_l, Rec(T(label), id == ""), Pill.Kind.Chip,
-                    () => _app.ApplyHears(id), shadow: false)
+                    () => SetHears(id, chip, chips))
                 { Selected = id == _app.HearsPick };
                 chips.Controls.Add(chip);
             }
@@ -50,10 +50,11 @@ internal sealed partial class AppWindow : Form
             Margin = Padding.Empty,
             BackColor = _l.Card
         };
-        Option quick = new(_l, Rec(T("Quick"), !_app.HighIsDefault), T("Words come in right away."),
-            !_app.BetterWords, () => SetBackEnd(false), half, hugs: true);
-        Option slow = new(_l, Rec(T("Better words"), _app.HighIsDefault), T("Gets more words right."),
-            _app.BetterWords, () => SetBackEnd(true), half, hugs: true);
+        Option quick = null, slow = null; Pill fixBtn = null; FlowLayoutPanel stateRow = null;
+        quick = new(_l, Rec(T("Quick"), !_app.HighIsDefault), T("Words come in right away."),
+            !_app.BetterWords, () => SetBetterWords(false, quick, slow, fixBtn, stateRow), half);
+        slow = new(_l, Rec(T("Better words"), _app.HighIsDefault), T("Gets more words right."),
+            _app.BetterWords, () => SetBetterWords(true, quick, slow, fixBtn, stateRow), half);
         // Both options are given the taller of the two heights so the pair reads as one row even
         // when one description wraps onto more lines.
         int rowH = Math.Max(quick.Height, slow.Height);
@@ -68,46 +69,46 @@ internal sealed partial class AppWindow : Form
         way.Controls.Add(ways);
         // 200 px is kept free for the Try again pill that shares this row.
         _betterState = _l.Text(BetterStateText(), 9.4f, false, _l.Ink2, way.Inner - _l.P(200), 6);
-        var fixBtn = new Pill(_l, T("Try again"), Pill.Kind.Secondary, RetryBooking);
-        var stateRow = _l.Row(way.Inner, _betterState, fixBtn);
+        fixBtn = new Pill(_l, T("Try again"), Pill.Kind.Secondary, () => RetryUpgrade(quick, slow, fixBtn, stateRow));
+        stateRow = _l.Row(way.Inner, _betterState, fixBtn);
         way.Controls.Add(stateRow);
         // The same clear-and-update step is kept as a local function and run once at once, so the
         // status text and choices match the current back end before the card is shown.
-        void Backend() { ClearChoice(); UpdateBetter(); }
+        void Backend() { RefreshBetter(quick, slow, fixBtn, stateRow); }
         Backend();
 
         var auto = AddCard(w, "Clean-up", null, '\uE70F');
         var tidy = new Toggle(_l, Rec(T("Tidy up as I talk: drop אה and אמ, fix the spaces"), true),
-            _app.S.CleanUp, on => ChangeSetting(s => s.CleanUp = on), auto.Inner);
+            _app.S.CleanUp, SetCleanUp, auto.Inner);
         auto.Controls.Add(tidy); new ToolTip().SetToolTip(tidy, T("Off = typed exactly as you said it."));
         auto.Controls.Add(new Panel { BackColor = _l.Line, Size = new Size(auto.Inner, 1),
             Margin = new Padding(0, _l.P(4), 0, _l.P(4)) });
         var punct = new Toggle(_l, Rec(T("Full stops, commas and question marks"), true),
-            _app.S.Punctuation, on => ChangeSetting(s => s.Punctuation = on), auto.Inner);
+            _app.S.Punctuation, SetPunctuation, auto.Inner);
         auto.Controls.Add(punct); new ToolTip().SetToolTip(punct, T("Off = only the words, for chats that don't need them."));
         auto.Controls.Add(new Panel { BackColor = _l.Line, Size = new Size(auto.Inner, 1),
             Margin = new Padding(0, _l.P(4), 0, _l.P(4)) });
         var style = new Toggle(_l, Rec(T("Fit the writing to the program"), true),
-            _app.S.ProgramStyle, on => ChangeSetting(s => s.ProgramStyle = on), auto.Inner);
+            _app.S.ProgramStyle, SetProgramStyle, auto.Inner);
         auto.Controls.Add(style); new ToolTip().SetToolTip(style, T("Chats: no full stop at the end. Word and e-mail: a full stop at the end."));
 
         var after = AddCard(w, "After your words", null, '\uE73E');
         var space = new Toggle(_l, Rec(T("Add a space after the text"), true),
-            _app.S.SpaceAfter, on => ChangeSetting(s => s.SpaceAfter = on), after.Inner);
+            _app.S.SpaceAfter, SetSpaceAfter, after.Inner);
         after.Controls.Add(space);
         new ToolTip().SetToolTip(space, T("So the next sentence doesn't stick to this one."));
         after.Controls.Add(new Panel { BackColor = _l.Line, Size = new Size(after.Inner, 1),
             Margin = new Padding(0, _l.P(4), 0, _l.P(4)) });
         var fix = new Toggle(_l, Rec(T("Show Fix beside the words for a few seconds"), true),
-            _app.S.FixButton, on => ChangeSetting(s => s.FixButton = on), after.Inner);
+            _app.S.FixButton, SetFixButton, after.Inner);
         after.Controls.Add(fix);
         new ToolTip().SetToolTip(fix, T("Click Fix to correct a word in our window; your spelling is remembered."));
 
         var talking = AddCard(w, "While you talk", null, '\uE8BD');
-        // This toggle is inverted. When it is on, LiveWords is stored as false, and its starting
+        // This toggle is inverted: when it is on, the words are typed at the end, and its starting
         // state is the negation of LiveWordsOn.
         var live = new Toggle(_l, T("Type it all when I finish"), !_app.LiveWordsOn,
-            on => ChangeSetting(s => s.LiveWords = !on), talking.Inner);
+            SetTypeAtEnd, talking.Inner);
         talking.Controls.Add(live);
         new ToolTip().SetToolTip(live, T("Off = your words appear while you talk, and each sentence is checked once more when you pause."));
 
@@ -115,9 +116,9 @@ internal sealed partial class AppWindow : Form
         (string title, string word, string english, Func<string> current, Action<string> put)[]
             buttons =
             [
-                ("a new line", "נייע שורה", "new line", () => _app.S.NewParagraphCommand, v => _app.S.NewParagraphCommand = v),
-                ("a new paragraph", "נייער פאראגראף", "new paragraph", () => _app.S.NewParagraphCommand, v => _app.S.NewParagraphCommand = v),
-                ("takes back what was just typed", "אויסמעקן", "scratch that", () => _app.S.UndoAllWords, v => _app.S.UndoAllWords = v)
+                ("a new line", "נייע שורה", "new line", GetNewLineCmd, SetNewLineCmd),
+                ("a new paragraph", "נייער פאראגראף", "new paragraph", GetParagraphCmd, SetParagraphCmd),
+                ("takes back what was just typed", "אויסמעקן", "scratch that", GetScratchCmd, SetScratchCmd)
             ];
         // Each field is paired with its setter and only written back when Save is pressed. Typing
         // alone changes no setting.
@@ -158,17 +159,17 @@ internal sealed partial class AppWindow : Form
             // The row is laid out from the right edge inwards. With Inner 600, side 160, a 12 px
             // gap and a pill 80 wide, the pronunciation pill starts at 600 - 160 - 12 - 80 = 348.
             // The Yiddish word then sits 8 px before that. These are left-edge positions before
-            // Inset applies the right-to-left mirroring.
+            // Mirror applies the right-to-left mirroring.
             int phonetic = cmds.Inner - side - _l.P(12) - pron.PreferredSize.Width;
             int translation = phonetic - _l.P(8) - ivrit.PreferredSize.Width;
             // Each control is centred vertically in the fixed 38 px row by halving the leftover
             // height. This is why the row is a plain Panel rather than a flow panel.
-            label.Location = new Point(Inset(0, label.PreferredSize.Width), (row.Height - label.PreferredSize.Height) / 2);
-            ivrit.Location = new Point(Inset(translation, ivrit.PreferredSize.Width), (row.Height - ivrit.PreferredSize.Height) / 2);
-            pron.Location = new Point(Inset(phonetic, pron.PreferredSize.Width), (row.Height - pron.PreferredSize.Height) / 2);
+            label.Location = new Point(Mirror(rtl, cmds, 0, label.PreferredSize.Width), (row.Height - label.PreferredSize.Height) / 2);
+            ivrit.Location = new Point(Mirror(rtl, cmds, translation, ivrit.PreferredSize.Width), (row.Height - ivrit.PreferredSize.Height) / 2);
+            pron.Location = new Point(Mirror(rtl, cmds, phonetic, pron.PreferredSize.Width), (row.Height - pron.PreferredSize.Height) / 2);
             // The field keeps its fixed width `side` and is pinned to the far end of the row, so
             // it lines up across all three command rows.
-            field.Location = new Point(Inset(cmds.Inner - side, side), (row.Height - field.Height) / 2);
+            field.Location = new Point(Mirror(rtl, cmds, cmds.Inner - side, side), (row.Height - field.Height) / 2);
             cmds.Controls.Add(row);
             fields.Add((field, put));
         }
@@ -182,11 +183,11 @@ internal sealed partial class AppWindow : Form
     {
         var start = AddCard(w, "When Windows starts");
         // This setting and the two below write straight into the settings and then notify through
-        // SettingsChanged, instead of going through ChangeSetting.
+        // SettingsChanged, instead of going through a Set… helper.
         start.Controls.Add(new Toggle(_l, Rec(T("Start Yiddish Desktop with Windows"), true),
             _app.S.StartWithWindows, v => { _app.S.StartWithWindows = v; _app.SettingsChanged(); }, start.Inner));
-        start.Controls.Add(_l.Text(T("It waits quietly by the clock until you press your key."), 9.5f, ink: _l.Ink2,
-            maxWidth: start.Inner));
+        start.Controls.Add(_l.Text(T("It waits quietly by the clock until you press your key."), 9.5f, color: _l.Ink2,
+            width: start.Inner));
 
         var lang = AddCard(w, "Screen language");
         var picks = new FlowLayoutPanel
@@ -214,7 +215,7 @@ internal sealed partial class AppWindow : Form
             v => { _app.S.AutoReports = v; _app.SettingsChanged(); }, help.Inner));
         help.Controls.Add(_l.Row(help.Inner, _l.Text(
             T("Only the app's own log — never your words, never your name. At most once in 10 minutes."),
-            9.5f, ink: _l.Ink2, maxWidth: help.Inner - _l.P(150)),
+            9.5f, color: _l.Ink2, width: help.Inner - _l.P(150)),
             new Pill(_l, T("See what's sent"), Pill.Kind.Quiet, () => OpenLogPreview())));
 
         var updates = AddCard(w, "Updates");
@@ -234,14 +235,14 @@ internal sealed partial class AppWindow : Form
         if (!_app.S.AutoUpdates)
         {
             updates.Controls.Add(_l.Text(T("Checking by itself is off — required updates still come."), 9.5f,
-                ink: _l.Ink2, maxWidth: updates.Inner));
+                color: _l.Ink2, width: updates.Inner));
         }
 
         // The support code line is shown only when a code is present.
         if (_app.UpdateCode.Length > 0)
         {
             updates.Controls.Add(_l.Text(string.Format(T("Code for support: {0}"), _app.UpdateCode), 9f,
-                ink: _l.Ink2, maxWidth: updates.Inner));
+                color: _l.Ink2, width: updates.Inner));
         }
     }
 }

@@ -49,10 +49,10 @@ sealed partial class AppWindow : Form
             Label goneNote = null;
             FlowLayoutPanel goneRow = null;
             var w0 = new Option(_l, Rec(T("Windows' choice"), true), T("Usually the right one."),
-                want < 0, () => Say(null), dash, false, "", false);
+                want < 0, () => PickDefaultMic(windows, opts, goneNote, goneRow, devs), dash, false, "", false);
             opts.Add(w0);
             windows = w0;
-            mic.Controls.Add(Line(w0, ""));
+            mic.Controls.Add(Tile(w0, "", rtl, meterW, meters));
 
             foreach (var d in devs)
             {
@@ -60,10 +60,10 @@ sealed partial class AppWindow : Form
                 // counts as new only when it is absent from the previous build's list.
                 var fresh = shown is not null && !shown.Contains(d);
                 Option o = null;
-                o = new Option(_l, d, "", d == (want >= 0 ? devs[want] : null), () => Say(d),
+                o = new Option(_l, d, "", d == (want >= 0 ? devs[want] : null), () => PickMic(d, o, opts, goneNote, goneRow, devs),
                     dash, false, fresh ? T("Plugged in just now") : "", true);
                 opts.Add(o);
-                mic.Controls.Add(Line(o, d));
+                mic.Controls.Add(Tile(o, d, rtl, meterW, meters));
             }
             // A saved device that is not in the list means it was unplugged. The note explains
             // that Windows' choice is used meanwhile, and the saved name is kept until the user
@@ -100,8 +100,6 @@ sealed partial class AppWindow : Form
         mic.Controls.Add(_micLevel);
         mic.Controls.Add(micMsg);
         _levelChosen = msg;
-        // The meters list is passed in empty, so the loop in LiveLevels opens no microphones as
-        // the code stands.
         if (devs.Count > 0) LiveLevels(meters, flat);
 
         // WHERE THE WORDS SHOW. One of these at a time, and the choice is the thing made.
@@ -120,7 +118,7 @@ sealed partial class AppWindow : Form
         {
             var m = mode;
             ShowCard card = null;
-            card = new ShowCard(_l, n, Rec(T(title), m == "always"), sub, m == current, () => Bar(m), each)
+            card = new ShowCard(_l, n, Rec(T(title), m == "always"), sub, m == current, () => PickShow(m, card, shows), each)
             {
                 // Only the gaps between cards get a margin: on the left of later cards in
                 // right-to-left layout, on the right of earlier cards otherwise.
@@ -132,8 +130,8 @@ sealed partial class AppWindow : Form
         where.Controls.Add(shows);
 
         // ITS SIZE.
-        var size = MicButton.SizeOf(_app.S.MicButtonSize);
-        var style = MicButton.StyleOf(_app.S.MicButtonStyle);
+        var size = Core.MicButton.SizeOf(_app.S.MicButtonSize);
+        var style = Core.MicButton.StyleOf(_app.S.MicButtonStyle);
         var sizeHead = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
             WrapContents = false, Margin = new Padding(0, _l.P(16), 0, _l.P(6)), BackColor = _l.Card };
         sizeHead.Controls.Add(_l.Text(T("Size of the button"), 10.2f, true, _l.Ink, where.Inner, 0, 0));
@@ -142,12 +140,12 @@ sealed partial class AppWindow : Form
         var sizes = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
             WrapContents = true, MaximumSize = new Size(where.Inner, 0), Margin = Padding.Empty, BackColor = _l.Card };
         var tiles = new List<ButtonPick>();
-        foreach (var code in MicButton.Sizes)
+        foreach (var code in Core.MicButton.Sizes)
         {
             var id = code;
             Pill chip = null;
-            chip = new Pill(_l, Rec(T(MicButton.SizeLabel(id)), id == "medium"), Pill.Kind.Chip,
-                () => PickSize(id)) { Selected = id == size };
+            chip = new Pill(_l, Rec(T(Core.MicButton.SizeLabel(id)), id == "medium"), Pill.Kind.Chip,
+                () => PickSize(id, chip, sizes, tiles)) { Selected = id == size };
             sizes.Controls.Add(chip);
         }
         where.Controls.Add(sizes);
@@ -166,10 +164,11 @@ sealed partial class AppWindow : Form
         // A fifth of the width less than 124 is too small for a picture, so three per line are
         // used instead.
         if (tw < _l.P(124)) tw = where.Inner / 3 - _l.P(8);
-        foreach (var code in MicButton.Styles)
+        foreach (var code in Core.MicButton.Styles)
         {
             var id = code;
-            var tile = new ButtonPick(_l, size, id, _app.KeyName, id == style, () => PickStyle(id), tw)
+            ButtonPick tile = null;
+            tile = new ButtonPick(_l, size, id, _app.KeyName, id == style, () => PickStyle(id, tile, styles), tw)
             { Margin = new Padding(_l.P(4), 0, _l.P(4), _l.P(8)) };
             styles.Controls.Add(tile);
             tiles.Add(tile);
@@ -181,12 +180,7 @@ sealed partial class AppWindow : Form
         {
             FlowLayoutPanel back = null;
             Pill put = null;
-            put = new Pill(_l, T("Put it back above the taskbar"), Pill.Kind.Secondary, () =>
-            {
-                _app.S.MicPanelX = null; _app.S.MicPanelY = null; _app.S.Save();
-                _app.OnSettingsChanged();
-                Clear(back);
-            });
+            put = new Pill(_l, T("Put it back above the taskbar"), Pill.Kind.Secondary, () => BackToMic(back));
             where.Controls.Add(back = _l.Row(where.Inner, put));
         }
 
@@ -200,17 +194,13 @@ sealed partial class AppWindow : Form
             Pill chip = null;
             // 0 is offered as Never. The 30-second choice is the one marked as recommended.
             chip = new Pill(_l, Rec(kept == 0 ? T("Never") : string.Format(T("After {0} seconds"), kept), kept == 30), Pill.Kind.Chip,
-                () => PickSilence(kept)) { Selected = kept == _app.S.StopAfterSilence };
+                () => PickStopAfter(kept, chip, chips)) { Selected = kept == _app.S.StopAfterSilence };
             chips.Controls.Add(chip);
         }
         quiet.Controls.Add(chips);
 
         var sounds = AddCard(w, "Sounds", null, '\uE720');
-        sounds.Controls.Add(new Toggle(_l, Rec(T("A soft sound when dictation starts and stops"), true), _app.S.Sounds, Sound, sounds.Inner));
-
-        // The device name is saved, or "" for Windows' choice. _levelChosen stays "" whenever the
-        // saved name is not in the current list, so no row is watched for silence.
-        void Say(string d) { Save(() => _app.S.MicDevice = d ?? ""); _levelChosen = MicPick.IndexOf(_app.S.MicDevice, devs) >= 0 ? _app.S.MicDevice : ""; }
+        sounds.Controls.Add(new Toggle(_l, Rec(T("A soft sound when dictation starts and stops"), true), _app.S.Sounds, SetSounds, sounds.Inner));
     }
 
     /// <summary>One meter per microphone, live, and nothing recorded. The microphones are
@@ -277,87 +267,6 @@ sealed partial class AppWindow : Form
         _pageWork.Add(() => { ui.Stop(); ui.Dispose(); foreach (var mic in mics) { try { mic.Stop(); mic.Dispose(); } catch { } } });
     }
 
-    /// <summary>Three seconds from the microphone, then offered for playback. The microphone
-    /// is released the moment the recording is in.</summary>
-    void MicTest(Pill go, FlowLayoutPanel msg)
-    {
-        // _testing is also checked by LiveLevels, so while a test runs no meters are started.
-        if (_testing) return; // a second press would start a second counter
-        // The live meters have every microphone open. They are stopped first so the test can open
-        // the chosen one, which means the meters do not come back until the page is rebuilt.
-        StopPageWork(); // the level meters hold this microphone
-        Clear(msg);
-        if (_app.Busy)
-        {
-            msg.Controls.Add(_l.Text(T("Finish the dictation first, then test."), 10.5f, false, _l.Ink, msg.MaximumSize.Width, 8, 0));
-            return;
-        }
-        // wav is filled from Mic's own thread and read on the UI thread when the timer ends; every
-        // append goes through this lock.
-        var gate = new object(); // Stop detaches and disposes on the UI thread; Mic calls in on its own
-        var wav = new List<byte>(96_000);
-        var bytes = new List<float>();
-        var mic = new Mic(_app.S.MicDevice);
-        // The whole raw stream is kept for playback, while only one RMS number per chunk is kept
-        // for judging. That keeps the silence check cheap whatever the chunk size.
-        mic.Data += chunk => { lock (gate) wav.AddRange(chunk); var rms = MicCheck.Rms(chunk); lock (bytes) bytes.Add(rms); };
-        var failed = mic.Start();
-        if (failed != "")
-        {
-            mic.Dispose();
-            MicProblem(msg, failed);
-            return;
-        }
-        _testing = true;
-        go.Enabled = false;
-        var left = 3;
-        go.Text = string.Format(T("Listening… {0}"), left);
-        var count = new System.Windows.Forms.Timer { Interval = 1000 };
-        count.Tick += (_, _) => { if (--left > 0) go.Text = string.Format(T("Listening… {0}"), left); };
-        count.Start();
-        var timer = new System.Windows.Forms.Timer { Interval = 3000 };
-        var ended = false;
-        timer.Tick += (_, _) =>
-        {
-            // The three-second timer can tick again before Stop takes effect. Without ended, a
-            // second tick would dispose the microphone and timers twice and rewrite the message.
-            if (ended) return; ended = true;
-            timer.Stop(); timer.Dispose(); count.Stop(); count.Dispose();
-            try { mic.Stop(); mic.Dispose(); } catch { }
-            go.Enabled = true;
-            _testing = false;
-            go.Text = T("Test: record 3 seconds");
-            // Anything under 8000 bytes counts as no recording at all, so playback is not offered
-            // and the result reads as silence. The comment's "quarter second" holds only for a
-            // byte rate near 32000 per second, which Mic's format decides.
-            _lastTestWav = wav.Count >= 8000 ? wav.ToArray() : null; // under a quarter second it is silence or a closed door
-            Clear(msg);
-            // The first four level readings are judged apart from the rest, so a click or thump at
-            // the moment the microphone opens is not mistaken for a voice. With four or fewer
-            // readings, the rest counts as 0.
-            var first = bytes.Count >= 4 ? bytes[..4].Max() : 0f;
-            var rest = bytes.Count > 4 ? bytes[4..].Max() : 0f;
-            if (_lastTestWav is null || MicCheck.Judge(first, rest) == "silence")
-            {
-                // A machine which opened fine but heard nothing says where to look.
-                msg.Controls.Add(_l.Text(T("We hear it, but not your voice. Say something, and try again."), 10.5f, false, _l.Ink,
-                    msg.MaximumSize.Width, 8, 0));
-                msg.Controls.Add(_l.Row(msg.MaximumSize.Width,
-                    new Pill(_l, T("Windows sound settings"), Pill.Kind.Secondary, () => Ui.Open("ms-settings:sound"))));
-            }
-            else
-            {
-                msg.Controls.Add(_l.Text(T("You should have heard yourself. If you didn't, choose another microphone."), 10.5f, false, _l.Ink,
-                    msg.MaximumSize.Width, 6, 0));
-                msg.Controls.Add(_l.Row(msg.MaximumSize.Width, WithNew(new Pill(_l, T("Play it back"), Pill.Kind.Quiet, Play))));
-            }
-        };
-        // Leaving the page hands the timer to Teach. Otherwise a tick after the page is gone would
-        // touch go and msg, which no longer exist, and would leave _testing set.
-        _pageWork.Add(() => Teach(timer, null)); // LEAVING MID-TEST MUST NOT FIRE LATER
-        timer.Start();
-    }
-
     void Play()
     {
         if (_lastTestWav is null) return;
@@ -412,13 +321,12 @@ sealed partial class AppWindow : Form
         var howLine = _l.Text(T(_app.KeyHow), 9.75f, false, _l.Ink2, w, 0, 10);
         // The explanation line is given the height of the tallest view of the keys across all key
         // styles. That way switching style does not make the page below it jump.
-        howLine.MinimumSize = new Size(0, KeyStyles.Max(s => TextRenderer.MeasureText(_app.View(null, s, "", ""),
-            new Font(_l.FontFamily, 11f, FontStyle.Bold)).Height));
+        howLine.MinimumSize = new Size(0, KeyStyles.Max(s => HowLineHeight(s, howLine, w)));
         _pageBox.Controls.Add(howLine); _howLine = howLine;
 
         var shortcuts = AddCard(w, "Shortcuts", null, '\uE765');
         var actions = ShortcutActions.All.Where(_app.ActionAvailable).ToList();
-        var caps = actions.Select(a => new KeyCaps(_l, _app.View(_app.ShortcutOf(a)), T("Record"))).ToList();
+        var caps = actions.Select(a => Caps(a)).ToList();
         // All key boxes share the widest width, so the Change buttons line up in one column.
         var keyW = caps.Max(c => c.Width);
         var rtl = L.Rtl;
@@ -432,7 +340,7 @@ sealed partial class AppWindow : Form
             var msg = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
                 FlowDirection = FlowDirection.TopDown, WrapContents = false,
                 MaximumSize = new Size(shortcuts.Inner, 0), Margin = Padding.Empty, BackColor = _l.Card };
-            var replace = new Pill(_l, T("Change"), Pill.Kind.Secondary, () => Changing(a));
+            var replace = new Pill(_l, T("Change"), Pill.Kind.Secondary, () => OpenRow(a, msg));
             // ONE width for the text column, so the titles, the descriptions, and the
             // key boxes all form their own lines.
             // THE TEXT FEEDS THE ROW'S HEIGHT, so the row is as tall as its text.
@@ -452,10 +360,10 @@ sealed partial class AppWindow : Form
             row.Controls.Add(words);
             row.Controls.Add(replace);
             var top = (rowH - text) / 2;
-            title.Location = new Point(Fit(0, title.PreferredSize.Width), top);
-            sub.Location = new Point(Fit(0, sub.PreferredSize.Width), top + title.PreferredSize.Height);
-            replace.Location = new Point(Fit(shortcuts.Inner - replace.Width, replace.Width), (rowH - replace.Height) / 2);
-            words.Location = new Point(Fit(shortcuts.Inner - replace.Width - _l.P(14) - words.Width, words.Width),
+            title.Location = new Point(Mirror(rtl, shortcuts, 0, title.PreferredSize.Width), top);
+            sub.Location = new Point(Mirror(rtl, shortcuts, 0, sub.PreferredSize.Width), top + title.PreferredSize.Height);
+            replace.Location = new Point(Mirror(rtl, shortcuts, shortcuts.Inner - replace.Width, replace.Width), (rowH - replace.Height) / 2);
+            words.Location = new Point(Mirror(rtl, shortcuts, shortcuts.Inner - replace.Width - _l.P(14) - words.Width, words.Width),
                 (rowH - words.Height) / 2 + 1);
             shortcuts.Controls.Add(row);
             shortcuts.Controls.Add(msg);
@@ -476,14 +384,14 @@ sealed partial class AppWindow : Form
         var k0 = _app.Style;
         var chips = new FlowLayoutPanel { AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink,
             WrapContents = true, MaximumSize = new Size(style.Inner, 0), Margin = Padding.Empty };
-        foreach (var (k, name) in new[] { (KeyStyle.Tap, "Tap or hold"),
-            (KeyStyle.Toggle, "Tap to start, tap to finish"), (KeyStyle.Hold, "Hold while talking"),
-            (KeyStyle.Both, "Hold, or double-tap to keep it on") })
+        foreach (var (k, name) in new[] { (KeyStyle.Both, "Tap or hold"),
+            (KeyStyle.Tap, "Tap to start, tap to finish"), (KeyStyle.Hold, "Hold while talking"),
+            (KeyStyle.DoubleTap, "Hold, or double-tap to keep it on") })
         {
             var key = k;
             Pill chip = null;
             chip = new Pill(_l, Rec(T(name), key == KeyGesture.ParseStyle("both")), Pill.Kind.Chip,
-                () => PickStyle(key)) { Selected = key == k0, Tag = key };
+                () => PickKeyStyle(key, chip, chips)) { Selected = key == k0, Tag = key };
             chips.Controls.Add(chip);
         }
         style.Controls.Add(chips);
