@@ -132,6 +132,10 @@ internal sealed class Listeners
         return client;
     }
 
+    /// A client can register for the doors without putting the agreement to anyone only when
+    /// it already carries the accepted one.
+    static bool SplitReusable(SplitClient c) => c.Agreed != null;
+
     public SplitListener? EnglishFor(SplitSlot slot)
     {
         var client = slot.Client;
@@ -191,7 +195,7 @@ internal sealed class Listeners
                 SplitPass? pass = !string.IsNullOrEmpty(sp) ? SplitPass.Read(sp, SplitKeys.Public) : null;
                 var client = new SplitClient(BuildInfo.SplitBase, DeviceIdHere(),
                     SplitKeys.Public, typeof(Listeners).Assembly.GetName().Version?.ToString(3) ?? "", null, pass,
-                    listeningIs: slot.Model, sound: slot.ServerOnly ? "sound" : "pc");
+                    model: slot.Model, kind: slot.ServerOnly ? "sound" : "pc");
                 // English is dropped before Client is replaced, so EnglishFor builds its listener
                 // again on the new client the next time it is asked.
                 slot.English = null;                 // the new client forgets the English door
