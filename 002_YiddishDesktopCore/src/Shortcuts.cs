@@ -183,5 +183,5 @@ public sealed record ShortcutVerdict(string? Code, string? Ask = null, string? O
     /// Any code at all means blocked. Ask and Other on their own do not block.
     /// </summary>
     public bool Blocked => Code != null;
-    public static readonly ShortcutVerdict Fine = new(null);
+    public static readonly ShortcutVerdict Fine = new((string?)null);
 }
