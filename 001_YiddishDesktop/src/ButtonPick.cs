@@ -96,7 +96,7 @@ internal sealed class ButtonPick : Control
         Glyphs.Draw(g, Glyphs.Mic, _dims.Glyph * _l.S, dr, C(p.Glyph));
         if (key)
             TextRenderer.DrawText(g, _key, _k, new Rectangle(rr.Right + gap, art.Y, art.Right - rr.Right - gap, art.Height),
-                C(p.Text), TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+                C(p.Text), TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
         g.Clip = clip;
 
         bool rtl = RightToLeft == RightToLeft.Yes;
