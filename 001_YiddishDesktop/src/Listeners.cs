@@ -297,7 +297,8 @@ internal sealed class Listeners
     {
         string guid = Registry.GetValue(
             @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography", "MachineGuid", "") as string ?? "";
-        GetVolumeInformation(Path.GetPathRoot(Environment.SystemDirectory) ?? "C:\\", null, 0,
+        // Under Mono SystemDirectory is "", which GetPathRoot refuses.
+        GetVolumeInformation(Environment.SystemDirectory is "" ? "C:\\" : Path.GetPathRoot(Environment.SystemDirectory) ?? "C:\\", null, 0,
                              out uint serial, out _, out _, null, 0);
         return SplitClient.DeviceId(guid, serial.ToString("X8"), null);
     }
