@@ -48,11 +48,12 @@ internal sealed partial class AppWindow : Form
         _app.TextTyped += OnTyped;
         _app.DictationEnded += OnEnded;
         SystemEvents.UserPreferenceChanged += OnThemeMaybe;
-        // Queued rather than run inside the DPI event, because Rebuild disposes every control
-        // while the form is still handling the change.
-        DpiChanged += (_, _) => BeginInvoke(Rebuild);
         Rebuild();
     }
+
+    // Queued rather than run inside the DPI change (WM_DPICHANGED), because Rebuild disposes every
+    // control while the form is still handling the change.
+    protected override void WndProc(ref Message m) { base.WndProc(ref m); if (m.Msg == 0x02E0) BeginInvoke(Rebuild); }
 
     private void OnThemeMaybe(object s, UserPreferenceChangedEventArgs e)
     {
@@ -170,7 +171,7 @@ internal sealed partial class AppWindow : Form
         // Page work is stopped before the controls it may touch are disposed.
         StopPageWork();
         SuspendLayout();
-        _l = new Look(DeviceDpi / 96f);
+        using (var g = CreateGraphics()) _l = new Look(g.DpiX / 96f);
         // Attribute 20 asks the window manager for the dark title bar; 1 is dark, 0 light.
         try { int dark = _l.Light ? 0 : 1; DwmSetWindowAttribute(Handle, 20, ref dark, sizeof(int)); } catch { /* only affects the title bar shade */ }
 
@@ -248,6 +249,8 @@ internal sealed partial class AppWindow : Form
             AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, BackColor = _l.Side, Cursor = Cursors.Hand,
         };
         var plan = PlanLine();
+        // The captions are PlanCaption's, measured to wrap at the rail's width.
+        Label E(string text, float size, Color ink, int top) => new PlanCaption { width = w, owner = this }.Caption(text, size, ink, top);
         var mark = E(Glyphs.Have ? '\uE73E'.ToString() : "✓", 9f, _l.Ok, 0);
         if (Glyphs.Have) mark.Font = Glyphs.F(18f * _l.S);   // a tick that seats on the baseline, not one that shouts
         var hit = E(plan, 7.9f, _l.Ink2, 6);
@@ -284,7 +287,7 @@ internal sealed partial class AppWindow : Form
 
     // The width a page's column may take: the body less the page's side padding and a vertical scroll bar.
     private int RawW => _body.ClientSize.Width - _l.P(32) - _l.P(15) - SystemInformation.VerticalScrollBarWidth;
-    private int ContentW => YiddishDesktop.Core.PageColumn.Fit(RawW, _l.P(960)).W;
+    private int ContentW => YiddishDesktop.Core.PageColumn.Fit(RawW, _l.P(960)).Width;
 
     public void ShowPage(string id)
     {
@@ -314,7 +317,7 @@ internal sealed partial class AppWindow : Form
             Padding = L.Rtl ? _l.P(15, 22, 32, 20) : _l.P(32, 22, 15, 20),
         };
         // Centre the column when the window is wider than a page wants: the excess goes half to each side.
-        int extra = YiddishDesktop.Core.PageColumn.Fit(RawW, _l.P(960)).Extra;
+        int extra = YiddishDesktop.Core.PageColumn.Fit(RawW, _l.P(960)).Indent;
         if (extra > 0)
             _pageBox.Padding = new Padding(_pageBox.Padding.Left + extra / 2, _pageBox.Padding.Top, _pageBox.Padding.Right + extra - extra / 2, _pageBox.Padding.Bottom);
         _body.Controls.Add(_pageBox);

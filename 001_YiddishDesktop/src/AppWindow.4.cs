@@ -49,12 +49,12 @@ var howTitle = new CardTitle(_l, T("How to use"), '\uE765', _l.P(200));
 title.Controls.Add(howTitle);
 howTitle.Width = Math.Min(_l.P(260), System.Windows.Forms.TextRenderer.MeasureText(howTitle.Text, howTitle.Font).Width + _l.P(30));
 howTitle.Location = new Point(Mir(0, howTitle.Width, how.Inner), (title.Height - howTitle.Height) / 2);
-var change = new Pill(_l, T("Change"), Pill.Kind.Quiet, () => ShowPage("where"));
+var change = new Pill(_l, T("Change"), Pill.Kind.Quiet, () => ShowSettings("shortcuts"));
 title.Controls.Add(change);
 change.Location = new Point(Mir(how.Inner - change.Width, change.Width, how.Inner), (title.Height - change.Height) / 2);
 how.Controls.Add(title);
 // The line under the title says how the key works.
-var howLine = _l.Text(T(_app.KeyHow), 9.4f, color: _l.Ink2, width: how.Inner, padLeft: 0, padTop: 4);
+var howLine = _l.Text(T(_app.KeyHow), 9.4f, color: _l.Ink2, width: how.Inner, top: 4);
 howLine.BackColor = _l.Card;
 how.Controls.Add(howLine);
 
@@ -245,7 +245,7 @@ var pd = new TextBox { Multiline = true, BorderStyle = BorderStyle.None,
     PlaceholderText = FirstTryDone ? T("Your words show here") : T("Read the sentence above out loud") };
 panel.Controls.Add(pd);
 _pad = new Pad { Box = pd, Frame = panel };
-pd.TextChanged += (_, _) => PadButtons();
+pd.TextChanged += (_, _) => { PadButtons(); OnPadEdited(); };
 WordMenu(pd, true);
 
 // “Remember the way you said it” — hidden until the try comes out wrong (or the person
@@ -270,7 +270,7 @@ int leftEnd = py + _copy.Width + _l.P(8) + _insert.Width + _l.P(12);
 // after them.
 int hadLeft = Math.Max((reg - _mic.Width) / 2, leftEnd); // centred, unless the buttons need the room
 _mic.Location = new Point(Mir(hadLeft, _mic.Width, reg), micBottom);
-_clear = new Pill(_l, T("Clear"), Pill.Kind.Quiet, () => { _pad.Set(""); Live(); });
+_clear = new Pill(_l, T("Clear"), Pill.Kind.Quiet, () => { _pad.Box.Text = ""; Live(); });
 _clear.Location = new Point(Mir(reg - py - _clear.Width, _clear.Width, reg),
     micBottom + _mic.Height / 2 - _clear.Height / 2);
 // A word count beside Clear — and nothing when the box is empty.
@@ -363,6 +363,10 @@ void ShowHint(string text)
     r.Visible = true;
 }
 
+// Copy and Insert: what the card holds goes to the clipboard, or is typed where the person was.
+void CopyPad() { Typer.SetClipboard(_pad!.Box.Text); ShowHint(T("Copied")); }
+void InsertPad() => _app.InsertAgain(_pad!.Box.Text, PreviousWindow);
+
 // Clear bar and the count, after every change.
 void PadButtons()
 {
@@ -404,7 +408,7 @@ _pad.Box.Focus();
 // The caret goes to the end so dictated words are added after what is already in the box.
 _pad.Box.SelectionStart = _pad.Box.TextLength;
 // A box that already has words gets more words: no clearing first.
-_app.ToggleDictation(fix: false);
+_app.ToggleDictation(english: false);
 }
 
 void OnPartial(string text) { if (_padTarget) _try.Partial(text); }

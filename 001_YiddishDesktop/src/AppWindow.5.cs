@@ -104,18 +104,39 @@ internal sealed partial class AppWindow : Form
                 if (Collided(wrong)) return;
                 // Set before SaveWords so the My words page opens on this pair.
                 _editingWrong = wrong;
-                SaveWords(TextPolish.AsMyWords(_app.S.MyWords, wrong, right),
+                SaveWords(MyWordsText.Add(_app.S.MyWords, wrong, right),
                     wrong, "remember");
                 PulseRow(0);
                 ShowToast(string.Format(T("Text is always fixed: {0} → {1}"), wrong, right),
                     () =>
                     {
                         _editingWrong = null;
-                        SaveWords(TextPolish.Remove(_app.S.MyWords, wrong));
+                        SaveWords(MyWordsText.Remove(_app.S.MyWords, wrong));
                         ShowPage("words");
                     });
             }));
         box.Visible = true;
+    }
+
+    /// <summary>
+    /// A word My words already types another way is not overwritten from the offer: the My words
+    /// page opens on its line instead, where the person chooses between the two spellings.
+    /// </summary>
+    private bool Collided(string wrong)
+    {
+        if (!TextPolish.ParseMyWords(_app.S.MyWords).ContainsKey(wrong.Trim())) return false;
+        _editingWrong = wrong.Trim();
+        ShowPage("words");
+        return true;
+    }
+
+    /// <summary>A new word wears the New tint on My words, so showing that page again is the pulse;
+    /// the row is then scrolled into view.</summary>
+    private void PulseRow(int index)
+    {
+        if (_page != "words") return;
+        RefreshPage();
+        if (Descendants(_pageBox).OfType<WordRow>().ElementAtOrDefault(index) is { } row) _pageBox.ScrollControlIntoView(row);
     }
 
     private void SaveWords(string lines, string? added = null, string how = "typed")
@@ -143,6 +164,25 @@ internal sealed partial class AppWindow : Form
         // Recompute the tombs against the new lines last, once the origins are final.
         _app.S.WordTombs = WordMarks.Tombs(oldTombs, lines, _app.S.WordOrigins, seen);
         _app.SaveMyWords(lines);
+    }
+
+    /// <summary>Delete one word, with an undo that brings back its line and where it came from.</summary>
+    private void DelWord(string wrong)
+    {
+        string before = _app.S.MyWords;
+        var from = WordBook.Keep(_app.S.WordOrigins, before);
+        SaveWords(MyWordsText.Remove(before, wrong));
+        // Held until the page is rebuilt, which would otherwise remove a bar shown now.
+        _pendingToast = (string.Format(T("Deleted: {0}"), wrong), () => { RestoreWords(before, from); ShowPage("words"); });
+        WordsAgain();
+    }
+
+    /// <summary>The mirror of BuildSnip: the snippet goes, the settings are saved, the page is drawn again.</summary>
+    private void DelSnip(Snippet s)
+    {
+        _app.S.Snippets.Remove(s);
+        _app.SettingsChanged();
+        RefreshPage();
     }
 
     private void WordsAgain()
@@ -266,9 +306,9 @@ internal sealed partial class AppWindow : Form
             ways.Controls.Add(new WayChip(_l, '\uE765', "", _app.WordbookKey, () =>
                 AddWordFrom("", Clipboard.GetText().Trim())));
         ways.Controls.Add(new WayChip(_l, '\uE81C', T("Right-click a word in History"), "",
-            () => ShowPage("idx")));
+            () => ShowPage("history")));
         ways.Controls.Add(new WayChip(_l, '\uE70F', T("Remember this spelling?"), "",
-            () => _ = Learn.Expect()));
+            () => ShowPage("home")));
         if (_app.WordbookKey != "")
             new ToolTip().SetToolTip(ways.Controls[1], string.Format(
                 T("Tip: select a word in any program and press {0} to add it here."),
@@ -353,11 +393,11 @@ internal sealed partial class AppWindow : Form
             var lines = _app.S.MyWords;
             // When the edited word itself was renamed, drop its old line so both spellings don't
             // stay.
-            if (!fresh && _editingWrong is { } old && old != was) lines = TextPolish.Remove(lines, old);
+            if (!fresh && _editingWrong is { } old && old != was) lines = MyWordsText.Remove(lines, old);
             _editingWrong = null;
             // The prefilled origin counts only if the wrong word is still the one that was picked.
             // Anything retyped counts as typed.
-            SaveWords(TextPolish.AsMyWords(lines, was, want), was, was == pickedWrong ? how : "typed");
+            SaveWords(MyWordsText.Add(lines, was, want), was, was == pickedWrong ? how : "typed");
             WordsAgain();
         }
 

@@ -163,11 +163,14 @@ internal sealed partial class AppWindow : Form
     {
         int days = _app.S.HistoryDays;
         _pageBox.Controls.Add(H1(T("History"), w, 4));
-        Label kept = _l.Text(KeepWithin(days), 9.75f, false, _l.Ink2, w, 0, 12);
+        Label kept = _l.Text(KeepWords(days), 9.75f, false, _l.Ink2, w, 0, 12);
         // The label's height is the largest any of the three choices needs, so switching choice
         // does not make the page below jump.
         kept.MinimumSize = new Size(0, new[] { 7, 30, 0 }.Max(d => KeepMarkMin(d, days)));
         _pageBox.Controls.Add(kept);
+        // Measured with the label's own font, wrapped at its width; the choice on screen is one of
+        // the three, so it needs no room of its own.
+        int KeepMarkMin(int d, int _) => TextRenderer.MeasureText(KeepWords(d), kept.Font, new Size(w, 0), TextFormatFlags.WordBreak).Height;
 
         // Cleared each build; it stays null when the empty card returns early, which makes a later
         // change of days rebuild the page.
@@ -189,13 +192,13 @@ internal sealed partial class AppWindow : Form
                 {
                     foreach (Control c in keep.Controls)
                         if (c is Pill p) p.Selected = p == chip;
-                    kept.Text = KeepWithin(_app.S.HistoryDays);
+                    kept.Text = KeepWords(_app.S.HistoryDays);
                 })) { Selected = d == days || (d == 0 && days <= 0) };
             keep.Controls.Add(chip);
         }
         _pageBox.Controls.Add(keep);
 
-        CostBook book = _app.History;
+        HistoryBook book = _app.History;
 
         if (book.Items.Count == 0)
         {
@@ -235,12 +238,57 @@ internal sealed partial class AppWindow : Form
         };
         _pageBox.Controls.Add(results);
         // The search text is trimmed, so spaces alone show the whole list.
-        search.Box.TextChanged += (_, _) => FillHistory(results, w, book, search.Text.Trim());
+        search.Box.TextChanged += (_, _) => FillHistory(results, w, book, search.Box.Text.Trim());
         FillHistory(results, w, book, "");
     }
 
+    /// <summary>
+    /// The list: what matches the search, a card a day, newest first, each dictation with Insert
+    /// again and Copy. It is also the page's fill routine, so a change of days redraws it in place.
+    /// </summary>
+    private void FillHistory(FlowLayoutPanel results, int w, HistoryBook book, string query)
+    {
+        _historyFill = () => FillHistory(results, w, book, query);
+        // A copy is walked, because disposing a child removes it from Controls.
+        foreach (var c in results.Controls.Cast<Control>().ToList()) c.Dispose();
+        var days = HistoryDays.Group(book.Find(query), DateTime.Now);
+        if (days.Count == 0) results.Controls.Add(_l.Text(T("Nothing found."), 10f, color: _l.Ink2, width: w));
+        foreach (var day in days)
+        {
+            var card = AddCard(w, into: results);
+            // Today and yesterday by name, an older day by its weekday and date.
+            string name = day.Kind switch
+            {
+                HistoryDays.Kind.Today => Cap(T("today")),
+                HistoryDays.Kind.Yesterday => Cap(T("yesterday")),
+                _ => T(day.Date.DayOfWeek.ToString()) + " · " + day.Date.ToString("d MMM"),
+            };
+            card.Controls.Add(_l.Text(name, 10.5f, true, _l.Ink, card.Inner, 0, 4));
+            foreach (var item in day.Items)
+            {
+                // Read-only text, so a word can be selected and right-clicked into My words.
+                var text = new ReadText(item.Text, Ui.F(12f), _l.Ink, _l.Card, card.Inner);
+                WordMenu(text, false);
+                card.Controls.Add(_l.Row(card.Inner, _l.Text(item.At.ToString("H:mm"), 9f, color: _l.Ink2),
+                    new Pill(_l, T("Insert again"), Pill.Kind.Quiet, () => _app.InsertAgain(item.Text, PreviousWindow)),
+                    new Pill(_l, T("Copy"), Pill.Kind.Quiet, () => { Typer.SetClipboard(item.Text); ShowToast(T("Copied"), null); })));
+                card.Controls.Add(text);
+            }
+        }
+    }
+
+    /// <summary>Runs <paramref name="then"/> only while <paramref name="page"/> is the one on screen.</summary>
+    private void IfPage(string page, Action then) { if (_page == page && !IsDisposed) then(); }
+
     /// <summary>The text with its first letter in capitals.</summary>
     private static string Cap(string s) => s.Length > 0 ? char.ToUpperInvariant(s[0]) + s[1..] : s;
+
+    /// <summary>The request to the filter company goes to the clipboard, and the card says so.</summary>
+    private void CopyFilterMessage(Label copied)
+    {
+        _app.CopyFilterRequest();
+        copied.Text = T("Copied — paste it in an e-mail to your filter");
+    }
 
     // --- Minutes & plan -------------------------------------------------------------------------
 
@@ -307,7 +355,7 @@ internal sealed partial class AppWindow : Form
         Title("Help");
         bool rtl = L.Rtl;
 
-        Card steps = AddCard(w, "How it works", icon: '\uE897');
+        Card steps = AddCard(w, "How it works", glyph: '\uE897');
         int n = 0;
         foreach (string raw in new[]
         {
@@ -327,7 +375,7 @@ internal sealed partial class AppWindow : Form
 
         // And once you know the basics: what you can say, and a place to try it.
         Card cmds = AddCard(w, "Learn the commands", "Say it, and it happens. Try each one here.",
-            icon: '\uE8BD');
+            glyph: '\uE8BD');
         // The row width leaves room for the practice pad and a 14-unit gutter beside it.
         int box = _l.P(230), row = cmds.Inner - box - _l.P(14);
         Panel list = new()
@@ -375,7 +423,7 @@ internal sealed partial class AppWindow : Form
                 UseMnemonic = false,
                 RightToLeft = RightToLeft.No
             };
-            Pill tryIt = new(_l, T("Try it"), k == 0 ? Pill.Kind.Primary : Pill.Kind.Secondary, TryStep, icon: '\uE720');
+            Pill tryIt = new(_l, T("Try it"), k == 0 ? Pill.Kind.Primary : Pill.Kind.Secondary, TryCommand, glyph: '\uE720');
             // Wide enough for "Finish" as well, so the button keeps its size when its label
             // changes during practice.
             tryIt.FixedWidth = Math.Max(tryIt.Width, TextRenderer.MeasureText(T("Finish"), tryIt.Font).Width + _l.P(53));
@@ -424,7 +472,7 @@ internal sealed partial class AppWindow : Form
         };
         pad.Controls.Add(_practice);
 
-        Pill firstWords = new(_l, T("Add your own words"), Pill.Kind.Quiet, () => ShowPage("words"), icon: '\uE710');
+        Pill firstWords = new(_l, T("Add your own words"), Pill.Kind.Quiet, () => ShowPage("words"), glyph: '\uE710');
         list.Controls.Add(firstWords);
         firstWords.Location = new Point(rtl ? padX + box - firstWords.Width : padX, _l.P(148));
 
@@ -461,7 +509,7 @@ internal sealed partial class AppWindow : Form
         filter.Margin = new Padding(0, 0, rtl ? 0 : _l.P(12), _l.P(12));
         Label copied = _l.Text("", 9.4f, color: _l.Ok, width: filter.Inner, top: 4);
         filter.Controls.Add(new Pill(_l, T("Copy the request"), Pill.Kind.Primary, () => CopyFilterMessage(copied),
-            icon: '\uE8C8') { Margin = new Padding(0, _l.P(4), 0, 0) });
+            glyph: '\uE8C8') { Margin = new Padding(0, _l.P(4), 0, 0) });
         filter.Controls.Add(copied);
 
         Card talk = AddCard(half, "We're here to help", null, '\uE8BD', side);
@@ -472,11 +520,11 @@ internal sealed partial class AppWindow : Form
             WrapContents = true, MaximumSize = new Size(half - _l.P(36), 0),
             Margin = new Padding(0, _l.P(4), 0, 0), BackColor = _l.Card
         };
-        acts.Controls.Add(new Pill(_l, T("Contact support"), Pill.Kind.Outline, () => _app.ContactSupport(), icon: '\uE8BD')
+        acts.Controls.Add(new Pill(_l, T("Contact support"), Pill.Kind.Outline, () => _app.ContactSupport(), glyph: '\uE8BD')
             { Margin = new Padding(0, 0, _l.P(4), _l.P(6)) });
-        acts.Controls.Add(new Pill(_l, T("Check for updates"), Pill.Kind.Outline, () => _app.CheckForUpdates(), icon: '\uE72C')
+        acts.Controls.Add(new Pill(_l, T("Check for updates"), Pill.Kind.Outline, () => _app.CheckForUpdates(), glyph: '\uE72C')
             { Margin = new Padding(0, 0, _l.P(2), _l.P(6)) });
-        acts.Controls.Add(new Pill(_l, T("Send the log"), Pill.Kind.Outline, Grab, icon: '\uE946')
+        acts.Controls.Add(new Pill(_l, T("Send the log"), Pill.Kind.Outline, OpenLogPreview, glyph: '\uE946')
             { Margin = new Padding(0, 0, _l.P(2), _l.P(6)) });
         acts.Controls.Add(new IconButton(_l, '\uE712', T("More"), () => ShowPage("settings"))
             { Margin = new Padding(0, _l.P(3), 0, 0) });

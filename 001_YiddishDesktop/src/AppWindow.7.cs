@@ -22,7 +22,7 @@ internal sealed partial class AppWindow : Form
         {
             if (part.Trim().Length > 0)
             {
-                var t = _l.Text(part.Trim(), 10.5f, pad: 0);
+                var t = _l.Text(part.Trim(), 10.5f);
                 t.Margin = new Padding(0, _l.P(5), _l.P(4), 0);
                 t.MaximumSize = new Size(width - _l.P(40), 0);
                 row.Controls.Add(t);
@@ -77,27 +77,45 @@ internal sealed partial class AppWindow : Form
         bool hasLog = _logText.Trim() != "";
         switch (_logState)
         {
-            case "sending": c.Controls.Add(_l.Text(T("Sending…"), 10, color: _l.Ink2, maxWidth: c.Inner)); break;
+            case "sending": c.Controls.Add(_l.Text(T("Sending…"), 10, color: _l.Ink2, width: c.Inner)); break;
             case "sent":
-                c.Controls.Add(_l.Row(c.Inner, new Control[] { _l.Text("✓  " + T("Sent — thank you. We'll look at it.") + (_logRef != "" ? "  " + string.Format(T("Reference {0}"), _logRef) : ""), 10, color: _l.Ok, maxWidth: c.Inner - _l.P(120)), new Pill(_l, T("Done"), Pill.Kind.Secondary, () => { _logOpen = false; ShowPage("home"); }, textWidth: true) }));
+                c.Controls.Add(_l.Row(c.Inner, new Control[] { _l.Text("✓  " + T("Sent — thank you. We'll look at it.") + (_logRef != "" ? "  " + string.Format(T("Reference {0}"), _logRef) : ""), 10, color: _l.Ok, width: c.Inner - _l.P(120)), new Pill(_l, T("Done"), Pill.Kind.Secondary, () => { _logOpen = false; ShowPage("home"); }) }));
                 break;
             case "saved":
-                c.Controls.Add(_l.Row(c.Inner, new Control[] { _l.Text("✓  " + T("Saved on your desktop as \"Yiddish Desktop log.txt\". Attach it to an e-mail to us."), 10, color: _l.Ok, maxWidth: c.Inner - _l.P(200)), new Pill(_l, T("Contact support"), Pill.Kind.Primary, _app.ContactSupport, textWidth: true) }));
+                c.Controls.Add(_l.Row(c.Inner, new Control[] { _l.Text("✓  " + T("Saved on your desktop as \"Yiddish Desktop log.txt\". Attach it to an e-mail to us."), 10, color: _l.Ok, width: c.Inner - _l.P(200)), new Pill(_l, T("Contact support"), Pill.Kind.Primary, _app.ContactSupport) }));
                 break;
             case "error":
                 // Try again goes through the same path as Send: the card shows "Sending…" first,
                 // then the log is sent again.
-                c.Controls.Add(_l.Row(c.Inner, new Control[] { _l.Text(T("We couldn't send it right now."), 10, maxWidth: c.Inner - _l.P(260)), new Pill(_l, T("Try again"), Pill.Kind.Primary, () => { _logState = "sending"; ShowLogAgain(); SendLog(); }, textWidth: true), new Pill(_l, T("Save a copy"), Pill.Kind.Secondary, () => SaveLog(), textWidth: true) }));
+                c.Controls.Add(_l.Row(c.Inner, new Control[] { _l.Text(T("We couldn't send it right now."), 10, width: c.Inner - _l.P(260)), new Pill(_l, T("Try again"), Pill.Kind.Primary, () => { _logState = "sending"; ShowLogAgain(); SendLog(); }), new Pill(_l, T("Save a copy"), Pill.Kind.Secondary, () => SaveLog()) }));
                 break;
             default:
                 var bts = _l.Row(c.Inner, Array.Empty<Control>());
-                if (hasLog) bts.Controls.Add(new Pill(_l, T("Send"), Pill.Kind.Primary, () => { _logState = "sending"; ShowLogAgain(); SendLog(); }, textWidth: true));
-                bts.Controls.Add(new Pill(_l, T("Cancel"), Pill.Kind.Quiet, () => { _logOpen = false; ShowPage("home"); }, textWidth: true));
+                if (hasLog) bts.Controls.Add(new Pill(_l, T("Send"), Pill.Kind.Primary, () => { _logState = "sending"; ShowLogAgain(); SendLog(); }));
+                bts.Controls.Add(new Pill(_l, T("Cancel"), Pill.Kind.Quiet, () => { _logOpen = false; ShowPage("home"); }));
                 c.Controls.Add(bts);
                 break;
         }
         // The request to scroll is used once, so later redraws don't jump back to the log card.
         if (_scrollToLog) { _scrollToLog = false; _scrollTo = c; }
+    }
+
+    /// <summary>Sends the log the card shows; the card then says how it went, with the reference we gave it.</summary>
+    private async void SendLog()
+    {
+        var (msg, id) = await _app.SendLog(_logText);
+        // An empty message means it arrived.
+        _logState = msg == "" ? "sent" : "error";
+        _logRef = id ?? "";
+        ShowLogAgain();
+    }
+
+    /// <summary>Puts a copy of the log on the desktop, for an e-mail to us.</summary>
+    private void SaveLog()
+    {
+        _app.SaveLogCopy(_logText);
+        _logState = "saved";
+        ShowLogAgain();
     }
 
     /// <summary>Re-render just the log card (keeps the rest of the page and its scroll position).</summary>
@@ -120,8 +138,8 @@ internal sealed partial class AppWindow : Form
         {
             c.Controls.Add(_l.Row(c.Inner, new Control[]
             {
-                _l.Text(string.Format(T("We'll write to {0}."), _app.S.ContactMasked), 10.5f, maxWidth: c.Inner - _l.P(150)),
-                new Pill(_l, T("Remove me"), Pill.Kind.Secondary, () => { _ = Busy(async () => { var m = await _app.RemoveContact(); if (m == "") _contactMsg = T("Removed. We won't write to you."); return m; }); }, textWidth: true),
+                _l.Text(string.Format(T("We'll write to {0}."), _app.S.ContactMasked), 10.5f, width: c.Inner - _l.P(150)),
+                new Pill(_l, T("Remove me"), Pill.Kind.Secondary, () => { _ = SendContact(async () => { var m = await _app.RemoveContact(); if (m == "") _contactMsg = T("Removed. We won't write to you."); return m; }); }),
             }));
         }
         else
@@ -129,7 +147,7 @@ internal sealed partial class AppWindow : Form
             var box = Field(_l.P(280), "Phone or e-mail");
             box.Box.RightToLeft = RightToLeft.No;   // a mixed-direction line reads as one item; let the text decide
             var keep = new Pill(_l, T("Keep me posted"), Pill.Kind.Primary, () =>
-                _ = Busy(async () => await _app.SaveContact(box.Box.Text ?? "")), textWidth: true);
+                _ = SendContact(async () => (await _app.SaveContact(box.Box.Text ?? "", T(Core.StayInTouch.Shown))).Message));
             // Enter does the same as the button, and marking it handled keeps the key from being
             // processed further.
             box.Box.KeyDown += (_, e) => { if (e.KeyCode == Keys.Enter) { e.Handled = true; keep.PerformClick(); } };
@@ -140,14 +158,14 @@ internal sealed partial class AppWindow : Form
 
         if (_contactMsg != "")
         {
-            c.Controls.Add(_l.Text(_contactMsg, 9.75f, color: _contactBad ? _l.Ink : _l.Ok, maxWidth: c.Inner, pad: 4));
+            c.Controls.Add(_l.Text(_contactMsg, 9.75f, color: _contactBad ? _l.Ink : _l.Ok, width: c.Inner, top: 4, bottom: 4));
             // A success note shows once and is cleared. A problem, or the "One moment…" wait,
             // stays until something replaces it.
             if (!_contactBad && _contactMsg != T("One moment…")) _contactMsg = "";   // a passing note shows once; a problem or a wait stays up
         }
         else
         {
-            c.Controls.Add(_l.Text(T("We never share it. Remove it here any time."), 9.4f, color: _l.Ink2, maxWidth: c.Inner, pad: 4));
+            c.Controls.Add(_l.Text(T("We never share it. Remove it here any time."), 9.4f, color: _l.Ink2, width: c.Inner, top: 4, bottom: 4));
         }
     }
 
@@ -173,7 +191,7 @@ internal sealed partial class AppWindow : Form
         int x = 0;
         foreach (var (id, title) in sections)
         {
-            var tab = new Pill(_l, T(title), Pill.Kind.Tab, () => SwitchSettingsTab(id), textWidth: true)
+            var tab = new Pill(_l, T(title), Pill.Kind.Tab, () => SwitchSettingsTab(id))
                 { Selected = id == _settingsTab, Margin = Padding.Empty, Tag = id };
             bar.Controls.Add(tab);
             // In right-to-left layouts the tabs are laid out from the right edge, so the first tab
@@ -250,7 +268,7 @@ internal sealed partial class AppWindow : Form
     {
         var c = AddCard(w, "Your recordings");
         c.Controls.Add(_l.Text(T("What you dictate is kept (sound and text), with the fixes you make, to make our Yiddish better. You can delete it at any time."),
-            10, color: _l.Ink2, maxWidth: c.Inner, pad: 2, before: 8));
+            10, color: _l.Ink2, width: c.Inner, top: 2, bottom: 10));
 
         // The forget ceremony lives in one box so "ask" can become "busy" can become the outcome without
         // reflowing the whole section: each state is a different set of children in the same box.
@@ -266,8 +284,8 @@ internal sealed partial class AppWindow : Form
         {
             var terms = AddCard(w, "Our terms");
             // Only until the terms about training are accepted.
-            terms.Controls.Add(_l.Text(T("Our terms have one new sentence, about fixes and training."), 10, color: _l.Ink2, maxWidth: terms.Inner, pad: 2, before: 6));
-            terms.Controls.Add(_l.Row(terms.Inner, new[] { Tall(new Pill(_l, T("Read it"), Pill.Kind.Secondary, () => _app.OpenAppTerms(), textWidth: true)) }));
+            terms.Controls.Add(_l.Text(T("Our terms have one new sentence, about fixes and training."), 10, color: _l.Ink2, width: terms.Inner, top: 2, bottom: 8));
+            terms.Controls.Add(_l.Row(terms.Inner, new[] { Tall(new Pill(_l, T("Read it"), Pill.Kind.Secondary, () => ReadTerms(terms))) }));
         }
     }
 
@@ -276,19 +294,19 @@ internal sealed partial class AppWindow : Form
     private void ForgetRow(FlowLayoutPanel box)
     {
         int inner = box.MaximumSize.Width;
-        void line(string s, Color? color = null) => box.Controls.Add(_l.Text(T(s), 10, color: color ?? _l.Ink2, maxWidth: inner, pad: 2, before: 4));
+        void line(string s, Color? color = null) => box.Controls.Add(_l.Text(T(s), 10, color: color ?? _l.Ink2, width: inner, top: 2, bottom: 6));
         void retry(string s)
         {
             line(s);
-            box.Controls.Add(_l.Row(inner, new[] { Tall(new Pill(_l, T("Try again"), Pill.Kind.Primary, DoForget, textWidth: true)),
-                                                   Tall(new Pill(_l, T("Later"), Pill.Kind.Secondary, () => SetForget(null), textWidth: true)) }));
+            box.Controls.Add(_l.Row(inner, new[] { Tall(new Pill(_l, T("Try again"), Pill.Kind.Primary, DoForget)),
+                                                   Tall(new Pill(_l, T("Later"), Pill.Kind.Secondary, () => SetForget(null))) }));
         }
         switch (_forgetState)
         {
             case "ask":
                 line("Delete everything you said before? This cannot be undone.", _l.Ink);
-                box.Controls.Add(_l.Row(inner, new[] { Tall(new Pill(_l, T("Delete"), Pill.Kind.Primary, DoForget, textWidth: true)),
-                                                       Tall(new Pill(_l, T("Cancel"), Pill.Kind.Secondary, () => SetForget(null), textWidth: true)) }));
+                box.Controls.Add(_l.Row(inner, new[] { Tall(new Pill(_l, T("Delete"), Pill.Kind.Primary, DoForget)),
+                                                       Tall(new Pill(_l, T("Cancel"), Pill.Kind.Secondary, () => SetForget(null))) }));
                 break;
             case "busy":
                 line("Deleting…");
@@ -307,10 +325,10 @@ internal sealed partial class AppWindow : Form
                 break;
             case "cap":
                 // Without a time from the server, the message shows a time one hour from now.
-                box.Controls.Add(_l.Text(string.Format(T("Not deleted yet. Try again at {0}."), (_forgetAt ?? DateTime.Now.AddHours(1)).ToString("H:mm")), 10, maxWidth: inner, pad: 2, before: 6));
+                box.Controls.Add(_l.Text(string.Format(T("Not deleted yet. Try again at {0}."), (_forgetAt ?? DateTime.Now.AddHours(1)).ToString("H:mm")), 10, width: inner, top: 2, bottom: 8));
                 break;
             default:    // "idle": the quiet button that opens the way in
-                box.Controls.Add(_l.Row(inner, new[] { Tall(new Pill(_l, T("Delete my recordings"), Pill.Kind.Secondary, () => SetForget("ask"), textWidth: true)) }));
+                box.Controls.Add(_l.Row(inner, new[] { Tall(new Pill(_l, T("Delete my recordings"), Pill.Kind.Secondary, () => SetForget("ask"))) }));
                 break;
         }
     }
@@ -373,7 +391,7 @@ internal sealed partial class AppWindow : Form
 
     /// <summary>On Home, the shortcut card gets a link that opens the Shortcuts tab.</summary>
     private void HomeShortcutExtras(Card keys) =>
-        keys.Controls.Add(_l.Row(keys.Inner, new[] { new Pill(_l, T("Change the shortcut"), Pill.Kind.Quiet, () => ShowSettings("shortcuts"), textWidth: true) }));
+        keys.Controls.Add(_l.Row(keys.Inner, new[] { new Pill(_l, T("Change the shortcut"), Pill.Kind.Quiet, () => ShowSettings("shortcuts")) }));
 
     private string Rec(string label, bool isDefault) => isDefault ? label + "  " + T("(recommended)") : label;
 

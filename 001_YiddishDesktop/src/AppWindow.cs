@@ -76,7 +76,7 @@ internal sealed partial class AppWindow : Form
     private volatile float _testRms;
     private byte[]? _lastTestWav;
     private string? _justSaved;
-    private static readonly KeyStyle[] KeyStyles;
+    private static readonly KeyStyle[] KeyStyles = [KeyStyle.Both, KeyStyle.Tap, KeyStyle.Hold, KeyStyle.DoubleTap];
     private int _capsW;
     private Label? _howLine;
     private Pill? _backDefaults;
@@ -122,7 +122,7 @@ internal sealed partial class AppWindow : Form
         Title("Your free month");
         if (_me is null)
         {
-            _pageBox.Controls.Add(_l.Text(T("Checking…"), 10.5f, color: _l.Ink2, width: w, below: 8));
+            _pageBox.Controls.Add(_l.Text(T("Checking…"), 10.5f, color: _l.Ink2, width: w, bottom: 8));
             // _meLoading keeps page rebuilds during the request from starting a second lookup.
             // LoadMe rebuilds the page when the answer comes back.
             if (!_meLoading) _ = LoadMe(token);
@@ -133,14 +133,14 @@ internal sealed partial class AppWindow : Form
         var status = AddCard(w);
         if (me.UnlimitedUntil is { } until && until > DateTimeOffset.Now)
         {
-            status.Controls.Add(_l.Text(string.Format(T("Unlimited until {0}"), until.ToLocalTime().ToString("d MMMM yyyy")), 15f, true, _l.Ink, status.Inner, below: 2));
+            status.Controls.Add(_l.Text(string.Format(T("Unlimited until {0}"), until.ToLocalTime().ToString("d MMMM yyyy")), 15f, true, _l.Ink, status.Inner, bottom: 2));
             // DaysLeft is shown as at least 1, so a grant that ends later today never reads as 0
             // days left.
             status.Controls.Add(_l.Text(string.Format(T("{0} days left. Talk as much as you like, up to 4 hours a day."), Math.Max(me.DaysLeft, 1)), 10.5f, color: _l.Ink2, width: status.Inner));
         }
         else
         {
-            status.Controls.Add(_l.Text(T("Earn a free month"), 15f, true, _l.Ink, status.Inner, below: 2));
+            status.Controls.Add(_l.Text(T("Earn a free month"), 15f, true, _l.Ink, status.Inner, bottom: 2));
             status.Controls.Add(_l.Text(_app.Usage is { } u ? string.Format(T("Meanwhile you have {0} free minutes left."), u.FreeMinutesLeft) : T("Invite friends or post in a group, and talk without counting minutes."), 10.5f, color: _l.Ink2, width: status.Inner));
         }
         if (me.Grants.Count > 0)
@@ -175,7 +175,7 @@ internal sealed partial class AppWindow : Form
         {
             var inv = AddCard(w, "Invite friends, get a month", string.Format(T("When {0} friends sign in with their phone, you get a free month. So far: {1} of {0}."), me.FriendsPerMonth, me.FriendsTowardNext));
             inv.Controls.Add(_l.Text(string.Format(T("Your code: {0}"), me.Code), 15f, true, _l.Ink, inv.Inner, 2, 2));
-            inv.Controls.Add(_l.Text(T("Your friends type it when they sign in, under \"Who told you about Yiddish Tools?\" Your phone number works too."), 10f, color: _l.Ink2, width: inv.Inner, below: 4));
+            inv.Controls.Add(_l.Text(T("Your friends type it when they sign in, under \"Who told you about Yiddish Tools?\" Your phone number works too."), 10f, color: _l.Ink2, width: inv.Inner, bottom: 4));
             inv.Controls.Add(_l.Row(inv.Inner, new Pill(_l, T("Copy the code"), Pill.Kind.Primary, () => { Typer.SetClipboard(me.Code); Say(T("The code is copied.")); })));
         }
 
@@ -258,6 +258,21 @@ internal sealed partial class AppWindow : Form
         }
     }
 
+    /// <summary>One more picture for the post, picked by the person; the form is drawn again with it.</summary>
+    private async Task AddPicture()
+    {
+        // The server takes 1 to 3 pictures, so a fourth is not offered.
+        if (_pictures.Count >= 3) return;
+        using var pick = new OpenFileDialog { Filter = "*.png;*.jpg;*.jpeg;*.webp;*.gif;*.bmp|*.png;*.jpg;*.jpeg;*.webp;*.gif;*.bmp", Title = T("Add a picture…") };
+        if (pick.ShowDialog(this) != DialogResult.OK) return;
+        // Scaling a big photo down takes a moment, so it is done off the window's thread.
+        var path = pick.FileName;
+        var pic = await Task.Run(() => Picture(path));
+        if (pic is null) { Say(T("Please use a smaller picture (a phone screenshot works well).")); return; }
+        _pictures.Add(pic);
+        RefreshPage();
+    }
+
     private static byte[]? Picture(string path)
     {
         try
@@ -316,7 +331,7 @@ internal sealed partial class AppWindow : Form
         _pageBox.Controls.Clear();
         Title("Your free month");
         var (msg, extra) = AccountWords(code, retry);
-        _pageBox.Controls.Add(_l.Text(msg, 11f, true, _l.Ink, ContentW, below: 8));
+        _pageBox.Controls.Add(_l.Text(msg, 11f, true, _l.Ink, ContentW, bottom: 8));
         _pageBox.Controls.Add(_l.Row(ContentW, new Pill(_l, T("Try again"), Pill.Kind.Primary, () => { _me = null; RefreshPage(); }),
             extra ?? new Pill(_l, T("Contact support"), Pill.Kind.Secondary, () => _app.ContactSupport())));
     }
@@ -336,9 +351,9 @@ internal sealed partial class AppWindow : Form
         // The challenge is captured now, so the Sign in button uses the one this page was built
         // with.
         string? ch = _challenge;
-        void SendText() => _ = BeginAsync(false);
-        void SendCall() => _ = BeginAsync(true);
-        void SendOther() => _ = BeginAsync(!_codeByCall);
+        void SendText() => _ = StartPhone(phone, false);
+        void SendCall() => _ = StartPhone(phone, true);
+        void SendOther() => _ = StartPhone(phone, !_codeByCall);
 
         if (ch != null)
         {
@@ -347,23 +362,8 @@ internal sealed partial class AppWindow : Form
             var name = Field(Math.Min(box.Inner, _l.P(360)), "Your name (not needed)", true);
             var who = Field(Math.Min(box.Inner, _l.P(360)), "Who told you about Yiddish Tools? Their code or phone (not needed)");
             box.Controls.Add(code); box.Controls.Add(name); box.Controls.Add(who);
-            box.Controls.Add(_l.Row(box.Inner, new Pill(_l, T("Sign in"), Pill.Kind.Primary, async () =>
-            {
-                var (ok, msg, retry, fresh) = await _app.SignIn(ch, code.Box.Text, name.Box.Text, who.Box.Text);
-                if (ok)
-                {
-                    // The session changed, so the account is loaded fresh and the code step
-                    // closes.
-                    _me = null; _challenge = null;
-                    _accNote = msg;
-                    RefreshPage();
-                    return;
-                }
-                // _codeFail is set only to "fresh" or to an empty string here. Only "not_sent"
-                // brings up the button for the other way.
-                _codeFail = fresh ? "fresh" : "";
-                Say(AccountWords(msg, retry).Msg);
-            }), new Pill(_l, T("Send a new code"), Pill.Kind.Quiet, () => SendCall())));
+            // Verify checks the code with the server and says how it went in the account note.
+            box.Controls.Add(_l.Row(box.Inner, new Pill(_l, T("Sign in"), Pill.Kind.Primary, () => Verify(ch, code, name, who)), new Pill(_l, T("Send a new code"), Pill.Kind.Quiet, () => SendCall())));
             // Focus goes to the code field, so the person can type the code as soon as it arrives.
             code.Box.Focus();
         }
