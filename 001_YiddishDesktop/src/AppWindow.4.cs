@@ -315,7 +315,7 @@ var no = new Label { Text = "×", Font = Ui.F(10.5f), ForeColor = _l.Ink2,
     AutoSize = true, Cursor = Cursors.Hand, UseMnemonic = false, BackColor = _l.Bg };
 new ToolTip().SetToolTip(stay, T("We'll send news about updates and Yiddish Tools offers."));
 new ToolTip().SetToolTip(no, T("Not now"));
-stay.Click += (_, _) => { Trans.Open(); ShowPage("home"); };
+stay.Click += (_, _) => { _contactFocus = true; ShowPage("help"); };
 // Saving before the rebuild means the offer test sees the dismissal and leaves the link out.
 no.Click += (_, _) => { _app.S.ContactDismissed = true; _app.S.Save(); ShowPage("home"); };
 footer.Controls.Add(stay);
