@@ -29,9 +29,6 @@ internal sealed partial class App
     /// Set while a take runs: true finishes it, false throws it away.
     TaskCompletionSource<bool>? _stop;
     DictationClient? _talk;
-    /// What the microphone heard before the engine took the take; the first words are said while
-    /// the listener still starts.
-    readonly List<byte[]> _early = new();
     readonly SilenceStop _silence = new();
     SentenceJoiner _joiner = new();
     readonly StringBuilder _said = new();
@@ -146,12 +143,12 @@ internal sealed partial class App
         long now = Environment.TickCount64;
         if (_keyDown != 0) _gesture.StillDown(now);
         Act(_gesture.Tick(now), false);
-        if (_stop == null) return;
+        if (!Busy) return;
         _barMic?.Set(true, Math.Clamp(LastRms / 3000f, 0f, 1f), T("Finish"));
         // Never while the key is held: letting go is the stop then.
-        if (_talk != null && _gesture.State != KeyGesture.Mode.Hold && _silence.Due(now) && _stop.TrySetResult(true))
+        if (_talk != null && _gesture.State != KeyGesture.Mode.Hold && _silence.Due(now) && _stop!.TrySetResult(true))
             Notice(T("Dictation stopped by itself"), string.Format(T("No talking for {0} seconds. Press {1} to go on."), _silence.Seconds, KeyName));
-        if (Updater.Current?.StopsDictation == true) _stop.TrySetResult(true);
+        if (Updater.Current?.StopsDictation == true) _stop!.TrySetResult(true);
     }
 
     /// One take: the microphone opens at once, the listener the settings choose gets ready behind
@@ -171,14 +168,10 @@ internal sealed partial class App
         ShowBar();
         string? code = null; double seconds = 0;
         var mic = new Mic(S.MicDevice);
-        mic.Data += Heard;
         try
         {
             if (mic.Start() is { Length: > 0 } why) throw new DictationFailed(why);
-            var slot = _listeners.SplitOf(S.Listener);
-            await _listeners.StartSplit(slot);
-            if (slot.State != Listeners.PcState.Ready) throw new DictationFailed(slot.FailCode);
-            IListener ears = english ? _listeners.EnglishFor(slot)! : slot.Listener!;
+            var ears = new Waiting(Ears(english));
             // Made once, on the first take; later takes only change who listens behind it.
             if (_ears == null) { _ears = new ListenerSlot(ears); _engine = new LocalEngine(_secret, _ears).Start(); }
             _ears.Current = ears;
@@ -199,48 +192,70 @@ internal sealed partial class App
             {
                 int most = CountsMinutesHere ? S.SecondsLeft() : int.MaxValue;
                 await talk.ConnectAsync(_engine!.Url, Tokens.Mint(_secret, "dictation", most), CancellationToken.None);
-                // The microphone's thread sends from here on, what it kept first.
-                lock (_early) _talk = talk;
+                Log.Write($"dictation: microphone open, engine on port {_engine.Port} took the take");
+                _talk = talk;
+                mic.Data += Heard;
                 if (await stop.Task)
                 {
                     mic.Stop();
-                    byte[][] rest;
-                    lock (_early) { rest = _early.ToArray(); _early.Clear(); _talk = null; }
-                    foreach (var c in rest) await talk.SendAudioAsync(c);
                     seconds = await talk.StopAsync() ?? 0;
                 }
             }
             finally
             {
-                lock (_early) _talk = null;
+                _talk = null;
                 await talk.DisposeAsync();
             }
         }
         catch (DictationFailed f) { code ??= f.Code; }
-        finally
-        {
-            mic.Dispose();
-            lock (_early) _early.Clear();
-        }
+        finally { mic.Dispose(); }
         Ended(seconds, code);
     }
 
     /// On the microphone's thread: its level for the buttons and the silence watch, and the sound
-    /// to the engine once it is there.
+    /// to the engine, in order.
     void Heard(byte[] pcm)
     {
         LastRms = MicCheck.Rms(pcm);
         _silence.Feed(LastRms, Environment.TickCount64);
-        byte[][] send;
-        DictationClient? talk;
-        lock (_early)
+        _talk?.SendAudioAsync(pcm).Wait();
+    }
+
+    /// The listener the settings choose, once it is ready; the first time, that is once it has
+    /// registered with the server.
+    async Task<IListener> Ears(bool english)
+    {
+        var slot = _listeners.SplitOf(S.Listener);
+        await _listeners.StartSplit(slot);
+        if (slot.State != Listeners.PcState.Ready) throw new DictationFailed(slot.FailCode);
+        return english ? _listeners.EnglishFor(slot)! : slot.Listener!;
+    }
+
+    /// What the engine opens at once for a take, while the listener behind it may still be getting
+    /// ready; a listener that cannot start answers with its reason, as the listener itself would.
+    sealed class Waiting(Task<IListener> ears) : IListener, IListenSession
+    {
+        IListenSession? _s;
+
+        public IListenSession Open() => this;
+
+        async Task<IListenSession?> Session(Func<JsonObject, Task> send)
         {
-            _early.Add(pcm);
-            if ((talk = _talk) == null) return;
-            send = _early.ToArray();
-            _early.Clear();
+            try { return _s ??= (await ears).Open(); }
+            catch (DictationFailed f)
+            {
+                await send(new JsonObject { ["type"] = "error", ["code"] = f.Code });
+                return null;
+            }
         }
-        foreach (var c in send) talk.SendAudioAsync(c).Wait();
+
+        public async Task AudioAsync(ReadOnlyMemory<byte> pcm16, Func<JsonObject, Task> send)
+        { if (await Session(send) is { } s) await s.AudioAsync(pcm16, send); }
+
+        public async Task FinishAsync(Func<JsonObject, Task> send)
+        { if (await Session(send) is { } s) await s.FinishAsync(send); }
+
+        public async ValueTask DisposeAsync() { if (_s != null) await _s.DisposeAsync(); }
     }
 
     void Type(string text, int erase)
