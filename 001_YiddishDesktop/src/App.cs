@@ -379,7 +379,7 @@ internal sealed partial class App : ApplicationContext, IAppHost
     public string SaveLogCopy(string cleaned)
     {
         var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Yiddish Desktop log.txt");
-        try { File.WriteAllText(path, cleaned); return path; }
+        try { Directory.CreateDirectory(Path.GetDirectoryName(path)!); File.WriteAllText(path, cleaned); return path; }
         catch (Exception e) { Log.Write("log copy: " + e.GetType().Name); return ""; }
     }
 
