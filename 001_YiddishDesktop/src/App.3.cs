@@ -99,7 +99,8 @@ internal sealed partial class App : IUpdateHost
             if (u.Level == UpdateLevel.None && u.ReadyVersion == null)
                 Notice(T("You have the newest version"), string.Format(T("You have version {0}."), BuildInfo.Version));
         }
-        else Notice(T("Check for updates"), T("Check the internet connection, then try again.") + "\n"
+        // A feed refused for what it holds is not the connection's fault: the code says which refusal.
+        else Notice(T("Check for updates"), (st.Refused == null ? T("Check the internet connection, then try again.") + "\n" : "")
                     + string.Format(T("Code for support: {0}"), UpdateCode), ShowUpdate);
     }
 
