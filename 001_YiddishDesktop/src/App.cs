@@ -168,7 +168,7 @@ internal sealed partial class App : ApplicationContext, IAppHost
 
     public void Quit()
     {
-        if (_window != null) { _window.AllowClose = true; _window.Close(); }
+        if (_window is { IsDisposed: false } w) { w.AllowClose = true; w.Close(); }
         Updater.Current?.CleanExit();
         StopDictation();
         _tray.Visible = false;

@@ -32,8 +32,9 @@ internal static class Program
     internal static App? Start(string[] args)
     {
         if (Installer.Handle(args, ReleaseOneCopyLock)) return null;
-        _oneCopy = new Mutex(true, "YiddishDesktop-one-copy", out bool mine);
-        if (!mine) { _oneCopy.Dispose(); _oneCopy = null; return null; }
+        var oneCopy = new Mutex(true, "YiddishDesktop-one-copy", out bool mine);
+        if (!mine) { oneCopy.Dispose(); return null; }
+        _oneCopy = oneCopy;
         bool crashed = File.Exists(Log.CrashFlag);
         if (crashed) File.Delete(Log.CrashFlag);
         Listeners.RemoveWholeModel();
