@@ -18,7 +18,7 @@ internal sealed partial class App : ApplicationContext, IAppHost
     private readonly HotkeyWindow _hotkeys = new();
     /// <summary>The actions whose key Windows refused; RegisterKeys fills it.</summary>
     private readonly HashSet<string> _keysTaken = new();
-    private HistoryBook _history;
+    private readonly HistoryBook _history;
     private readonly QuietStart _quiet;
     private List<string> _mics;
     private bool _accountsOpen;
@@ -428,20 +428,8 @@ internal sealed partial class App : ApplicationContext, IAppHost
 
     public bool TermsTrain => Legal.Trains(S.SplitAgreedSha);
 
-    public Task ReadNewTerms()
-    {
-        using var form = new AgreementForm(changed: true);
-        form.ShowDialog();
-        if (form.Agreed)
-        {
-            var (_, _, sha) = Legal.Shown(L.Lang);
-            S.SplitAgreedSha = sha; S.SplitAgreedLang = L.Lang;
-            S.TermsAccepted = Settings.TermsVersion; S.TermsAcceptedAtUtc = DateTime.UtcNow;
-            S.Save();
-            _listeners.AgreedNow(sha, L.Lang);
-        }
-        return Task.CompletedTask;
-    }
+    /// <summary>The same agreement window as the first press (App.2.cs), noting the new sentence.</summary>
+    public Task ReadNewTerms() => AskAgreement();
 
     // ----- account and plan -----
 
