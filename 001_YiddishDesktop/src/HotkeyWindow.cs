@@ -13,7 +13,7 @@ internal sealed class HotkeyWindow : NativeWindow
     /// The handle must exist before hotkeys can be registered against it; it belongs to the
     /// creating thread.
     /// </summary>
-    public HotkeyWindow() => CreateHandle(new CreateParams());
+    public HotkeyWindow() => CreateHandle(new CreateParams { Caption = "" });
 
     protected override void WndProc(ref Message m)
     {

@@ -62,6 +62,9 @@ BOOL GlobalMemoryStatusEx(MEMORYSTATUSEX *m)
 /* Only the program itself (NULL) is asked for. */
 HANDLE GetModuleHandleW(const WCHAR *name) { return name ? NULL : dlopen(NULL, RTLD_LAZY); }
 
+/* The program loads only Windows DLLs (the C++ runtime); none is here, so none loads. */
+HANDLE LoadLibraryW(const WCHAR *name) { errno = 126; return NULL; }
+
 HANDLE OpenProcess(uint32_t access, BOOL inherit, uint32_t pid)
 {
     if (pid == 0 || (kill((pid_t)pid, 0) != 0 && errno != EPERM)) { errno = 87; return NULL; }
