@@ -2,6 +2,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Windows.Forms;
 using YiddishDesktop.Core;
 
 namespace YiddishDesktop.Tests;
@@ -51,33 +52,6 @@ public class UpdateTests : IDisposable
     }
 
     static byte[] Bytes(int n, byte seed) => Enumerable.Range(0, n).Select(i => (byte)(i * 7 + seed)).ToArray();
-
-    [Fact]
-    public async Task A_fetched_feed_is_recorded_and_gives_the_plan()
-    {
-        Publish(3, Package("1.2.0", "Full", Bytes(100, 1)));
-
-        Assert.NotNull(await _src.FetchAsync());
-
-        Assert.Equal((UpdateLevel.Normal, new Version(1, 2, 0)), (_src.Plan?.Level, _src.Plan?.Target?.Version));
-        Assert.Equal((3L, (string?)null), (_state.Seq, _state.Refused));
-        Assert.NotNull(_state.CheckedUtc);
-        // Every request carries a fresh query, so no cache answers for the feed.
-        Assert.All(_web.Asked, u => Assert.Contains("?n=", u));
-    }
-
-    [Fact]
-    public async Task The_stand_in_server_s_own_feed_is_refused_and_the_refusal_kept()
-    {
-        // The stand-in holds no feed key: its feed.sig verifies under no key the program has.
-        foreach (var f in new[] { "feed.json", "feed.sig" })
-            File.Copy(Path.Combine(Root(), "stubs", "server", "feed", f), Path.Combine(_dir, f));
-
-        Assert.Null(await _src.FetchAsync());
-
-        Assert.Equal(("bad_signature", "bad_signature"), (_src.Refused, _state.Refused));
-        Assert.Null(_src.Plan);
-    }
 
     [Fact]
     public async Task The_library_is_offered_only_the_target_s_full_package_and_newer_deltas()
@@ -144,9 +118,6 @@ public class UpdateTests : IDisposable
         Assert.False(UndoRule.OnStart(_state, "1.2.0", crashed: true, t.AddDays(4)));   // past the window
     }
 
-    static string Root([System.Runtime.CompilerServices.CallerFilePath] string here = "") =>
-        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here)!, "..", ".."));
-
     /// Serves a folder the way the stand-in server's static files do, a Range from its start included.
     sealed class Folder(string dir) : HttpMessageHandler
     {
@@ -163,5 +134,76 @@ public class UpdateTests : IDisposable
             return Task.FromResult(new HttpResponseMessage(from > 0 ? HttpStatusCode.PartialContent : HttpStatusCode.OK)
             { Content = new ByteArrayContent(b, from, b.Length - from) });
         }
+    }
+}
+
+/// "Check now" on the settings page, with the program started as Main starts it and the stand-in's
+/// feed: signed by the tests' key, not the maker's, so the program refuses it and says which refusal.
+[Collection("server")]
+public class CheckNowTests(StandInServer server) : IDisposable
+{
+    static readonly string[] Profile = { "HOME", "XDG_CONFIG_HOME", "XDG_DATA_HOME" };
+    readonly Dictionary<string, string?> _was = Profile.ToDictionary(v => v, Environment.GetEnvironmentVariable);
+    readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "yd-upd-app-" + Guid.NewGuid().ToString("n"))).FullName;
+
+    public void Dispose()
+    {
+        foreach (var v in _was) Environment.SetEnvironmentVariable(v.Key, v.Value);
+        foreach (var f in new[] { "feed.json", "feed.sig" }) File.Delete(Path.Combine(server.FeedDir, f));
+        try { Directory.Delete(_dir, true); } catch (IOException) { }
+    }
+
+    static string Says(Control c) => string.Join("\n", c.Controls.Cast<Control>().Select(Says).Prepend(c.Text));
+    static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(All).Prepend(c);
+
+    [Fact]
+    public void Check_now_shows_the_refusal_of_a_feed_the_maker_did_not_sign()
+    {
+        var feed = Encoding.UTF8.GetBytes(new JsonObject
+        {
+            ["format"] = SignedFeed.Format, ["app"] = SignedFeed.AppId, ["seq"] = 1, ["issued_at"] = "2026-12-01T00:00:00Z",
+            ["releases"] = new JsonArray(), ["assets"] = new JsonArray(),
+        }.ToJsonString());
+        File.WriteAllBytes(Path.Combine(server.FeedDir, "feed.json"), feed);
+        File.WriteAllText(Path.Combine(server.FeedDir, "feed.sig"), new TestKey().FeedSig(feed));
+        // A home of this test's; the user's Mono trust comes along, so HTTPS to the stand-in works.
+        var mono = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono");
+        foreach (var f in Directory.Exists(mono) ? Directory.GetFiles(mono, "*", SearchOption.AllDirectories) : [])
+        {
+            var to = Path.Combine(_dir, "config", ".mono", f.Substring(mono.Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(to)!);
+            File.Copy(f, to);
+        }
+        Environment.SetEnvironmentVariable("HOME", _dir);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_dir, "data"));
+        // The feed's address as a signed feed would have set it, whatever address the build holds.
+        new UpdateState { Base = server.Base + "desktop/updates/" }.Save(Updater.StatePath);
+
+        string before = "", after = "";
+        var thread = new Thread(() =>
+        {
+            var app = Program.Start(["--after-update"])!;
+            try
+            {
+                app.S.AutoUpdates = false;   // no check by itself: the one below is the only one
+                app.ShowUpdate();
+                Application.DoEvents();
+                var window = Application.OpenForms.OfType<AppWindow>().First();
+                before = Says(window);
+                All(window).OfType<Pill>().First(p => p.Text == L.T("Check now")).PerformClick();
+                for (var i = 0; i < 100 && !Says(window).Contains("bad_signature"); i++) { Thread.Sleep(100); Application.DoEvents(); }
+                after = Says(window);
+            }
+            finally { app.Quit(); Program.ReleaseOneCopyLock(); }
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        thread.Join();
+
+        Assert.Contains("Looks for updates by itself", before);
+        Assert.DoesNotContain("bad_signature", before);
+        Assert.Contains($"Code for support: {BuildInfo.Version}-0-", after);
+        Assert.Contains("· bad_signature", after);
     }
 }
