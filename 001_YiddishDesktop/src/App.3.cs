@@ -35,6 +35,8 @@ internal sealed partial class App : IUpdateHost
             if (S.AutoUpdates) _ = Updater.Current?.CheckAsync(false);
         };
         _updateTimer.Start();
+        // Quit ends the thread; a later copy in the same process must not be asked by this timer.
+        ThreadExit += (_, _) => _updateTimer.Dispose();
         WhatsNewCard();
     }
 
