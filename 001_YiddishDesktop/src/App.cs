@@ -156,7 +156,7 @@ internal sealed partial class App : ApplicationContext, IAppHost
             var info = UpdateInfo.Parse(await http.GetStringAsync(UpdateInfo.ManifestUrlFor(pw)), UpdateInfo.HiddenFolder(pw));
             if (info == null || !info.NewerThan(new Version(BuildInfo.Version)))
             { Notice("Yiddish Desktop", T("You have the newest version")); return; }
-            var exe = await new ModelStore([info.AsFile()], http).EnsureAsync(info.AsFile());
+            var exe = await new ModelStore([info.AsFile()], http) { Folder = Listeners.ModelDir }.EnsureAsync(info.AsFile());
             System.Diagnostics.Process.Start(exe)?.Dispose();
         }
         catch (Exception e)

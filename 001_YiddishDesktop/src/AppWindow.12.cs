@@ -28,7 +28,7 @@ internal interface IAppHost
     int MinutesLeftToday { get; }
     IReadOnlyList<(DateTime At, string Text)> Recent { get; }
     HistoryBook History { get; }
-    SplitUsage Usage { get; }
+    SplitUsage? Usage { get; }
     Task RefreshUsage();
     bool BetterWords { get; }
     /// What the line beneath the switch says.

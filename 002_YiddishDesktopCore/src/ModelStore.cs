@@ -32,7 +32,7 @@ public sealed class ModelDownloadFailed(string code, string detail) : Exception(
 public sealed class ModelStore(ModelFile[] set, HttpClient http)
 {
     private readonly HttpClient _http = http;
-    public string Folder { get; }
+    public string Folder { get; init; } = "";
 
     public int Attempts { get; init; } = 5;
     public TimeSpan Stall { get; init; } = TimeSpan.FromSeconds(60);
