@@ -316,6 +316,8 @@ internal sealed partial class App
             _ => ("Something went wrong on our side", "Please try again. If it happens again, tell us and we will fix it."),
         };
         Log.Write("dictation problem: " + code);
+        // A take that never started leaves the key's gesture waiting for a stop; the next press starts anew.
+        _gesture.Reset();
         Notice(T(title), T(text));
         if (code == "update_required") ServerSaidUpdate();
         Report(code);

@@ -1,0 +1,297 @@
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Text;
+using YiddishDesktop.Core;
+
+namespace YiddishDesktop.Tests;
+
+/// Dictation as the program joins it (issue 8): the program started as Main starts it, the
+/// keyboard, microphone and typing of the Windows stand-in, and the server stand-in behind a pass
+/// the tests signed with their own key — the stand-in refuses every register, as it must.
+[Collection("server")]
+public class DictationTests(StandInServer server) : IDisposable
+{
+    static readonly string[] Outside = { "HOME", "XDG_CONFIG_HOME", "XDG_DATA_HOME", "YD_TYPED", "YD_MIC_DEVICES", "YD_MIC_WAV", "YD_HOTKEYS", "YD_FOREGROUND_PID" };
+    readonly Dictionary<string, string?> _was = Outside.ToDictionary(v => v, Environment.GetEnvironmentVariable);
+    readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "yd-dict-" + Guid.NewGuid().ToString("n"))).FullName;
+    readonly TestKey _key = new();
+    App? _app;
+
+    string Typed => Path.Combine(_dir, "typed.txt");
+
+    /// The program started in a home of this test's, with these settings on disk and the WAV as what
+    /// the microphone hears.
+    App Start(string settings, string? foregroundPid = null)
+    {
+        var config = Path.Combine(_dir, ".config");
+        Directory.CreateDirectory(Path.Combine(config, "YiddishDesktop"));
+        File.WriteAllText(Path.Combine(config, "YiddishDesktop", "settings.json"), settings);
+        Environment.SetEnvironmentVariable("HOME", _dir);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_dir, ".local", "share"));
+        Environment.SetEnvironmentVariable("YD_TYPED", Typed);
+        Environment.SetEnvironmentVariable("YD_HOTKEYS", Path.Combine(_dir, "hotkeys"));
+        Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Stand-in microphone");
+        Environment.SetEnvironmentVariable("YD_MIC_WAV", Wav(Path.Combine(_dir, "mic.wav")));
+        Environment.SetEnvironmentVariable("YD_FOREGROUND_PID", foregroundPid);
+        return _app = Program.Start(["--background"])!;   // a start by Windows: no window over the button
+    }
+
+    /// On the tests' WinForms thread; the program is quit on it at the end.
+    void Run(Action test) => UiThread.Run(() =>
+    {
+        try { test(); }
+        finally { _app?.Quit(); Program.ReleaseOneCopyLock(); }
+    });
+
+    public void Dispose()
+    {
+        foreach (var v in _was) Environment.SetEnvironmentVariable(v.Key, v.Value);
+        try { Directory.Delete(_dir, true); } catch (IOException) { }
+    }
+
+    /// Three spoken-like bursts between silences (as stubs/start.sh makes), about four seconds.
+    static string Wav(string path)
+    {
+        var s = new List<short>();
+        for (int burst = 0; burst < 3; burst++)
+        {
+            s.AddRange(new short[8000]);
+            int n = (int)(16000 * (0.4 + 0.2 * burst));
+            for (int i = 0; i < n; i++)
+                s.Add((short)(6000 * Math.Sin(Math.PI * i / n) * Math.Sin(2 * Math.PI * (180 + 40 * burst) * i / 16000)));
+        }
+        s.AddRange(new short[16000]);
+        var pcm = s.SelectMany(BitConverter.GetBytes).ToArray();
+        using var w = new BinaryWriter(File.Create(path));
+        w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + pcm.Length); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+        w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(16000); w.Write(32000); w.Write((short)2); w.Write((short)16);
+        w.Write(Encoding.ASCII.GetBytes("data")); w.Write(pcm.Length); w.Write(pcm);
+        return path;
+    }
+
+    /// The tray's thread is this one: its posted work runs while the test waits.
+    static void Until(Func<bool> done, int seconds = 30)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done())
+        {
+            // The program's log says how far it got.
+            if (DateTime.UtcNow > end) throw new TimeoutException("waited " + seconds + " s; log:\n" + (File.Exists(Log.FilePath) ? File.ReadAllText(Log.FilePath) : ""));
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+    }
+
+    static void Pump(int ms)
+    {
+        var end = DateTime.UtcNow.AddMilliseconds(ms);
+        Until(() => DateTime.UtcNow > end);
+    }
+
+    static void Click(Control c) =>
+        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(c, [EventArgs.Empty]);
+
+    static T Field<T>(App app, string name) =>
+        (T)typeof(App).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(app)!;
+
+    static void Keys(string lines) => File.AppendAllText(Environment.GetEnvironmentVariable("YD_KEYS")!, lines);
+
+    /// The slot the settings choose, served by a split client that holds a pass the test signed for
+    /// this device: the product's key stays the maker's, the client checks against the test's.
+    SplitClient Behind(App app)
+    {
+        var listeners = Field<Listeners>(app, "_listeners");
+        var slot = listeners.SplitOf(app.S.Listener);
+        var started = slot.Task;
+        if (started != null) Until(() => started.IsCompleted);
+        var device = "test-" + Guid.NewGuid().ToString("n");
+        var kind = slot.ServerOnly ? "sound" : "pc";
+        // Mono keeps the trusted certificates under the home it first saw, which a test's own home is
+        // not: the test's client trusts the stand-in's certificate itself.
+        var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(server.Root, "stubs", "server", "cert", "server.crt"));
+        var trust = new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, c, _, _) => c?.GetCertHashString() == cert.GetCertHashString() };
+        var client = new SplitClient(server.Base, device, _key.Public, "1.0.0", trust,
+            SplitPass.Read(_key.Pass(device, slot.Model, kind), _key.Public), slot.Model, kind);
+        var listener = SplitListener.Server(client);
+        var load = Task.Run(() => listener.LoadAsync());
+        Until(() => load.IsCompleted);
+        load.GetAwaiter().GetResult();
+        slot.Client = client;
+        slot.Listener = listener;
+        slot.State = Listeners.PcState.Ready;
+        return client;
+    }
+
+    static string Agreed => $"\"SplitAgreedSha\":\"{Legal.Shown("en").Sha}\",\"Language\":\"en\"";
+
+    [Fact]
+    public void A_tap_on_the_key_dictates_until_the_next_and_types_what_the_server_heard()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"KeyDictate\":\"RightCtrl\",\"Sounds\":false}");
+            Behind(app);
+            var partial = new List<string>();
+            var typed = new List<string>();
+            int ended = 0;
+            app.PartialSeen += partial.Add;
+            app.TextTyped += typed.Add;
+            app.DictationEnded += () => ended++;
+
+            Keys("down 0xA3\nup 0xA3\n");
+            Until(() => app.Busy);
+            Until(() => typed.Count >= 1);            // the WAV's words, heard and typed
+            Keys("down 0xA3\nup 0xA3\n");
+            Until(() => ended == 1);
+
+            var said = app.History.Items[0].Text;
+            Assert.Matches("[א-ת]", said);
+            Assert.Equal(string.Join("", typed).Trim(), said);
+            Assert.Equal(said + " ", File.ReadAllText(Typed, Encoding.UTF8));   // and a space after it
+            Assert.NotEmpty(partial);
+            Assert.False(app.Busy);
+            Assert.InRange(app.S.UsedSecondsDay, 1, 30);
+            Assert.Equal(UsageStats.CountWords(said), app.S.Usage.Today(DateTime.Now));
+        });
+    }
+
+    [Fact]
+    public void The_first_press_asks_for_the_agreement_and_only_an_OK_is_kept_and_carried()
+    {
+        Run(() =>
+        {
+            var app = Start("{\"Listener\":\"server\",\"KeyDictate\":\"RightCtrl\",\"Language\":\"en\",\"Sounds\":false}");
+            var client = Behind(app);
+            void Answer(string button)
+            {
+                Until(() => Application.OpenForms.OfType<AgreementForm>().Any());
+                var form = Application.OpenForms.OfType<AgreementForm>().Single();
+                Controls(form).OfType<Button>().Single(b => b.Text == button).PerformClick();
+            }
+
+            Keys("down 0xA3\nup 0xA3\n");
+            Answer("Not now");
+            Pump(500);
+            Assert.False(app.Busy);
+            Assert.Equal("", app.S.SplitAgreedSha);
+            Assert.Null(client.Agreed);
+            Assert.Contains("dictation problem: not_agreed", File.ReadAllText(Log.FilePath));
+
+            Keys("down 0xA3\nup 0xA3\n");
+            Answer("I agree");
+            Until(() => app.Busy);
+            var sha = Legal.Shown("en").Sha;
+            Assert.Equal((sha, "en"), (app.S.SplitAgreedSha, app.S.SplitAgreedLang));
+            Assert.Equal(Settings.TermsVersion, app.S.TermsAccepted);
+            Assert.Equal((sha, "en"), client.Agreed);
+            Assert.Contains(sha, File.ReadAllText(Path.Combine(_dir, ".config", "YiddishDesktop", "settings.json")));
+            app.ToggleDictation();
+            Until(() => !app.Busy);
+        });
+    }
+
+    static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => Controls(x).Prepend(x));
+
+    [Fact]
+    public void Combinations_are_Windows_hotkeys_single_keys_go_by_the_gesture_and_the_again_key_types_the_last_words()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"KeyDictate\":\"RightCtrl\",\"KeyAgain\":\"F8\",\"KeyStyle\":\"hold\",\"Sounds\":false}");
+            Behind(app);
+            // Win+Shift+Y and Win+Alt+Y, with MOD_NOREPEAT; the single keys are not Windows'.
+            var hotkeys = File.ReadAllLines(Path.Combine(_dir, "hotkeys"));
+            Assert.Equal(new[] { "2 0x400C 0x59", "3 0x4009 0x59" }, hotkeys.OrderBy(l => l));
+
+            // Hold: talking while the key is down, finished when it comes up.
+            Keys("down 0xA3\n");
+            Until(() => app.Busy);
+            Pump(600);
+            Assert.True(app.Busy);
+            Keys("up 0xA3\n");
+            Until(() => !app.Busy);
+
+            // Trying a shortcut only says which action it reached.
+            var reached = new List<string>();
+            app.ShortcutTested += reached.Add;
+            app.TestingAction = ShortcutActions.Dictate;
+            Keys("down 0xA3\nup 0xA3\n");
+            Until(() => reached.Count == 1);
+            Assert.Equal(ShortcutActions.Dictate, reached[0]);
+            Pump(300);
+            Assert.False(app.Busy);
+            app.TestingAction = null;
+
+            // The again key: the newest dictation with words, typed where the cursor is.
+            app.History.Add(DateTime.Now.AddMinutes(-5), "ערשטע");
+            app.History.Add(DateTime.Now, "לעצטע ווערטער");
+            File.WriteAllText(Typed, "");
+            Keys("down 0x77\nup 0x77\n");
+            Until(() => File.ReadAllText(Typed, Encoding.UTF8) != "");
+            Assert.Equal("לעצטע ווערטער", File.ReadAllText(Typed, Encoding.UTF8));
+        });
+    }
+
+    [Fact]
+    public void The_mic_above_the_taskbar_shows_as_set_widens_while_talking_and_goes_back_in_place()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"MicBarMode\":\"always\",\"MicButtonSize\":\"large\",\"MicPanelX\":40,\"MicPanelY\":50,\"Sounds\":false}");
+            Behind(app);
+            var bar = Field<Form>(app, "_bar");
+            var large = Core.MicButton.For(Core.MicButton.Large);
+            Assert.True(bar.Visible);
+            Assert.Equal(new Rectangle(40, 50, large.Ring, large.Ring), bar.Bounds);
+
+            // Its button starts a take and the next click on it finishes it.
+            Click(Controls(bar).OfType<MicButton>().Single());
+            Until(() => app.Busy);
+            Assert.Equal(new Size(large.LiveWidth, large.LiveHeight), bar.Size);
+            Until(() => Controls(bar).OfType<Label>().Single().Text != "");
+            Click(Controls(bar).OfType<MicButton>().Single());
+            Until(() => !app.Busy);
+            Assert.Equal(new Size(large.Ring, large.Ring), bar.Size);
+
+            var work = Screen.PrimaryScreen.WorkingArea;
+            app.PutMicBack();
+            Assert.Null(app.S.MicPanelX);
+            Assert.Equal(new Point(work.Right - large.Ring - 24, work.Bottom - large.Ring - 8), bar.Location);
+
+            app.S.MicBarMode = MicBar.Hidden;
+            app.SettingsChanged();
+            Assert.False(bar.Visible);
+        });
+    }
+}
+
+/// One thread for every test that drives WinForms: Mono's WindowsFormsSynchronizationContext posts
+/// through one control, made on the first thread that asked for it, so work posted from a later
+/// thread's program would never run.
+internal static class UiThread
+{
+    static readonly System.Collections.Concurrent.BlockingCollection<Action> Work = new();
+
+    static UiThread()
+    {
+        var t = new Thread(() => { foreach (var a in Work.GetConsumingEnumerable()) a(); }) { IsBackground = true, Name = "tests' WinForms" };
+        t.SetApartmentState(ApartmentState.STA);
+        t.Start();
+    }
+
+    public static void Run(Action test)
+    {
+        System.Runtime.ExceptionServices.ExceptionDispatchInfo? failed = null;
+        using var done = new ManualResetEventSlim();
+        Work.Add(() =>
+        {
+            try { test(); }
+            catch (Exception e) { failed = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e); }
+            finally { done.Set(); }
+        });
+        done.Wait();
+        failed?.Throw();
+    }
+}
