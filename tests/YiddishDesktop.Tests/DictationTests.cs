@@ -235,6 +235,41 @@ public class DictationTests(StandInServer server) : IDisposable
     }
 
     [Fact]
+    public void Words_typed_into_another_program_offer_Fix_and_a_fixed_word_goes_to_the_server()
+    {
+        using var other = System.Diagnostics.Process.Start("sleep", "60")!;   // the program in front
+        try
+        {
+            Run(() =>
+            {
+                var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}", other.Id.ToString());
+                var client = Behind(app);
+                app.ToggleDictation();
+                Until(() => app.History.Items.Count == 0 && app.Busy);
+                Pump(4500);                                 // the WAV, said
+                app.ToggleDictation();
+                Until(() => !app.Busy);
+                var said = app.History.Items[0].Text;
+
+                var chip = Application.OpenForms.Cast<Form>().Single(f => Controls(f).OfType<WayChip>().Any());
+                Click(Controls(chip).OfType<WayChip>().Single());
+                Until(() => Application.OpenForms.OfType<AppWindow>().Any(w => w.Visible));
+                Until(() => Controls(Application.OpenForms.OfType<AppWindow>().Single()).OfType<TextBox>().Any(t => t.Text == said));
+
+                // Remembered on Home, the fix of the first word goes to the server under the test's pass.
+                app.FixSaved(EasyFix.Book.Snapshot(), said, 0, said.Split(' ')[0], "פאררעכט");
+                Until(() => File.ReadAllText(Log.FilePath).Contains("fix sent 1"));
+
+                // The program's own problem is reported by itself, once.
+                Log.Problem("crash");
+                Until(() => client.LastReportRef != "");
+                Assert.NotNull(app.S.LastAutoReportUtc);
+            });
+        }
+        finally { other.Kill(); }
+    }
+
+    [Fact]
     public void The_mic_above_the_taskbar_shows_as_set_widens_while_talking_and_goes_back_in_place()
     {
         Run(() =>
