@@ -165,15 +165,11 @@ public class CheckNowTests(StandInServer server) : IDisposable
             ["releases"] = new JsonArray(), ["assets"] = new JsonArray(),
         }.ToJsonString());
         File.WriteAllBytes(Path.Combine(server.FeedDir, "feed.json"), feed);
-        File.WriteAllText(Path.Combine(server.FeedDir, "feed.sig"), new TestKey().FeedSig(feed));
-        // A home of this test's; the user's Mono trust comes along, so HTTPS to the stand-in works.
-        var mono = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono");
-        foreach (var f in Directory.Exists(mono) ? Directory.GetFiles(mono, "*", SearchOption.AllDirectories) : [])
-        {
-            var to = Path.Combine(_dir, "config", ".mono", f.Substring(mono.Length + 1));
-            Directory.CreateDirectory(Path.GetDirectoryName(to)!);
-            File.Copy(f, to);
-        }
+        var sig = new TestKey().FeedSig(feed);
+        File.WriteAllText(Path.Combine(server.FeedDir, "feed.sig"), sig);
+        // Mono reads the user's trust store once, at the first HTTPS call: made before HOME moves, it is
+        // the user's own, where cert.sh put the stand-in's certificate.
+        using (var http = new HttpClient()) Assert.Equal(sig, http.GetStringAsync(server.Base + "desktop/updates/feed.sig").Result);
         Environment.SetEnvironmentVariable("HOME", _dir);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_dir, "data"));
