@@ -106,6 +106,9 @@ internal sealed partial class AppWindow : Form
                 _editingWrong = wrong;
                 SaveWords(MyWordsText.Add(_app.S.MyWords, wrong, right),
                     wrong, "remember");
+                // Words brought here by Fix carry the server's ids, so the fix can go back for training.
+                if (_fixBook != null && _fixSaid != null)
+                    _app.FixSaved(_fixBook, _fixSaid, SpellingFix.At(_fixSaid, _pad!.Box.Text), wrong, right);
                 PulseRow(0);
                 ShowToast(string.Format(T("Text is always fixed: {0} → {1}"), wrong, right),
                     () =>
