@@ -180,7 +180,7 @@ internal sealed partial class App
             PieceSession.Polish = new TextPolish
             {
                 CleanUp = S.CleanUp, Punctuation = S.Punctuation, NewLineWords = S.CmdNewLine, ParagraphWords = S.CmdParagraph,
-                ScratchWords = S.CmdScratch, MyWords = TextPolish.ParseMyWords(S.MyWords), Snippets = Snippet.Map(S.Snippets), Hears = S.Hears,
+                ScratchWords = S.CmdScratch, MyWords = TextPolish.ParseMyWords(S.MyWords), Snippets = Snippet.Map(S.Snippets), Hears = Hearing.Effective(S.Hears, HearsOffered),
             };
             var talk = new DictationClient();
             talk.Partial += t => _ui.Post(_ => { PartialSeen?.Invoke(t); BarWords(t); }, null);
@@ -286,9 +286,10 @@ internal sealed partial class App
             _history.Add(DateTime.Now, said);
             SaveHistory();
             S.Usage.Add(UsageStats.CountWords(said), DateTime.Now);
+            // Words came through: this version works here.
+            Updater.Current?.Healthy(true);
         }
         S.AddUsed(seconds);
-        Updater.Current?.Healthy(said.Length > 0);
         if (code != null) Problem(code);
         else if (said.Length == 0 && _heardQuiet)
             Notice(T("We didn't hear you"), T("The microphone sent only silence. It may be muted, or Windows may be using another one."));

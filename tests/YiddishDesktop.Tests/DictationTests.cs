@@ -322,9 +322,14 @@ internal static class UiThread
         using var done = new ManualResetEventSlim();
         Work.Add(() =>
         {
+            // A test class that ran first on a thread of its own made Mono's control there; for the
+            // while of this test the posts come here, and go back after.
+            var post = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            var was = post?.GetValue(null) as Control;
+            if (was is { InvokeRequired: true }) { var here = new Control(); here.CreateControl(); post!.SetValue(null, here); }
             try { test(); }
             catch (Exception e) { failed = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e); }
-            finally { done.Set(); }
+            finally { post?.SetValue(null, was ?? post.GetValue(null)); done.Set(); }
         });
         done.Wait();
         failed?.Throw();
