@@ -5,7 +5,7 @@
 # Then the program runs under Mono, under Xvfb when there is no display. Arguments go to the program.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-port=8443
+port="${YD_PORT:-8443}"
 run="${YD_RUN:-/tmp/yiddish-desktop}"
 mkdir -p "$run"
 

@@ -79,6 +79,8 @@ internal sealed partial class App : ApplicationContext, IAppHost
     public void ShowWindow(string page = "home")
     {
         var w = Window;
+        // The window that was in front is where "Insert where I was" types.
+        if (GetForegroundWindow() is var front && front != w.Handle) w.PreviousWindow = front;
         w.Show();
         if (w.WindowState == FormWindowState.Minimized) w.WindowState = FormWindowState.Normal;
         w.Activate();

@@ -244,6 +244,14 @@ HANDLE GetForegroundWindow(void)
     return (HANDLE)(intptr_t)(pid ? atoi(pid) : getpid());
 }
 
+/* Bringing a window to the front makes its process the foreground one. */
+BOOL SetForegroundWindow(HANDLE hwnd)
+{
+    char pid[16];
+    snprintf(pid, sizeof pid, "%d", (int)(intptr_t)hwnd);
+    return setenv("YD_FOREGROUND_PID", pid, 1) == 0;
+}
+
 uint32_t GetWindowThreadProcessId(HANDLE hwnd, uint32_t *pid)
 {
     if (pid) *pid = (uint32_t)(intptr_t)hwnd;
