@@ -1,14 +1,12 @@
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using YiddishDesktop.Core;
 
 namespace YiddishDesktop.Tests;
 
 /// The program as Main starts it (Program.Start, then the tray App and its window), one test per
-/// job of issue 7. Each runs on a thread of its own, as WinForms wants, in a fresh profile: HOME
-/// and the XDG folders Mono maps %APPDATA% and %LOCALAPPDATA% to. The split server is not reached
-/// (no pass without the maker's key), so the calls behind the pass end as the window words it.
+/// job of issue 7. Each runs on the tests' WinForms thread, in a fresh profile. The split server is
+/// not reached (no pass without the maker's key), so the calls behind the pass end as the window words it.
 public class AppTests
 {
     readonly List<App> _running = [];
@@ -29,27 +27,15 @@ public class AppTests
 
     App Restart(App app, params string[] args) { Stop(app); return Start(args); }
 
-    static readonly string[] Profile = ["HOME", "XDG_CONFIG_HOME", "XDG_DATA_HOME"];
-
+    /// On the tests' WinForms thread, in a profile of the test's own; what it started is quit at the end.
     void Run(Action test)
     {
-        var was = Profile.ToDictionary(v => v, Environment.GetEnvironmentVariable);
-        var home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "yd-app-" + Guid.NewGuid().ToString("n"))).FullName;
-        Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
-        ExceptionDispatchInfo? failed = null;
-        var thread = new Thread(() =>
+        using var profile = new Profile();
+        UiThread.Run(() =>
         {
             try { test(); }
-            catch (Exception e) { failed = ExceptionDispatchInfo.Capture(e); }
             finally { foreach (var app in _running.ToList()) Stop(app); }
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        thread.Join();
-        foreach (var v in was) Environment.SetEnvironmentVariable(v.Key, v.Value);
-        failed?.Throw();
     }
 
     static string Data => Environment.GetEnvironmentVariable("XDG_DATA_HOME")!;
@@ -57,16 +43,14 @@ public class AppTests
     static AppWindow? Shown => Application.OpenForms.OfType<AppWindow>().FirstOrDefault(w => w.Visible);
 
     /// Every text the open window shows, once what the page posted to itself has run.
-    static string Says() { Application.DoEvents(); return string.Join("\n", Texts(Shown!)); }
-    static IEnumerable<string> Texts(Control c) => c.Controls.Cast<Control>().SelectMany(Texts).Prepend(c.Text);
+    static string Says() { Application.DoEvents(); return UiThread.Says(Shown!); }
 
     static void Click(string text)
     {
         Application.DoEvents();
-        Controls(Shown!).OfType<Pill>().First(p => p.Text == text).PerformClick();
+        UiThread.All(Shown!).OfType<Pill>().First(p => p.Text == text).PerformClick();
         Application.DoEvents();
     }
-    static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(Controls).Prepend(c);
 
     /// The tray's menu, as it is built when it opens.
     static ToolStripItemCollection Menu(App app)

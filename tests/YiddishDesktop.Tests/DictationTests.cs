@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Text;
 using YiddishDesktop.Core;
+using static YiddishDesktop.Tests.UiThread;
 
 namespace YiddishDesktop.Tests;
 
@@ -12,28 +13,22 @@ namespace YiddishDesktop.Tests;
 [Collection("server")]
 public class DictationTests(StandInServer server) : IDisposable
 {
-    static readonly string[] Outside = { "HOME", "XDG_CONFIG_HOME", "XDG_DATA_HOME", "YD_TYPED", "YD_MIC_DEVICES", "YD_MIC_WAV", "YD_HOTKEYS", "YD_FOREGROUND_PID" };
-    readonly Dictionary<string, string?> _was = Outside.ToDictionary(v => v, Environment.GetEnvironmentVariable);
-    readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "yd-dict-" + Guid.NewGuid().ToString("n"))).FullName;
+    readonly Profile _home = new("YD_TYPED", "YD_MIC_DEVICES", "YD_MIC_WAV", "YD_HOTKEYS", "YD_FOREGROUND_PID");
     readonly TestKey _key = new();
     App? _app;
 
-    string Typed => Path.Combine(_dir, "typed.txt");
+    string Typed => Path.Combine(_home.Dir, "typed.txt");
 
     /// The program started in a home of this test's, with these settings on disk and the WAV as what
     /// the microphone hears.
     App Start(string settings, string? foregroundPid = null)
     {
-        var config = Path.Combine(_dir, ".config");
-        Directory.CreateDirectory(Path.Combine(config, "YiddishDesktop"));
-        File.WriteAllText(Path.Combine(config, "YiddishDesktop", "settings.json"), settings);
-        Environment.SetEnvironmentVariable("HOME", _dir);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_dir, ".local", "share"));
+        Directory.CreateDirectory(Path.Combine(_home.Config, "YiddishDesktop"));
+        File.WriteAllText(Path.Combine(_home.Config, "YiddishDesktop", "settings.json"), settings);
         Environment.SetEnvironmentVariable("YD_TYPED", Typed);
-        Environment.SetEnvironmentVariable("YD_HOTKEYS", Path.Combine(_dir, "hotkeys"));
+        Environment.SetEnvironmentVariable("YD_HOTKEYS", Path.Combine(_home.Dir, "hotkeys"));
         Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Stand-in microphone");
-        Environment.SetEnvironmentVariable("YD_MIC_WAV", Wav(Path.Combine(_dir, "mic.wav")));
+        Environment.SetEnvironmentVariable("YD_MIC_WAV", Wav(Path.Combine(_home.Dir, "mic.wav")));
         Environment.SetEnvironmentVariable("YD_FOREGROUND_PID", foregroundPid);
         return _app = Program.Start(["--background"])!;   // a start by Windows: no window over the button
     }
@@ -45,11 +40,7 @@ public class DictationTests(StandInServer server) : IDisposable
         finally { _app?.Quit(); Program.ReleaseOneCopyLock(); }
     });
 
-    public void Dispose()
-    {
-        foreach (var v in _was) Environment.SetEnvironmentVariable(v.Key, v.Value);
-        try { Directory.Delete(_dir, true); } catch (IOException) { }
-    }
+    public void Dispose() => _home.Dispose();
 
     /// Three spoken-like bursts between silences (as stubs/start.sh makes), about four seconds.
     static string Wav(string path)
@@ -108,11 +99,7 @@ public class DictationTests(StandInServer server) : IDisposable
         if (started != null) Until(() => started.IsCompleted);
         var device = "test-" + Guid.NewGuid().ToString("n");
         var kind = slot.ServerOnly ? "sound" : "pc";
-        // Mono keeps the trusted certificates under the home it first saw, which a test's own home is
-        // not: the test's client trusts the stand-in's certificate itself.
-        var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(server.Root, "stubs", "server", "cert", "server.crt"));
-        var trust = new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, c, _, _) => c?.GetCertHashString() == cert.GetCertHashString() };
-        var client = new SplitClient(server.Base, device, _key.Public, "1.0.0", trust,
+        var client = new SplitClient(server.Base, device, _key.Public, "1.0.0", null,
             SplitPass.Read(_key.Pass(device, slot.Model, kind), _key.Public), slot.Model, kind);
         var listener = SplitListener.Server(client);
         var load = Task.Run(() => listener.LoadAsync());
@@ -168,7 +155,7 @@ public class DictationTests(StandInServer server) : IDisposable
             {
                 Until(() => Application.OpenForms.OfType<AgreementForm>().Any());
                 var form = Application.OpenForms.OfType<AgreementForm>().Single();
-                Controls(form).OfType<Button>().Single(b => b.Text == button).PerformClick();
+                All(form).OfType<Button>().Single(b => b.Text == button).PerformClick();
             }
 
             Keys("down 0xA3\nup 0xA3\n");
@@ -186,13 +173,11 @@ public class DictationTests(StandInServer server) : IDisposable
             Assert.Equal((sha, "en"), (app.S.SplitAgreedSha, app.S.SplitAgreedLang));
             Assert.Equal(Settings.TermsVersion, app.S.TermsAccepted);
             Assert.Equal((sha, "en"), client.Agreed);
-            Assert.Contains(sha, File.ReadAllText(Path.Combine(_dir, ".config", "YiddishDesktop", "settings.json")));
+            Assert.Contains(sha, File.ReadAllText(Path.Combine(_home.Config, "YiddishDesktop", "settings.json")));
             app.ToggleDictation();
             Until(() => !app.Busy);
         });
     }
-
-    static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => Controls(x).Prepend(x));
 
     [Fact]
     public void Combinations_are_Windows_hotkeys_single_keys_go_by_the_gesture_and_the_again_key_types_the_last_words()
@@ -202,7 +187,7 @@ public class DictationTests(StandInServer server) : IDisposable
             var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"KeyDictate\":\"RightCtrl\",\"KeyAgain\":\"F8\",\"KeyStyle\":\"hold\",\"Sounds\":false}");
             Behind(app);
             // Win+Shift+Y and Win+Alt+Y, with MOD_NOREPEAT; the single keys are not Windows'.
-            var hotkeys = File.ReadAllLines(Path.Combine(_dir, "hotkeys"));
+            var hotkeys = File.ReadAllLines(Path.Combine(_home.Dir, "hotkeys"));
             Assert.Equal(new[] { "2 0x400C 0x59", "3 0x4009 0x59" }, hotkeys.OrderBy(l => l));
 
             // Hold: talking while the key is down, finished when it comes up.
@@ -251,10 +236,10 @@ public class DictationTests(StandInServer server) : IDisposable
                 Until(() => !app.Busy);
                 var said = app.History.Items[0].Text;
 
-                var chip = Application.OpenForms.Cast<Form>().Single(f => Controls(f).OfType<WayChip>().Any());
-                Click(Controls(chip).OfType<WayChip>().Single());
+                var chip = Application.OpenForms.Cast<Form>().Single(f => All(f).OfType<WayChip>().Any());
+                Click(All(chip).OfType<WayChip>().Single());
                 Until(() => Application.OpenForms.OfType<AppWindow>().Any(w => w.Visible));
-                Until(() => Controls(Application.OpenForms.OfType<AppWindow>().Single()).OfType<TextBox>().Any(t => t.Text == said));
+                Until(() => All(Application.OpenForms.OfType<AppWindow>().Single()).OfType<TextBox>().Any(t => t.Text == said));
 
                 // Remembered on Home, the fix of the first word goes to the server under the test's pass.
                 app.FixSaved(EasyFix.Book.Snapshot(), said, 0, said.Split(' ')[0], "פאררעכט");
@@ -282,11 +267,11 @@ public class DictationTests(StandInServer server) : IDisposable
             Assert.Equal(new Rectangle(40, 50, large.Ring, large.Ring), bar.Bounds);
 
             // Its button starts a take and the next click on it finishes it.
-            Click(Controls(bar).OfType<MicButton>().Single());
+            Click(All(bar).OfType<MicButton>().Single());
             Until(() => app.Busy);
             Assert.Equal(new Size(large.LiveWidth, large.LiveHeight), bar.Size);
-            Until(() => Controls(bar).OfType<Label>().Single().Text != "");
-            Click(Controls(bar).OfType<MicButton>().Single());
+            Until(() => All(bar).OfType<Label>().Single().Text != "");
+            Click(All(bar).OfType<MicButton>().Single());
             Until(() => !app.Busy);
             Assert.Equal(new Size(large.Ring, large.Ring), bar.Size);
 
@@ -299,39 +284,5 @@ public class DictationTests(StandInServer server) : IDisposable
             app.SettingsChanged();
             Assert.False(bar.Visible);
         });
-    }
-}
-
-/// One thread for every test that drives WinForms: Mono's WindowsFormsSynchronizationContext posts
-/// through one control, made on the first thread that asked for it, so work posted from a later
-/// thread's program would never run.
-internal static class UiThread
-{
-    static readonly System.Collections.Concurrent.BlockingCollection<Action> Work = new();
-
-    static UiThread()
-    {
-        var t = new Thread(() => { foreach (var a in Work.GetConsumingEnumerable()) a(); }) { IsBackground = true, Name = "tests' WinForms" };
-        t.SetApartmentState(ApartmentState.STA);
-        t.Start();
-    }
-
-    public static void Run(Action test)
-    {
-        System.Runtime.ExceptionServices.ExceptionDispatchInfo? failed = null;
-        using var done = new ManualResetEventSlim();
-        Work.Add(() =>
-        {
-            // A test class that ran first on a thread of its own made Mono's control there; for the
-            // while of this test the posts come here, and go back after.
-            var post = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
-            var was = post?.GetValue(null) as Control;
-            if (was is { InvokeRequired: true }) { var here = new Control(); here.CreateControl(); post!.SetValue(null, here); }
-            try { test(); }
-            catch (Exception e) { failed = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e); }
-            finally { post?.SetValue(null, was ?? post.GetValue(null)); done.Set(); }
-        });
-        done.Wait();
-        failed?.Throw();
     }
 }

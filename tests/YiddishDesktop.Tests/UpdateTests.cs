@@ -4,6 +4,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Windows.Forms;
 using YiddishDesktop.Core;
+using static YiddishDesktop.Tests.UiThread;
 
 namespace YiddishDesktop.Tests;
 
@@ -142,19 +143,13 @@ public class UpdateTests : IDisposable
 [Collection("server")]
 public class CheckNowTests(StandInServer server) : IDisposable
 {
-    static readonly string[] Profile = { "HOME", "XDG_CONFIG_HOME", "XDG_DATA_HOME" };
-    readonly Dictionary<string, string?> _was = Profile.ToDictionary(v => v, Environment.GetEnvironmentVariable);
-    readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "yd-upd-app-" + Guid.NewGuid().ToString("n"))).FullName;
+    readonly Profile _home = new();
 
     public void Dispose()
     {
-        foreach (var v in _was) Environment.SetEnvironmentVariable(v.Key, v.Value);
+        _home.Dispose();
         foreach (var f in new[] { "feed.json", "feed.sig" }) File.Delete(Path.Combine(server.FeedDir, f));
-        try { Directory.Delete(_dir, true); } catch (IOException) { }
     }
-
-    static string Says(Control c) => string.Join("\n", c.Controls.Cast<Control>().Select(Says).Prepend(c.Text));
-    static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(All).Prepend(c);
 
     [Fact]
     public void Check_now_shows_the_refusal_of_a_feed_the_maker_did_not_sign()
@@ -167,17 +162,13 @@ public class CheckNowTests(StandInServer server) : IDisposable
         File.WriteAllBytes(Path.Combine(server.FeedDir, "feed.json"), feed);
         var sig = new TestKey().FeedSig(feed);
         File.WriteAllText(Path.Combine(server.FeedDir, "feed.sig"), sig);
-        // Mono reads the user's trust store once, at the first HTTPS call: made before HOME moves, it is
-        // the user's own, where cert.sh put the stand-in's certificate.
+        // The stand-in serves it as written, over HTTPS trusted though HOME moved (see Profile).
         using (var http = new HttpClient()) Assert.Equal(sig, http.GetStringAsync(server.Base + "desktop/updates/feed.sig").Result);
-        Environment.SetEnvironmentVariable("HOME", _dir);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_dir, "config"));
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_dir, "data"));
         // The feed's address as a signed feed would have set it, whatever address the build holds.
         new UpdateState { Base = server.Base + "desktop/updates/" }.Save(Updater.StatePath);
 
         string before = "", after = "";
-        var thread = new Thread(() =>
+        UiThread.Run(() =>
         {
             var app = Program.Start(["--after-update"])!;
             try
@@ -193,9 +184,6 @@ public class CheckNowTests(StandInServer server) : IDisposable
             }
             finally { app.Quit(); Program.ReleaseOneCopyLock(); }
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        thread.Join();
 
         Assert.Contains("Looks for updates by itself", before);
         Assert.DoesNotContain("bad_signature", before);
