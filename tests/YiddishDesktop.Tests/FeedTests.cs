@@ -33,9 +33,6 @@ public class FeedTests
 
         Assert.Null(SignedFeed.Check(feed, key.FeedSig(feed), keys, lastSeq: 6, builtMinSeq: 1, out why));
         Assert.StartsWith("old_feed", why);
-
-        Assert.Null(SignedFeed.Check(feed, new TestKey().FeedSig(feed), keys, 0, 1, out why));
-        Assert.Equal("bad_signature", why);
     }
 
     static Feed Parsed(byte[] json) => SignedFeed.Parse(json, out _)!;

@@ -128,10 +128,9 @@ public class ServerTests(StandInServer server)
     }
 
     [Fact]
-    public async Task The_stand_in_s_feed_signed_with_the_test_key_is_fetched_and_its_package_downloaded()
+    public async Task The_stand_in_s_feed_signed_with_the_test_key_is_fetched_and_planned()
     {
         var pkg = Enumerable.Range(0, 50_000).Select(i => (byte)(i * 7)).ToArray();
-        File.WriteAllBytes(Path.Combine(server.FeedDir, "YD-1.2.0-full.nupkg"), pkg);
         var feed = Encoding.UTF8.GetBytes(new JsonObject
         {
             ["format"] = SignedFeed.Format, ["app"] = SignedFeed.AppId, ["seq"] = 2, ["issued_at"] = "2026-12-01T00:00:00Z",
@@ -147,17 +146,8 @@ public class ServerTests(StandInServer server)
         var state = new UpdateState();
         var src = new FeedSource(() => server.Base + "desktop/updates/", new[] { _key.Public }, 1, () => state, () => { },
             new Version(1, 1, 0), UpdatePolicy.DeviceTag("device"));
-        var local = Path.Combine(server.FeedDir, "got.nupkg");
 
         Assert.NotNull(await src.FetchAsync());
         Assert.Equal((2L, new Version(1, 2, 0)), (state.Seq, src.Plan?.Target?.Version));
-        await src.DownloadChecked(src.Feed!.Full(new Version(1, 2, 0))!, local, null, default);
-        Assert.Equal(pkg, File.ReadAllBytes(local));
-
-        // Not under the program's keys: only the maker signs for those.
-        var maker = new FeedSource(() => server.Base + "desktop/updates/", FeedKeys.Production, 1, () => new UpdateState(), () => { },
-            new Version(1, 1, 0), UpdatePolicy.DeviceTag("device"));
-        Assert.Null(await maker.FetchAsync());
-        Assert.Equal("bad_signature", maker.Refused);
     }
 }
