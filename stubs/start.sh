@@ -10,7 +10,7 @@ run="${YD_RUN:-/tmp/yiddish-desktop}"
 mkdir -p "$run"
 
 stubs/server/run.sh "$port"
-dotnet build -nologo -v q 001_YiddishDesktop/YiddishDesktop.csproj \
+dotnet build -nologo -v q -clp:ErrorsOnly 001_YiddishDesktop/YiddishDesktop.csproj \
   -p:SplitBase="https://127.0.0.1:$port/" -p:FeedBase="https://127.0.0.1:$port/desktop/updates/"
 
 # The microphone hears this WAV: given as YD_MIC_WAV, or three spoken-like bursts made here.
