@@ -195,11 +195,10 @@ internal sealed partial class App
                 Log.Write($"dictation: microphone open, engine on port {_engine.Port} took the take");
                 _talk = talk;
                 mic.Data += Heard;
-                if (await stop.Task)
-                {
-                    mic.Stop();
-                    seconds = await talk.StopAsync() ?? 0;
-                }
+                // The microphone stops before the socket closes, so no audio is sent into a closing one.
+                var finish = await stop.Task;
+                mic.Stop();
+                if (finish) seconds = await talk.StopAsync() ?? 0;
             }
             finally
             {
@@ -479,7 +478,7 @@ internal sealed partial class App
     /// The program in front, by name, and whether it is this one.
     static string Foreground(out bool ours)
     {
-        GetWindowThreadProcessId(GetForegroundWindow(), out uint pid);
+        Native.GetWindowThreadProcessId(Native.GetForegroundWindow(), out uint pid);
         ours = pid == (uint)Environment.ProcessId;
         try { return Process.GetProcessById((int)pid).ProcessName; }
         catch (Exception) { return ""; }
@@ -511,7 +510,5 @@ internal sealed partial class App
 
     [DllImport("user32.dll", SetLastError = true)] static extern bool RegisterHotKey(IntPtr hwnd, int id, uint mods, uint vk);
     [DllImport("user32.dll")] static extern bool UnregisterHotKey(IntPtr hwnd, int id);
-    [DllImport("user32.dll")] static extern IntPtr GetForegroundWindow();
-    [DllImport("user32.dll")] static extern uint GetWindowThreadProcessId(IntPtr hwnd, out uint pid);
     [DllImport("user32.dll")] static extern bool SetForegroundWindow(IntPtr hwnd);
 }

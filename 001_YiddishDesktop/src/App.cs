@@ -80,7 +80,7 @@ internal sealed partial class App : ApplicationContext, IAppHost
     {
         var w = Window;
         // The window that was in front is where "Insert where I was" types.
-        if (GetForegroundWindow() is var front && front != w.Handle) w.PreviousWindow = front;
+        if (Native.GetForegroundWindow() is var front && front != w.Handle) w.PreviousWindow = front;
         w.Show();
         if (w.WindowState == FormWindowState.Minimized) w.WindowState = FormWindowState.Normal;
         w.Activate();

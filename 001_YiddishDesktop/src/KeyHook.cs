@@ -27,6 +27,9 @@ sealed class KeyHook : IDisposable
     readonly object _gate = new();
     ShortcutRecorder? _rec;
     Action<ShortcutRecorder>? _done;
+    /// <summary>Windows calls a low-level hook on the thread that set it; what a recording hands
+    /// back is posted there, so the window is only touched from its own thread.</summary>
+    readonly SynchronizationContext? _owner = SynchronizationContext.Current;
 
     public KeyHook()
     {
@@ -60,7 +63,11 @@ sealed class KeyHook : IDisposable
             _rec = null; _done = null;
         }
         // Outside the lock, so `done` may start the next recording.
-        done?.Invoke(rec);
+        if (done != null)
+        {
+            if (_owner != null) _owner.Post(_ => done(rec), null);
+            else done(rec);
+        }
         return true;
     }
 

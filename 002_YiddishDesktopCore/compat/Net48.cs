@@ -43,10 +43,9 @@ namespace System
         extension(TcpListener l)
         {
             // net48 cannot cancel an accept; stopping the listener ends it, as the token's owner does.
-            public Task<TcpClient> AcceptTcpClientAsync(Threading.CancellationToken ct)
+            public async Task<TcpClient> AcceptTcpClientAsync(Threading.CancellationToken ct)
             {
-                ct.Register(l.Stop);
-                return l.AcceptTcpClientAsync();
+                using (ct.Register(l.Stop)) return await l.AcceptTcpClientAsync();
             }
         }
 

@@ -29,12 +29,13 @@ app.UseStaticFiles(new StaticFileOptions
     FileProvider = new PhysicalFileProvider(feedDir), RequestPath = "/desktop/updates", ServeUnknownFileTypes = true,
 });
 
-// The licence: a pass from here would be checked against the maker's public key, which nobody
-// here holds, so register always refuses (SplitClient reads a 403 as "unauthorized").
+// The licence: the program checks a pass against the maker's public key, and only the maker's
+// private key signs one, so register always refuses (SplitClient reads a 403 as "unauthorized").
 app.MapPost("/v1/split/register", () => Error(403, "unauthorized"));
 
-// Calls behind the pass. The pass's signature is the maker's, so a stand-in can only see that
-// one of the right shape (claims.signature) came along.
+// Calls behind the pass. The program has already checked the pass it sends against the key it was
+// built with; the stand-in holds no key to check it again, so it sees only that one of the right
+// shape (claims.signature) came along.
 var split = app.MapGroup("/v1/split").AddEndpointFilter(async (c, next) =>
     c.HttpContext.Request.Headers.Authorization.ToString() is var a && a.StartsWith("YDPass ")
         && a[7..].Split('.') is [{ Length: > 0 }, { Length: > 0 }]

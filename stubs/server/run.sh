@@ -14,10 +14,10 @@ Kestrel__Certificates__Default__Path=cert/server.crt Kestrel__Certificates__Defa
   nohup dotnet bin/Release/net10.0/StandInServer.dll --urls "https://127.0.0.1:$port" >"run/$port.log" 2>&1 &
 echo $! >"run/$port.pid"
 for _ in $(seq 1 100); do
+  kill -0 "$(cat "run/$port.pid")" 2>/dev/null || break
   if curl -sf --cacert cert/server.crt "https://127.0.0.1:$port/v1/split/features" >/dev/null; then
     echo "stand-in server on https://127.0.0.1:$port (pid $(cat "run/$port.pid"))"; exit 0
   fi
-  kill -0 "$(cat "run/$port.pid")" 2>/dev/null || break
   sleep 0.2
 done
 echo "stand-in server did not start; see stubs/server/run/$port.log" >&2
