@@ -38,7 +38,7 @@ internal sealed partial class App
     Floating? _bar;
     MicButton? _barMic;
     Label? _barWords;
-    Point _dragFrom;
+    Point _dragFrom, _barFrom;
 
     public bool Busy { get; private set; }
     public float LastRms { get; private set; }
@@ -438,10 +438,11 @@ internal sealed partial class App
             _bar.ContextMenuStrip.Items.Add(T("Settings…"), null, (_, _) => ShowWindow("settings"));
             _bar.ContextMenuStrip.Items.Add(T("Put the microphone back above the taskbar"), null, (_, _) => PutMicBack());
             // Dragged by its words; where it is let go is where it stays.
-            _barWords.MouseDown += (_, e) => _dragFrom = e.Location;
+            _barWords.MouseDown += (_, e) => { _dragFrom = e.Location; _barFrom = _bar.Location; };
             _barWords.MouseMove += (_, e) =>
             { if (e.Button == MouseButtons.Left) _bar.Location = new Point(_bar.Left + e.X - _dragFrom.X, _bar.Top + e.Y - _dragFrom.Y); };
-            _barWords.MouseUp += (_, _) => { S.MicPanelX = _bar.Left; S.MicPanelY = _bar.Top; S.Save(); };
+            // A click that did not move it leaves it following the taskbar.
+            _barWords.MouseUp += (_, _) => { if (_bar.Location != _barFrom) { S.MicPanelX = _bar.Left; S.MicPanelY = _bar.Top; S.Save(); } };
             _bar.Controls.Add(_barWords);
         }
         // The small button at this size's ring: 90 units across at scale 1.
