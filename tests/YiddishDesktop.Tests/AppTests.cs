@@ -249,6 +249,33 @@ public class AppTests
         });
     }
 
+    // Job 26
+    [Fact]
+    public void A_microphone_unplugged_leaves_the_microphone_page()
+    {
+        var was = Environment.GetEnvironmentVariable("YD_MIC_DEVICES");
+        Run(() =>
+        {
+            try
+            {
+                Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Desk mic;Headset");
+                var app = Start("--after-update");
+                Shown!.ShowSettings("microphone");
+                // Windows' choice and one row a microphone.
+                int Rows() { Application.DoEvents(); return UiThread.All(Shown!).OfType<Option>().Count(); }
+                Assert.Equal(3, Rows());
+
+                Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Desk mic");
+                // Windows' WM_DEVICECHANGE, as the tray's hidden window receives it.
+                var hidden = (HotkeyWindow)typeof(App).GetField("_hotkeys", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(app)!;
+                typeof(HotkeyWindow).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)!
+                    .Invoke(hidden, [Message.Create(hidden.Handle, 0x0219, IntPtr.Zero, IntPtr.Zero)]);
+                Assert.Equal(2, Rows());
+            }
+            finally { Environment.SetEnvironmentVariable("YD_MIC_DEVICES", was); }
+        });
+    }
+
     // Job 29
     [Fact]
     public void Start_with_Windows_writes_and_removes_the_Run_entry()
