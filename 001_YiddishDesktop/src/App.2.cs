@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading.Channels;
 using YiddishDesktop.Core;
 using static YiddishDesktop.L;
 
@@ -51,12 +52,14 @@ internal sealed partial class App
     void StartDictation()
     {
         _listeners.AskAgreement = AskAgreement;
-        _listeners.DefaultsHeard += d => _ui.Post(_ =>
+        _listeners.DefaultsHeard += d => _ui.Post(_ => DefaultsHeard(d), null);
+        // A problem reported at start (a crash last time) waits for the listener the program starts
+        // with: its client carries the report.
+        Log.Problem = code => _ui.Post(async _ =>
         {
-            S.ServerLiveWords = d.LiveWords;
-            Learn.Heard(S, d, Computer, () => _listeners.ClientForDoors(S.Listener, false));
+            if (_listeners.SplitOf(S.Listener).Task is { } starting) await starting;
+            Report(code);
         }, null);
-        Log.Problem = code => _ui.Post(_ => Report(code), null);
         // Corrections go under the pass of the moment: FixPump drops those of another device or generation.
         _pump = new FixPump(_fixes, () => _listeners.ClientForDoors(S.Listener, false)?.Pass is { } p ? (p.Device, p.G) : null,
             (body, ct) => _listeners.ClientForDoors(S.Listener, true) is { } c ? c.FixAsync(body, ct) : Task.FromResult((0, (JsonObject?)null, 0)),
@@ -168,6 +171,9 @@ internal sealed partial class App
         ShowBar();
         string? code = null; double seconds = 0;
         var mic = new Mic(S.MicDevice);
+        // What the microphone hears from the press on waits here until the engine has the take.
+        var sound = Channel.CreateUnbounded<byte[]>();
+        mic.Data += pcm => Heard(pcm, sound.Writer);
         try
         {
             if (mic.Start() is { Length: > 0 } why) throw new DictationFailed(why);
@@ -194,10 +200,12 @@ internal sealed partial class App
                 await talk.ConnectAsync(_engine!.Url, Tokens.Mint(_secret, "dictation", most), CancellationToken.None);
                 Log.Write($"dictation: microphone open, engine on port {_engine.Port} took the take");
                 _talk = talk;
-                mic.Data += Heard;
+                var sending = Task.Run(async () => { await foreach (var pcm in sound.Reader.ReadAllAsync()) await talk.SendAudioAsync(pcm); });
                 // The microphone stops before the socket closes, so no audio is sent into a closing one.
                 var finish = await stop.Task;
                 mic.Stop();
+                sound.Writer.TryComplete();
+                await sending;
                 if (finish) seconds = await talk.StopAsync() ?? 0;
             }
             finally
@@ -208,16 +216,28 @@ internal sealed partial class App
         }
         catch (DictationFailed f) { code ??= f.Code; }
         finally { mic.Dispose(); }
-        Ended(seconds, code);
+        // What the engine sent before it ended is already posted here: typing it goes first, the
+        // space after and the rest of the end after it.
+        _ui.Post(_ => Ended(seconds, code), null);
     }
 
     /// On the microphone's thread: its level for the buttons and the silence watch, and the sound
     /// to the engine, in order.
-    void Heard(byte[] pcm)
+    void Heard(byte[] pcm, ChannelWriter<byte[]> engine)
     {
         LastRms = MicCheck.Rms(pcm);
         _silence.Feed(LastRms, Environment.TickCount64);
-        _talk?.SendAudioAsync(pcm).Wait();
+        engine.TryWrite(pcm);
+    }
+
+    /// The server's defaults, from a register's answer or a usage one: live words, whether it
+    /// offers to hear one language only, and whether My words are shared.
+    void DefaultsHeard(ServerDefaults d)
+    {
+        S.ServerLiveWords = d.LiveWords;
+        S.ServerHears = d.Hears;
+        SplitClient.Hears = Hearing.Effective(S.Hears, HearsOffered);
+        Learn.Heard(S, d, Computer, () => _listeners.ClientForDoors(S.Listener, false));
     }
 
     /// The listener the settings choose, once it is ready; the first time, that is once it has
@@ -270,8 +290,8 @@ internal sealed partial class App
     {
         var said = _said.ToString().Trim();
         Foreground(out bool ours);
-        // A space after, so the next sentence does not stick to this one.
-        if (SpaceAfter.Wanted(S.SpaceAfter, said, _onClipboard)) Typer.Type(" ");
+        // A space after, so the next sentence does not stick to this one; not after a line break.
+        if (SpaceAfter.Wanted(S.SpaceAfter, _said.ToString(), _onClipboard)) Typer.Type(" ");
         if (_onClipboard)
         {
             Typer.SetClipboard(said);
@@ -293,6 +313,8 @@ internal sealed partial class App
         else if (said.Length == 0 && _heardQuiet)
             Notice(T("We didn't hear you"), T("The microphone sent only silence. It may be muted, or Windows may be using another one."));
         if (FixOffer.Should(S.FixButton, said, ours, _onClipboard)) OfferFix(said);
+        // The plan page's minutes, and the server's defaults with them, after each take.
+        if (!CountsMinutesHere) _ = RefreshUsage();
         ShowBar();
         DictationEnded?.Invoke();
     }

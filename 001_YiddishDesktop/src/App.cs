@@ -470,6 +470,8 @@ internal sealed partial class App : ApplicationContext, IAppHost
     public async Task RefreshUsage()
     {
         if (_listeners.ClientForDoors(S.Listener, true) is { } c) Usage = await c.UsageAsync();
+        // The usage answer carries the server's defaults too, as a register's answer does.
+        if (Usage?.Defaults is { } d) DefaultsHeard(d);
     }
 
     public void OpenPlans() => Ui.Open("https://account.example/login");

@@ -267,10 +267,13 @@ sealed partial class AppWindow : Form
         // `seen` is assigned to a variable first so the same delegate instance can be unsubscribed
         // later.
         Action<string> seen = null;
+        // KeyTest.Stop ends the test: the timer, the subscription, and TestingAction while it still
+        // names this action, so the keys work again once the test has its answer.
+        var test = new KeyTest { timer = timer, owner = this, action = action, line = line, key = k };
         seen = heard =>
         {
             if (msg.IsDisposed) return;                           // navigated away: the message is gone
-            timer.Stop();
+            test.Stop();
             // A null `heard` comes from the 30-second timer and means no key reached any action.
             var ok = heard == action;
             line.Text = ok ? T("It works.")
@@ -281,10 +284,10 @@ sealed partial class AppWindow : Form
         timer.Tick += (_, _) => seen(null);
         // Marks which action is under test, so its key press is reported through ShortcutTested.
         _app.TestingAction = action;
-        _app.ShortcutTested += seen;
+        _app.ShortcutTested += test.seen = seen;
         timer.Start();
         // Unsubscribing here keeps a later test from also receiving this one's results.
-        _pageWork.Add(() => { _app.ShortcutTested -= seen; timer.Stop(); timer.Dispose(); });
+        _pageWork.Add(test.Stop);
     }
 
     /// <summary>How long saved texts are kept, in words.</summary>

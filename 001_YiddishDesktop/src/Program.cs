@@ -45,6 +45,8 @@ internal static class Program
         // After an update the window comes back as it was: open, unless it was hidden.
         var app = new App(args, args.Contains("--after-update") && !QuietStart.ByWindows(args));
         if (Updater.Current?.StartCheck(crashed) == true) { app.Quit(); return null; }
+        // A crash last time goes to the maker as the program's own problems do, by AutoReport's rules.
+        if (crashed) Log.Problem("crash");
         if (BuildInfo.TestCrash) throw new InvalidOperationException("test crash at start");
         return app;
     }

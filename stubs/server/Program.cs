@@ -19,6 +19,9 @@ var fixes = new Dictionary<string, int>();              // item → last accepte
 var words = new Dictionary<string, string>();           // the word list: w → r
 int wordsRev = 0, reports = 0;
 var contacts = new Dictionary<string, string>();        // device → masked contact
+// This server's settings, sent with the usage as the server's defaults: it offers the choice of
+// what it hears, and takes the words people add.
+var defaults = new JsonObject { ["hears"] = true, ["words_send"] = true };
 
 // The update feed: whatever is in the folder, as it is. This server holds no feed key, so the
 // shipped feed.sig is refused by the program; tests put their own signed feed in a folder of
@@ -50,7 +53,7 @@ split.MapGet("/usage", () =>
 {
     lock (gate)
     {
-        var o = new JsonObject { ["free_seconds"] = 3600, ["free_left_seconds"] = Math.Max(0, 3600 - heard), ["beta_free"] = false };
+        var o = new JsonObject { ["free_seconds"] = 3600, ["free_left_seconds"] = Math.Max(0, 3600 - heard), ["beta_free"] = false, ["defaults"] = defaults.DeepClone() };
         if (unlimitedUntil > 0) o["unlimited_until"] = unlimitedUntil;
         return Results.Json(o);
     }
@@ -64,6 +67,8 @@ split.MapPost("/audio", async (HttpRequest req) =>
     if (body.Length % 2 != 0) return Error(400, "bad_audio");
     var piece = req.Headers["X-YD-Piece"].ToString();
     var live = req.Headers["X-YD-Live"].ToString();
+    // Asked to hear English only, it writes English letters by the same rule.
+    var letters = req.Headers["X-YD-Hears"] == "en" ? Speech.English : Speech.Yiddish;
     lock (gate)
     {
         if (Used()) return Error(402, "minutes_used");
@@ -79,12 +84,12 @@ split.MapPost("/audio", async (HttpRequest req) =>
                 return Error(409, "live_out_of_order");
             }
             held.AddRange(Speech.Pcm(body));
-            return Results.Json(new JsonObject { ["live"] = from + body.Length / 2, ["text"] = Speech.FromPcm(held, Speech.Yiddish) });
+            return Results.Json(new JsonObject { ["live"] = from + body.Length / 2, ["text"] = Speech.FromPcm(held, letters) });
         }
         // A final carries the whole piece again, so what live words held for it is let go.
         if (piece != "") pieces.Remove(piece);
         heard += body.Length / 2 / 16000.0;
-        var o = new JsonObject { ["text"] = Speech.FromPcm(Speech.Pcm(body), Speech.Yiddish) };
+        var o = new JsonObject { ["text"] = Speech.FromPcm(Speech.Pcm(body), letters) };
         if (req.Headers["X-YD-Item"] == "1") o["item"] = Item();
         return Results.Json(o);
     }

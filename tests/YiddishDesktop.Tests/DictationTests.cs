@@ -21,7 +21,7 @@ public class DictationTests(StandInServer server) : IDisposable
 
     /// The program started in a home of this test's, with these settings on disk and the WAV as what
     /// the microphone hears.
-    App Start(string settings, string? foregroundPid = null)
+    App Start(string settings, string? foregroundPid = null, string start = "--background")
     {
         Directory.CreateDirectory(Path.Combine(_home.Config, "YiddishDesktop"));
         File.WriteAllText(Path.Combine(_home.Config, "YiddishDesktop", "settings.json"), settings);
@@ -30,7 +30,12 @@ public class DictationTests(StandInServer server) : IDisposable
         Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Stand-in microphone");
         Environment.SetEnvironmentVariable("YD_MIC_WAV", Wav(Path.Combine(_home.Dir, "mic.wav")));
         Environment.SetEnvironmentVariable("YD_FOREGROUND_PID", foregroundPid);
-        return _app = Program.Start(["--background"])!;   // a start by Windows: no window over the button
+        _app = Program.Start([start])!;   // by default a start by Windows: no window over the button
+        // The update check by itself, and the accounts' answer, rebuild an open window: the first is
+        // not made, the second waited for, so no page is rebuilt under the test.
+        _app.S.AutoUpdates = false;
+        if (start != "--background") Until(() => _app.AccountsVisible);
+        return _app;
     }
 
     /// On the tests' WinForms thread; the program is quit on it at the end.
@@ -93,14 +98,10 @@ public class DictationTests(StandInServer server) : IDisposable
     /// this device: the product's key stays the maker's, the client checks against the test's.
     SplitClient Behind(App app)
     {
-        var listeners = Field<Listeners>(app, "_listeners");
-        var slot = listeners.SplitOf(app.S.Listener);
+        var slot = Slot(app);
         var started = slot.Task;
         if (started != null) Until(() => started.IsCompleted);
-        var device = "test-" + Guid.NewGuid().ToString("n");
-        var kind = slot.ServerOnly ? "sound" : "pc";
-        var client = new SplitClient(server.Base, device, _key.Public, "1.0.0", null,
-            SplitPass.Read(_key.Pass(device, slot.Model, kind), _key.Public), slot.Model, kind);
+        var client = Client(slot);
         var listener = SplitListener.Server(client);
         var load = Task.Run(() => listener.LoadAsync());
         Until(() => load.IsCompleted);
@@ -109,6 +110,16 @@ public class DictationTests(StandInServer server) : IDisposable
         slot.Listener = listener;
         slot.State = Listeners.PcState.Ready;
         return client;
+    }
+
+    static Listeners.SplitSlot Slot(App app) => Field<Listeners>(app, "_listeners").SplitOf(app.S.Listener);
+
+    SplitClient Client(Listeners.SplitSlot slot)
+    {
+        var device = "test-" + Guid.NewGuid().ToString("n");
+        var kind = slot.ServerOnly ? "sound" : "pc";
+        return new SplitClient(server.Base, device, _key.Public, BuildInfo.Version, null,
+            SplitPass.Read(_key.Pass(device, slot.Model, kind), _key.Public), slot.Model, kind);
     }
 
     static string Agreed => $"\"SplitAgreedSha\":\"{Legal.Shown("en").Sha}\",\"Language\":\"en\"";
@@ -228,7 +239,7 @@ public class DictationTests(StandInServer server) : IDisposable
             Run(() =>
             {
                 var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}", other.Id.ToString());
-                var client = Behind(app);
+                Behind(app);
                 app.ToggleDictation();
                 Until(() => app.History.Items.Count == 0 && app.Busy);
                 Pump(4500);                                 // the WAV, said
@@ -244,11 +255,6 @@ public class DictationTests(StandInServer server) : IDisposable
                 // Remembered on Home, the fix of the first word goes to the server under the test's pass.
                 app.FixSaved(EasyFix.Book.Snapshot(), said, 0, said.Split(' ')[0], "פאררעכט");
                 Until(() => File.ReadAllText(Log.FilePath).Contains("fix sent 1"));
-
-                // The program's own problem is reported by itself, once.
-                Log.Problem("crash");
-                Until(() => client.LastReportRef != "");
-                Assert.NotNull(app.S.LastAutoReportUtc);
             });
         }
         finally { other.Kill(); }
@@ -283,6 +289,142 @@ public class DictationTests(StandInServer server) : IDisposable
             app.S.MicBarMode = MicBar.Hidden;
             app.SettingsChanged();
             Assert.False(bar.Visible);
+        });
+    }
+
+    static AppWindow Window => Application.OpenForms.OfType<AppWindow>().Single(w => w.Visible);
+
+    static void ClickPill(string text)
+    {
+        Application.DoEvents();
+        All(Window).OfType<Pill>().First(p => p.Text == text).PerformClick();
+        Application.DoEvents();
+    }
+
+    static string Says() { Application.DoEvents(); return UiThread.Says(Window); }
+
+    // Jobs 24 and 7: a key saved in Settings is tried once, then it dictates again.
+    [Fact]
+    public void A_shortcut_saved_and_tried_works_again_as_the_dictation_key()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}", start: "--after-update");
+            Behind(app);
+            Window.ShowSettings("shortcuts");
+            ClickPill("Change");
+            ClickPill("F9");
+            if (Says().Contains("Use F9")) ClickPill("Use F9");
+            Assert.Contains("Press F9 now to try it.", Says());
+            Keys("down 0x78\nup 0x78\n");
+            Until(() => Says().Contains("It works."));
+            Assert.Null(app.TestingAction);
+
+            Keys("down 0x78\nup 0x78\n");
+            Until(() => app.Busy);
+            app.ToggleDictation();
+            Until(() => !app.Busy);
+        });
+    }
+
+    // Jobs 7, 13 and 18: what a take types at its end, in Word (a letter: a full stop at the end).
+    [Fact]
+    public void A_take_types_all_it_heard_from_the_press_on_then_the_stop_and_the_space_and_no_space_after_a_line_break()
+    {
+        var word = Path.Combine(_home.Dir, "winword");
+        File.Copy("/bin/sleep", word);
+        using var other = System.Diagnostics.Process.Start(word, "60")!;   // Word in front
+        try
+        {
+            Run(() =>
+            {
+                var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false,\"FixButton\":false}", other.Id.ToString());
+                Behind(app);
+                string Take()
+                {
+                    File.WriteAllText(Typed, "");
+                    app.ToggleDictation();
+                    // A busy machine: the tray's thread is held while the engine takes the take.
+                    Thread.Sleep(1500);
+                    Pump(3500);
+                    app.ToggleDictation();
+                    Until(() => !app.Busy);
+                    Pump(300);
+                    return File.ReadAllText(Typed, Encoding.UTF8);
+                }
+
+                var words = Take();
+                var said = app.History.Items[0].Text;
+                Assert.Equal(3, said.TrimEnd('.').Split(' ').Length);        // every burst, the first too
+                Assert.Equal(said.TrimEnd('.') + ". ", words);
+
+                app.S.CmdNewLine = said.TrimEnd('.').Split(' ')[2];
+                var broken = Take();
+                Assert.Equal(string.Join(" ", said.Split(' ').Take(2)) + "\n", broken);
+            });
+        }
+        finally { other.Kill(); }
+    }
+
+    /// One take of the WAV, started and finished as the mic button does.
+    static void Take(App app)
+    {
+        app.ToggleDictation();
+        Pump(4500);
+        app.ToggleDictation();
+        Until(() => !app.Busy);
+    }
+
+    // Jobs 16 and 22: the server's defaults come with the usage asked for after a take.
+    [Fact]
+    public void After_a_take_the_servers_defaults_offer_what_it_hears_and_share_my_words()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}", start: "--after-update");
+            Behind(app);
+            Window.ShowPage("words");
+            var boxes = All(Window).OfType<TextBox>().ToList();
+            (boxes[0].Text, boxes[1].Text) = ("סאטמער", "סאטמאר");
+            ClickPill("Add");
+            Window.ShowSettings("writing");
+            Assert.DoesNotContain("What it hears", Says());
+
+            // Learn spaces its syncs two minutes apart in the process: an earlier test's is not this one's.
+            typeof(Learn).GetField("_last", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, DateTime.MinValue);
+            typeof(Learn).GetField("_queued", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, 0);
+            Take(app);
+            Until(() => app.HearsOffered && app.S.WordsRev > 0);   // the word went to v1/split/words
+            Window.ShowSettings("writing");
+            Assert.Contains("What it hears", Says());
+            ClickPill("English");
+            try
+            {
+                File.WriteAllText(Typed, "");
+                Take(app);
+                Assert.Matches("^[a-z]+( [a-z]+)*[.]? $", File.ReadAllText(Typed, Encoding.UTF8));
+            }
+            finally { SplitClient.Hears = ""; }
+        });
+    }
+
+    // Job 31: a crash is reported at the next start, once the listener it starts with is up.
+    [Fact]
+    public void A_crash_is_reported_by_itself_at_the_next_start()
+    {
+        Run(() =>
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Log.CrashFlag)!);
+            File.WriteAllText(Log.CrashFlag, DateTime.UtcNow.ToString("o"));
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}");
+            Assert.False(File.Exists(Log.CrashFlag));
+            // The listener at start registers and is refused; the tray's thread waits, as if it
+            // had got its pass, here one of the tests' own.
+            var slot = Slot(app);
+            slot.Task!.Wait();
+            var client = slot.Client = Client(slot);
+            Until(() => client.LastReportRef != "");
+            Assert.NotNull(app.S.LastAutoReportUtc);
         });
     }
 }
