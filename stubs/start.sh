@@ -10,8 +10,11 @@ run="${YD_RUN:-/tmp/yiddish-desktop}"
 mkdir -p "$run"
 
 stubs/server/run.sh "$port"
+# YD_TEST_PASSWORD makes it a test build with that password (Test tools in the tray); the stand-in
+# serves that password's folder of test builds.
 dotnet build -nologo -v q -clp:ErrorsOnly 001_YiddishDesktop/YiddishDesktop.csproj \
-  -p:SplitBase="https://127.0.0.1:$port/" -p:FeedBase="https://127.0.0.1:$port/desktop/updates/"
+  -p:SplitBase="https://127.0.0.1:$port/" -p:FeedBase="https://127.0.0.1:$port/desktop/updates/" \
+  -p:DownloadPage="https://127.0.0.1:$port/desktop/" -p:V7bPassword="${YD_TEST_PASSWORD:-}"
 
 # The microphone hears this WAV: given as YD_MIC_WAV, or three spoken-like bursts made here.
 if [ -z "${YD_MIC_WAV:-}" ]; then

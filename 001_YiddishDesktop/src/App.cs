@@ -34,6 +34,8 @@ internal sealed partial class App : ApplicationContext, IAppHost
     {
         SynchronizationContext.SetSynchronizationContext(_ui = new WindowsFormsSynchronizationContext());
         S = Settings.Load();
+        // Start with Windows is on until switched off: a new install is in the Run list from its first start.
+        S.ApplyStartWithWindows();
         L.Lang = S.Language != "" ? S.Language : L.Auto();
         _quiet = new QuietStart(QuietStart.ByWindows(args));
         _history = HistoryFile.Load();
@@ -155,7 +157,7 @@ internal sealed partial class App : ApplicationContext, IAppHost
         using var http = new HttpClient();
         try
         {
-            var info = UpdateInfo.Parse(await http.GetStringAsync(UpdateInfo.ManifestUrlFor(pw)), UpdateInfo.HiddenFolder(pw));
+            var info = UpdateInfo.Parse(await http.GetStringAsync(UpdateInfo.ManifestUrlFor(pw, BuildInfo.DownloadPage)), UpdateInfo.HiddenFolder(pw, BuildInfo.DownloadPage));
             if (info == null || !info.NewerThan(new Version(BuildInfo.Version)))
             { Notice("Yiddish Desktop", T("You have the newest version")); return; }
             var exe = await new ModelStore([info.AsFile()], http) { Folder = Listeners.ModelDir }.EnsureAsync(info.AsFile());

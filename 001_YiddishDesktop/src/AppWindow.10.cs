@@ -319,6 +319,8 @@ sealed partial class AppWindow : Form
                 : "We couldn't save it right now. Please try again in a moment.");
             _contactBad = true;
         }
+        // Saved: the wait is over; a note the sending left (Removed) stays to be shown once.
+        else if (_contactMsg == T("One moment…")) _contactMsg = "";
         ShowContactState();
     }
 

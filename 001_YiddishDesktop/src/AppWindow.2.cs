@@ -250,13 +250,15 @@ internal sealed partial class AppWindow : Form
         };
         var plan = PlanLine();
         // The captions are PlanCaption's, measured to wrap at the rail's width.
-        Label E(string text, float size, Color ink, int top) => new PlanCaption { width = w, owner = this }.Caption(text, size, ink, top);
+        var caption = new PlanCaption { width = w, owner = this };
+        Label E(string text, float size, Color ink, int top) => caption.Caption(text, size, ink, top);
         var mark = E(Glyphs.Have ? '\uE73E'.ToString() : "✓", 9f, _l.Ok, 0);
         if (Glyphs.Have) mark.Font = Glyphs.F(18f * _l.S);   // a tick that seats on the baseline, not one that shouts
-        var hit = E(plan, 7.9f, _l.Ink2, 6);
+        var hit = _minuteLine = E(plan, 7.9f, _l.Ink2, 6);
         hit.Padding = _l.P(6, 0, 6, 0);
         var ver = E(typeof(AppWindow).Assembly.GetName().Version?.ToString(3) ?? "", 7.9f, _l.Ink2, 6);
-        foreach (var c in new Control[] { mark, hit, ver }) { c.Click += (_, _) => ShowPage("account"); col.Controls.Add(c); }
+        // The minute line opens Minutes & plan; the tick and the version, the account.
+        foreach (var c in new Control[] { mark, hit, ver }) { c.Click += c == hit ? caption.OpenPlan : (_, _) => ShowPage("account"); col.Controls.Add(c); }
         var update = _app.UpdateReady;
         if (update != null)
         {   // One line, in the accent colour.

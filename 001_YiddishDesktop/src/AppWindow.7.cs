@@ -450,5 +450,7 @@ internal sealed partial class AppWindow : Form
         // The meter: the test's loudness as a position from 0 to 1, empty when not testing.
         if (_micLevel is { IsDisposed: false } lb)
             lb.Value = _testing ? Math.Clamp(_testRms / 3000f, 0f, 1f) : 0f;
+        // The rail's minute line follows the usage the program asks for after each take.
+        if (_minuteLine is { IsDisposed: false } ml && PlanLine() is var plan && ml.Text != plan) ml.Text = plan;
     }
 }

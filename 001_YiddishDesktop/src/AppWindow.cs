@@ -58,6 +58,7 @@ internal sealed partial class AppWindow : Form
     private Toast? _toast;
     private Panel? _toastBar;
     private bool _clearAsked;
+    private Label? _minuteLine;
     private Action? _historyFill;
     private TextBox? _practice;
     private bool _practiceTarget;

@@ -53,6 +53,11 @@ internal static class BuildInfo
         }
     }
 
+    /// <summary>The page the tester downloads are under, injected at build time. Falls back to the code's own
+    ///  when missing, empty, not https:// or not ending with "/".</summary>
+    public static string DownloadPage
+        => Meta("DownloadPage") is { } v && v.StartsWith("https://") && v.EndsWith("/") ? v : YiddishDesktop.Core.UpdateInfo.DownloadPage;
+
     /// <summary>Feed signing keys injected at build time; null when not injected.</summary>
     public static string? FeedKeySet => Meta("FeedKeys");
 

@@ -18,14 +18,15 @@ public sealed record UpdateInfo(Version Version, string Url, string Sha256, long
     public const string DownloadPage = "https://updates.example/desktop/";
 
     /// <summary>
-    /// "v7b-" + the first 24 hex digits of SHA-256 over the UTF-8 password.
+    /// "v7b-" + the first 24 hex digits of SHA-256 over the UTF-8 password, on the download page
+    /// (a build may name another).
     /// </summary>
-    public static string HiddenFolder(string password) =>
-        "https://updates.example/desktop/v7b-" +
+    public static string HiddenFolder(string password, string page = DownloadPage) =>
+        page + "v7b-" +
         Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(
             System.Text.Encoding.UTF8.GetBytes(password))).Substring(0, 24) + "/";
 
-    public static string ManifestUrlFor(string password) => HiddenFolder(password) + "latest.json";
+    public static string ManifestUrlFor(string password, string page = DownloadPage) => HiddenFolder(password, page) + "latest.json";
 
     /// <summary>
     /// Lenient JSON parse of an untrusted manifest. Invalid JSON returns null instead of

@@ -1,7 +1,8 @@
 // Stands in for the maker's servers, for runs and tests on 127.0.0.1 only: the split API
-// (v1/split/..., SplitClient), the accounts API (Accounts.cs, AccountClient) and the update feed
-// (files under /desktop/updates/, FeedSource). HTTPS with the certificate cert.sh makes; start it
-// with run.sh. Everything is kept in memory for the life of the process.
+// (v1/split/..., SplitClient), the accounts API (Accounts.cs, AccountClient), the update feed
+// (files under /desktop/updates/, FeedSource) and a test build's download folder
+// (App.GetNewBuild). HTTPS with the certificate cert.sh makes; start it with run.sh. Everything is
+// kept in memory for the life of the process.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -31,6 +32,33 @@ app.UseStaticFiles(new StaticFileOptions
 {
     FileProvider = new PhysicalFileProvider(feedDir), RequestPath = "/desktop/updates", ServeUnknownFileTypes = true,
 });
+
+// A test build's hidden folder (UpdateInfo.HiddenFolder): "v7b-" and the first 24 hex digits of
+// SHA-256 over the tester password (YD_TEST_PASSWORD), holding what is in YD_TESTER_DIR; its
+// latest.json names the newest YiddishDesktop-Test-<version>.exe there, with the size and SHA-256 of
+// the file itself.
+if (Environment.GetEnvironmentVariable("YD_TEST_PASSWORD") is { Length: > 0 } testPassword)
+{
+    var hidden = "/desktop/v7b-" + Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(testPassword)))[..24];
+    var testerDir = Directory.CreateDirectory(Path.GetFullPath(Environment.GetEnvironmentVariable("YD_TESTER_DIR") ?? "tester")).FullName;
+    app.UseStaticFiles(new StaticFileOptions
+    {
+        FileProvider = new PhysicalFileProvider(testerDir), RequestPath = hidden, ServeUnknownFileTypes = true,
+    });
+    app.MapGet(hidden + "/latest.json", () =>
+    {
+        var newest = Directory.GetFiles(testerDir, "YiddishDesktop-Test-*.exe")
+            .Select(f => (File: f, Version: Version.TryParse(Path.GetFileNameWithoutExtension(f)["YiddishDesktop-Test-".Length..], out var v) ? v : null))
+            .Where(b => b.Version != null).MaxBy(b => b.Version);
+        if (newest.File == null) return Error(404, "no_build");
+        using var build = File.OpenRead(newest.File);
+        return Results.Json(new JsonObject
+        {
+            ["version"] = newest.Version!.ToString(), ["url"] = Path.GetFileName(newest.File),
+            ["sha256"] = Convert.ToHexStringLower(SHA256.HashData(build)), ["size"] = build.Length,
+        });
+    });
+}
 
 // The licence: the program checks a pass against the maker's public key, and only the maker's
 // private key signs one, so register always refuses (SplitClient reads a 403 as "unauthorized").

@@ -2,7 +2,8 @@
 # Starts the stand-in for the maker's servers (see Program.cs) in the background on
 # https://127.0.0.1:PORT (first argument, default 8443), after building it and making Mono trust
 # its certificate (cert.sh), and waits until it answers. YD_FEED_DIR (the feed folder, default
-# feed/) and YD_SMS_FILE (where sign-in codes go) are passed on. Its process id is in run/PORT.pid,
+# feed/), YD_SMS_FILE (where sign-in codes go), YD_TEST_PASSWORD and YD_TESTER_DIR (a test build's
+# password and the folder of test builds it downloads from, default tester/) are passed on. Its process id is in run/PORT.pid,
 # its log in run/PORT.log.
 set -euo pipefail
 cd "$(dirname "$0")"

@@ -119,6 +119,23 @@ public class AppTests
         });
     }
 
+    // Job 5
+    [Fact]
+    public void The_first_start_of_a_new_version_says_what_is_new()
+    {
+        Run(() =>
+        {
+            var settings = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "YiddishDesktop");
+            Directory.CreateDirectory(settings);
+            File.WriteAllText(Path.Combine(settings, "settings.json"), "{\"SeenVersion\":\"0.13.3\",\"FirstUseUtc\":\"2026-01-01T00:00:00Z\",\"Language\":\"en\"}");
+            var app = Start("--after-update");
+            Application.DoEvents();
+            Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "BalloonWindow"
+                && f.Text.StartsWith(WhatsNew.For("0.13.3", BuildInfo.Version, true)!.Lines[0]));
+            Assert.Equal(BuildInfo.Version, app.S.SeenVersion);
+        });
+    }
+
     // Job 6
     [Fact]
     public void Quit_from_the_tray_closes_the_window_and_marks_a_clean_exit()
@@ -283,9 +300,8 @@ public class AppTests
         Run(() =>
         {
             var app = Start();
-            app.S.StartWithWindows = true;
-            app.SettingsChanged();
-            Assert.EndsWith("\" --background", Settings.RunValue());
+            Assert.True(app.S.StartWithWindows);
+            Assert.EndsWith("\" --background", Settings.RunValue());   // on from the first start, not the first click
             app.S.StartWithWindows = false;
             app.SettingsChanged();
             Assert.Null(Settings.RunValue());

@@ -375,9 +375,10 @@ public class DictationTests(StandInServer server) : IDisposable
         Until(() => !app.Busy);
     }
 
-    // Jobs 16 and 22: the server's defaults come with the usage asked for after a take.
+    // Jobs 40, 16 and 22: the usage asked for after a take: the minutes under the rail, and the
+    // server's defaults that come with it.
     [Fact]
-    public void After_a_take_the_servers_defaults_offer_what_it_hears_and_share_my_words()
+    public void After_a_take_the_rail_shows_the_minutes_and_the_servers_defaults_offer_what_it_hears_and_share_my_words()
     {
         Run(() =>
         {
@@ -395,6 +396,9 @@ public class DictationTests(StandInServer server) : IDisposable
             typeof(Learn).GetField("_queued", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, 0);
             Take(app);
             Until(() => app.HearsOffered && app.S.WordsRev > 0);   // the word went to v1/split/words
+            Until(() => All(Window).OfType<Label>().Any(l => l.Text.EndsWith(" free minutes left")));
+            Click(All(Window).OfType<Label>().First(l => l.Text.EndsWith(" free minutes left")));
+            Assert.Contains("free minutes left on this computer", Says());
             Window.ShowSettings("writing");
             Assert.Contains("What it hears", Says());
             ClickPill("English");
@@ -425,6 +429,22 @@ public class DictationTests(StandInServer server) : IDisposable
             var client = slot.Client = Client(slot);
             Until(() => client.LastReportRef != "");
             Assert.NotNull(app.S.LastAutoReportUtc);
+        });
+    }
+
+    // Job 37, behind the pass: once saved, the card says where we'll write, and no wait is left under it.
+    [Fact]
+    public void Stay_in_touch_saved_says_where_we_write_and_nothing_more()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}", start: "--after-update");
+            Behind(app);
+            Window.ShowPage("help");
+            All(Window).OfType<TextBox>().Single(t => t.Controls.OfType<Label>().Any(l => l.Text == "Phone or e-mail")).Text = "me@example.com";
+            ClickPill("Keep me posted");
+            Until(() => Says().Contains("We'll write to m***@example.com."));
+            Assert.DoesNotContain("One moment…", Says());
         });
     }
 }

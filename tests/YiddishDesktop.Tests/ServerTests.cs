@@ -14,7 +14,7 @@ public class ServerTests(StandInServer server)
 
     /// A client holding a pass for this device that the test signed; the stand-in never issues one.
     SplitClient Client(string device) =>
-        new(server.Base, device, _key.Public, "1.0.0", saved: SplitPass.Read(_key.Pass(device, "v7b"), _key.Public));
+        new(server.Base, device, _key.Public, BuildInfo.Version, saved: SplitPass.Read(_key.Pass(device, "v7b"), _key.Public));
 
     static string Device() => "test-" + Guid.NewGuid().ToString("n");
 
@@ -120,7 +120,7 @@ public class ServerTests(StandInServer server)
     public async Task Without_a_pass_register_is_refused_and_nothing_goes_through()
     {
         // The stand-in cannot sign for the maker's key, so it gives no pass at all.
-        using var c = new SplitClient(server.Base, Device(), _key.Public, "1.0.0") { Agreed = ("0", "yi") };
+        using var c = new SplitClient(server.Base, Device(), _key.Public, BuildInfo.Version) { Agreed = ("0", "yi") };
 
         Assert.Equal("unauthorized", (await Assert.ThrowsAsync<ListenerProblem>(() => c.AudioAsync(Pcm((1100, 0.5))))).Code);
         Assert.Equal("unauthorized", (await c.ContactGetAsync()).Err);

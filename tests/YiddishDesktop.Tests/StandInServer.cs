@@ -22,6 +22,10 @@ public sealed class StandInServer : IDisposable
     /// The folder the stand-in serves as the update feed (YD_FEED_DIR).
     public string FeedDir { get; }
 
+    /// The tester password the stand-in serves a test build's folder for, and that folder (YD_TESTER_DIR).
+    public const string TestPassword = "tester of this run";
+    public string TesterDir { get; }
+
     /// The repository's root, with YiddishDesktop.sln.
     public string Root { get; }
 
@@ -34,6 +38,7 @@ public sealed class StandInServer : IDisposable
         Root = d.FullName;
         SmsFile = Path.Combine(_dir, "sms.txt");
         FeedDir = Directory.CreateDirectory(Path.Combine(_dir, "feed")).FullName;
+        TesterDir = Directory.CreateDirectory(Path.Combine(_dir, "tester")).FullName;
         // A server that answers already would take the calls but not this run's files.
         bool taken;
         try { new System.Net.Sockets.TcpClient("127.0.0.1", Port).Dispose(); taken = true; }
@@ -45,6 +50,8 @@ public sealed class StandInServer : IDisposable
             { WorkingDirectory = Root, UseShellExecute = false };
         start.EnvironmentVariables["YD_SMS_FILE"] = SmsFile;
         start.EnvironmentVariables["YD_FEED_DIR"] = FeedDir;
+        start.EnvironmentVariables["YD_TEST_PASSWORD"] = TestPassword;
+        start.EnvironmentVariables["YD_TESTER_DIR"] = TesterDir;
         using var run = Process.Start(start)!;
         run.WaitForExit();
         if (run.ExitCode != 0) throw new InvalidOperationException("stubs/server/run.sh failed:\n" + File.ReadAllText(log));

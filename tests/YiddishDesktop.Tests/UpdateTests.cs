@@ -191,3 +191,32 @@ public class CheckNowTests(StandInServer server) : IDisposable
         Assert.Contains("· bad_signature", after);
     }
 }
+
+/// "Get the new build" in a test build's tray, against the stand-in's folder of test builds.
+[Collection("server")]
+public class TestBuildTests(StandInServer server)
+{
+    [Fact]
+    public void Get_the_new_build_fetches_the_newest_from_the_testers_folder_and_checks_it()
+    {
+        var build = Encoding.ASCII.GetBytes("the installer of a newer test build");
+        File.WriteAllBytes(Path.Combine(server.TesterDir, "YiddishDesktop-Test-0.13.5.exe"), build);
+        File.WriteAllBytes(Path.Combine(server.TesterDir, "YiddishDesktop-Test-0.13.1.exe"), [1, 2, 3]);
+        using var home = new Profile();
+        UiThread.Run(() =>
+        {
+            var app = Program.Start(["--background"])!;
+            try
+            {
+                // The password this computer keeps, as a test build's own would be.
+                app.S.SetV7bPassword(StandInServer.TestPassword);
+                var get = (Task)typeof(App).GetMethod("GetNewBuild", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(app, null)!;
+                for (var i = 0; i < 300 && !get.IsCompleted; i++) { Thread.Sleep(50); Application.DoEvents(); }
+            }
+            finally { app.Quit(); Program.ReleaseOneCopyLock(); }
+        });
+        var got = Path.Combine(Listeners.ModelDir, "YiddishDesktop-Test-0.13.5.exe");
+        Assert.Equal(build, File.ReadAllBytes(got));
+        Assert.Equal(Convert.ToHexStringLower(SHA256.HashData(build)), File.ReadAllText(got + ".ok"));
+    }
+}
