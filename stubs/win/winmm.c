@@ -1,5 +1,7 @@
 /* Stands in for winmm.dll's waveIn (the microphone), for Yiddish Desktop run under Mono on Linux.
- *   YD_MIC_DEVICES  the capture devices' names, separated by ';' (none named, no microphone)
+ *   YD_MIC_DEVICES  the capture devices' names, separated by ';' (none named, no microphone); or
+ *                   the path of a file of them, a name a line, read again on every call, so that
+ *                   writing it plugs and unplugs
  *   YD_MIC_WAV      a 16 kHz mono 16-bit WAV that every device hears, in real time from
  *                   waveInStart; before it is named and after it ends, the room is silent
  * Only CALLBACK_FUNCTION is served: WIM_OPEN and WIM_CLOSE from the caller's thread, WIM_DATA
@@ -48,16 +50,33 @@ typedef struct
     pthread_cond_t wake;
 } Device;
 
-/* The name of device `id`, or NULL; the count when id is -1. */
-static const char *device(int id, int *count, size_t *len)
+#define LISTED 4096                        /* room for what a devices file says */
+
+/* What YD_MIC_DEVICES names now, and what stands between the names: the value itself with ';',
+ * or, when the value is a path, the file's text with a name a line. The file is read on every
+ * call, so writing it plugs and unplugs at once (no file, no microphone). */
+static const char *listed(char buf[LISTED], const char **sep)
 {
     const char *s = getenv("YD_MIC_DEVICES");
+    FILE *f;
+    *sep = ";";
+    if (!s || *s != '/') return s;
+    *sep = "\n";
+    buf[0] = 0;
+    if ((f = fopen(s, "r"))) { buf[fread(buf, 1, LISTED - 1, f)] = 0; fclose(f); }
+    return buf;
+}
+
+/* The name of device `id`, or NULL; the count when id is -1. The name may lie in buf. */
+static const char *device(int id, int *count, size_t *len, char buf[LISTED])
+{
+    const char *sep, *s = listed(buf, &sep);
     int n = 0;
     while (s && *s)
     {
-        size_t l = strcspn(s, ";");
+        size_t l = strcspn(s, sep);
         if (l && n++ == id) { *len = l; return s; }
-        s += l + (s[l] == ';');
+        s += l + (s[l] != 0);
     }
     if (count) *count = n;
     return NULL;
@@ -65,15 +84,17 @@ static const char *device(int id, int *count, size_t *len)
 
 uint32_t waveInGetNumDevs(void)
 {
+    char buf[LISTED];
     int n;
-    device(-1, &n, NULL);
+    device(-1, &n, NULL, buf);
     return n;
 }
 
 uint32_t waveInGetDevCapsW(uintptr_t id, WAVEINCAPSW *caps, uint32_t size)
 {
+    char buf[LISTED];
     size_t len;
-    const char *name = id < 0x10000 ? device((int)id, NULL, &len) : NULL;
+    const char *name = id < 0x10000 ? device((int)id, NULL, &len, buf) : NULL;
     if (!name) return MMSYSERR_BADDEVICEID;
     if (size != sizeof *caps) return MMSYSERR_INVALPARAM;
     memset(caps, 0, sizeof *caps);
@@ -161,8 +182,9 @@ static void *hear(void *arg)
 
 uint32_t waveInOpen(HANDLE *out, uint32_t id, const WAVEFORMATEX *f, uintptr_t cb, uintptr_t inst, uint32_t flags)
 {
+    char buf[LISTED];
     int n;
-    device(-1, &n, NULL);
+    device(-1, &n, NULL, buf);
     if (n == 0 || (id != WAVE_MAPPER && id >= (uint32_t)n)) return MMSYSERR_BADDEVICEID;
     if ((flags & 0x70000) != CALLBACK_FUNCTION || !cb) return MMSYSERR_INVALFLAG;
     if (f->wFormatTag != 1 || f->nChannels != 1 || f->nSamplesPerSec != 16000 || f->wBitsPerSample != 16)

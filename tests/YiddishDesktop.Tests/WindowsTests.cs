@@ -75,6 +75,19 @@ public class WindowsTests : IDisposable
     }
 
     [Fact]
+    public void A_devices_file_is_read_again_so_writing_it_plugs_and_unplugs()
+    {
+        var mics = Path.Combine(_dir, "mics");
+        File.WriteAllText(mics, "Desk mic\nHeadset\n");
+        Environment.SetEnvironmentVariable("YD_MIC_DEVICES", mics);
+        Assert.Equal(new[] { "Desk mic", "Headset" }, Mic.Devices());
+        File.WriteAllText(mics, "Headset\n");
+        Assert.Equal(new[] { "Headset" }, Mic.Devices());
+        File.Delete(mics);
+        Assert.Empty(Mic.Devices());
+    }
+
+    [Fact]
     public void The_hook_records_Ctrl_Shift_K_from_the_keyboard()
     {
         ShortcutRecorder? got = null;
