@@ -4,8 +4,11 @@
  *   YD_KEYS           file or FIFO of lines "down 0x11" / "up 0x4B" (virtual-key codes; 0x05 and
  *                     0x06 are the mouse side buttons) that the low-level hooks are fed from
  *   YD_HOTKEYS        file that lists the hotkeys registered now, one "id mods vk" a line
- *   YD_FOREGROUND_PID the process whose window is in front (default: this one) */
+ *   YD_FOREGROUND_PID the process whose window is in front (default: this one)
+ *   DISPLAY           the X display that broadcasts (WM_DEVICECHANGE) reach the program's windows
+ *                     through, as Mono's own posted messages do; without one, none is sent */
 #define _GNU_SOURCE
+#include <dlfcn.h>
 #include <errno.h>
 #include <pthread.h>
 #include <stdio.h>
@@ -33,6 +36,7 @@ static unsigned char held[256];            /* the key state GetAsyncKeyState ans
 static uint32_t last_input;                /* when the last key came, for GetLastInputInfo */
 static struct { int id; HOOKPROC proc; } hooks[16];
 static struct { HANDLE hwnd; int id; uint32_t mods, vk; } hotkeys[64];
+static HANDLE windows[8];                  /* those hotkeys were asked of lately: what broadcasts reach */
 
 void winstub_run(void *(*fn)(void *), void *arg)
 {
@@ -209,12 +213,24 @@ static void list_hotkeys(void)
     fclose(f);
 }
 
-/* WM_HOTKEY cannot be posted into Mono's own message queue, so a hotkey is only recorded; a key
+/* The program's hotkey window is a top-level one, such as Windows broadcasts to; the first starts
+ * the watch on the microphones. The newest eight are kept. Under gate. */
+static void seen(HANDLE hwnd)
+{
+    int i = 0;
+    while (i < 8 && windows[i] && windows[i] != hwnd) i++;
+    if (i == 8) { memmove(windows, windows + 1, sizeof windows - sizeof *windows); i = 7; }   /* the oldest makes room */
+    windows[i] = hwnd;
+    winstub_watch_devices();
+}
+
+/* The keys fed in reach the hooks only, never a hotkey, so a hotkey is only recorded; a key
  * already taken is refused as Windows refuses it. */
 BOOL RegisterHotKey(HANDLE hwnd, int id, uint32_t mods, uint32_t vk)
 {
     int slot = -1;
     pthread_mutex_lock(&gate);
+    seen(hwnd);
     for (int i = 63; i >= 0; i--)
     {
         if (hotkeys[i].vk == vk && (hotkeys[i].mods & ~0x4000u) == (mods & ~0x4000u))   /* MOD_NOREPEAT aside */
@@ -230,11 +246,75 @@ BOOL UnregisterHotKey(HANDLE hwnd, int id)
 {
     BOOL found = 0;
     pthread_mutex_lock(&gate);
+    seen(hwnd);
     for (int i = 0; i < 64; i++)
         if (hotkeys[i].vk && hotkeys[i].hwnd == hwnd && hotkeys[i].id == id) { hotkeys[i].vk = 0; found = 1; }
     list_hotkeys();
     pthread_mutex_unlock(&gate);
     return found;
+}
+
+/* Xlib's own, declared here so that building needs no X headers: libX11 is opened at run time. */
+typedef struct { int type; unsigned long serial; int send_event; void *display; unsigned long window, message_type; int format; long l[5]; } XClientMessageEvent;
+typedef union { int type; XClientMessageEvent xclient; long pad[24]; } XEvent;
+typedef int (*XErrorHandler)(void *display, void *error);
+static struct
+{
+    void *display;                         /* the stand-in's own connection; NULL, none to be had */
+    unsigned long post;                    /* the atom _SWF_PostMessageAtom */
+    int gone;                              /* the window last sent to is no more */
+    XErrorHandler next;                    /* Mono's: errors on its own connection are its own */
+    XErrorHandler (*SetErrorHandler)(XErrorHandler);
+    int (*SendEvent)(void *, unsigned long, int, long, XEvent *);
+    int (*Sync)(void *, int);
+} x;
+
+/* On the stand-in's connection the one error there can be is a window gone meanwhile. */
+static int refused(void *display, void *error)
+{
+    if (display != x.display) return x.next ? x.next(display, error) : 0;
+    x.gone = 1;
+    return 0;
+}
+
+/* Mono's X11 WinForms takes an X ClientMessage of the type _SWF_PostMessageAtom as a message
+ * posted to a window: l[0] the window's handle (its X window), l[1] the message, l[2] wParam,
+ * l[3] lParam. Each window it is sent to passes it to the program's window procedure. Without an
+ * X display (DISPLAY) or libX11 nothing is sent; a window that is gone is forgotten. */
+void winstub_broadcast(uint32_t msg, uintptr_t w, intptr_t l)
+{
+    static int tried;
+    void *lib;
+    HANDLE to[8];
+    if (!tried++ && (lib = dlopen("libX11.so.6", RTLD_NOW)))
+    {
+        void *(*open)(const char *) = dlsym(lib, "XOpenDisplay");
+        unsigned long (*atom)(void *, const char *, int) = dlsym(lib, "XInternAtom");
+        x.SetErrorHandler = dlsym(lib, "XSetErrorHandler");
+        x.SendEvent = dlsym(lib, "XSendEvent");
+        x.Sync = dlsym(lib, "XSync");
+        if ((x.display = open(NULL))) x.post = atom(x.display, "_SWF_PostMessageAtom", 0);
+    }
+    if (!x.display) return;
+    pthread_mutex_lock(&gate);
+    memcpy(to, windows, sizeof to);
+    pthread_mutex_unlock(&gate);
+    for (int i = 0; i < 8 && to[i]; i++)
+    {
+        XEvent e = { .xclient = { .type = 33, .window = (uintptr_t)to[i], .message_type = x.post, .format = 32,   /* ClientMessage */
+                                  .l = { (long)(uintptr_t)to[i], msg, (long)w, l } } };
+        /* Set again each time, in case Mono has set its own since. */
+        XErrorHandler was = x.SetErrorHandler(refused);
+        if (was != refused) x.next = was;
+        x.gone = 0;
+        x.SendEvent(x.display, e.xclient.window, 0, 0, &e);   /* no event mask: to the window's maker */
+        x.Sync(x.display, 0);
+        if (!x.gone) continue;
+        pthread_mutex_lock(&gate);
+        for (int j = 0; j < 8; j++)
+            if (windows[j] == to[i]) { memmove(windows + j, windows + j + 1, (7 - j) * sizeof *windows); windows[7] = NULL; }
+        pthread_mutex_unlock(&gate);
+    }
 }
 
 /* The foreground window's handle is its owner's process id. */

@@ -1,7 +1,7 @@
 /* Stands in for winmm.dll's waveIn (the microphone), for Yiddish Desktop run under Mono on Linux.
  *   YD_MIC_DEVICES  the capture devices' names, separated by ';' (none named, no microphone); or
- *                   the path of a file of them, a name a line, read again on every call, so that
- *                   writing it plugs and unplugs
+ *                   the path of a file of them, a name a line, read again on every call and
+ *                   watched, so that writing it plugs and unplugs (WM_DEVICECHANGE, see user32.c)
  *   YD_MIC_WAV      a 16 kHz mono 16-bit WAV that every device hears, in real time from
  *                   waveInStart; before it is named and after it ends, the room is silent
  * Only CALLBACK_FUNCTION is served: WIM_OPEN and WIM_CLOSE from the caller's thread, WIM_DATA
@@ -12,6 +12,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <unistd.h>
 #include "winstub.h"
 
 typedef struct { uint16_t wFormatTag, nChannels; uint32_t nSamplesPerSec, nAvgBytesPerSec; uint16_t nBlockAlign, wBitsPerSample, cbSize; } WAVEFORMATEX;
@@ -110,6 +111,37 @@ uint32_t waveInGetDevCapsW(uintptr_t id, WAVEINCAPSW *caps, uint32_t size)
         caps->szPname[o] = (WCHAR)u;
     }
     return 0;
+}
+
+/* Windows tells its windows when a device comes or goes (WM_DEVICECHANGE, DBT_DEVNODES_CHANGED);
+ * here a devices file that reads otherwise than a moment ago is such a change. Only the file form
+ * is watched: a value set in the process is the process's own doing. */
+static void *watch(void *unused)
+{
+    static char was[LISTED], now[LISTED];
+    int known = 0;                         /* was holds what the file said last time */
+    for (;; usleep(250000))
+    {
+        const char *sep;
+        listed(now, &sep);
+        if (*sep != '\n') { known = 0; continue; }
+        if (known && strcmp(now, was) != 0) winstub_broadcast(0x0219, 0x0007, 0);
+        memcpy(was, now, LISTED);
+        known = 1;
+    }
+    return NULL;
+}
+
+static void start_watch(void)
+{
+    pthread_t t;
+    pthread_create(&t, NULL, watch, NULL);
+}
+
+void winstub_watch_devices(void)
+{
+    static pthread_once_t once = PTHREAD_ONCE_INIT;
+    pthread_once(&once, start_watch);
 }
 
 /* The data chunk of a 16 kHz mono 16-bit PCM WAV; -1 when it is some other sound. */

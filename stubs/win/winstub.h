@@ -12,3 +12,10 @@ uint32_t winstub_tick(void);
  * Windows' threads are not waited for. So each call into the program runs on a thread of its own
  * that ends with it: run(fn, arg) calls fn(arg) on a new thread and returns when it is done. */
 void winstub_run(void *(*fn)(void *), void *arg);
+
+/* Windows broadcasts a message such as WM_DEVICECHANGE to the top-level windows; the stand-in
+ * posts it to the windows the program registered hotkeys with, through X (user32.c). */
+void winstub_broadcast(uint32_t msg, uintptr_t w, intptr_t l);
+
+/* Follows the microphones for WM_DEVICECHANGE from the first such window on (winmm.c). */
+void winstub_watch_devices(void);

@@ -275,18 +275,25 @@ public class AppTests
         {
             try
             {
-                Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Desk mic;Headset");
+                // The stand-in's devices file: writing it plugs and unplugs.
+                var mics = Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "mics");
+                File.WriteAllText(mics, "Desk mic\nHeadset\n");
+                Environment.SetEnvironmentVariable("YD_MIC_DEVICES", mics);
                 var app = Start("--after-update");
                 Shown!.ShowSettings("microphone");
                 // Windows' choice and one row a microphone.
                 int Rows() { Application.DoEvents(); return UiThread.All(Shown!).OfType<Option>().Count(); }
                 Assert.Equal(3, Rows());
 
-                Environment.SetEnvironmentVariable("YD_MIC_DEVICES", "Desk mic");
-                // Windows' WM_DEVICECHANGE, as the tray's hidden window receives it.
+                // Windows' WM_DEVICECHANGE, as the tray's hidden window receives it (the page also
+                // looks by itself every two seconds).
                 var hidden = (HotkeyWindow)typeof(App).GetField("_hotkeys", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(app)!;
-                typeof(HotkeyWindow).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)!
-                    .Invoke(hidden, [Message.Create(hidden.Handle, 0x0219, IntPtr.Zero, IntPtr.Zero)]);
+                var told = 0;
+                hidden.DevicesChanged += () => told++;
+                Thread.Sleep(1000);   // the stand-in looks at the file four times a second: it has seen it
+                File.WriteAllText(mics, "Desk mic\n");
+                for (var end = DateTime.Now.AddSeconds(10); (Rows() != 2 || told == 0) && DateTime.Now < end;) Thread.Sleep(20);
+                Assert.NotEqual(0, told);
                 Assert.Equal(2, Rows());
             }
             finally { Environment.SetEnvironmentVariable("YD_MIC_DEVICES", was); }
