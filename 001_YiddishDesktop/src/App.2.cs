@@ -40,6 +40,7 @@ internal sealed partial class App
     MicButton? _barMic;
     Label? _barWords;
     Point _dragFrom, _barFrom;
+    bool _barMoved;
 
     public bool Busy { get; private set; }
     public float LastRms { get; private set; }
@@ -193,7 +194,8 @@ internal sealed partial class App
             talk.Words += (erase, t) => _ui.Post(_ => Type(t, erase), null);
             talk.Heard += t => _ui.Post(_ => Type(_joiner.Next(t), 0), null);
             talk.Quiet += q => _heardQuiet = q;
-            talk.Problem += p => { code ??= p.Code; stop.TrySetResult(true); };
+            // A take the key's gesture threw away ends quietly: its socket closing is no problem.
+            talk.Problem += p => { if (stop.TrySetResult(true) || stop.Task.Result) code ??= p.Code; };
             try
             {
                 int most = CountsMinutesHere ? S.SecondsLeft() : int.MaxValue;
@@ -459,23 +461,27 @@ internal sealed partial class App
             });
             _bar.ContextMenuStrip.Items.Add(T("Settings…"), null, (_, _) => ShowWindow("settings"));
             _bar.ContextMenuStrip.Items.Add(T("Put the microphone back above the taskbar"), null, (_, _) => PutMicBack());
-            // Dragged by its words; where it is let go is where it stays.
-            _barWords.MouseDown += (_, e) => { _dragFrom = e.Location; _barFrom = _bar.Location; };
-            _barWords.MouseMove += (_, e) =>
-            { if (e.Button == MouseButtons.Left) _bar.Location = new Point(_bar.Left + e.X - _dragFrom.X, _bar.Top + e.Y - _dragFrom.Y); };
-            // A click that did not move it leaves it following the taskbar.
-            _barWords.MouseUp += (_, _) => { if (_bar.Location != _barFrom) { S.MicPanelX = _bar.Left; S.MicPanelY = _bar.Top; S.Save(); } };
+            DragBy(_barWords);
             _bar.Controls.Add(_barWords);
         }
-        // The small button at this size's ring: 90 units across at scale 1.
+        // The small button at this size's ring: 90 units across at scale 1. A press that dragged
+        // it is no click.
         _barMic?.Dispose();
-        _barMic = new MicButton(new Look(d.Ring / 90f), () => ToggleDictation(), small: true) { Dock = L.Rtl ? DockStyle.Right : DockStyle.Left };
+        var look = new Look(d.Ring / 90f);
+        _barMic = new MicButton(look, () => { if (!_barMoved) ToggleDictation(); _barMoved = false; }, small: true)
+            { Dock = L.Rtl ? DockStyle.Right : DockStyle.Left, Style = S.MicButtonStyle, Dims = d };
+        DragBy(_barMic);
         _bar.Controls.Add(_barMic);
         var paint = Core.MicButton.Colors(S.MicButtonStyle);
-        _bar.BackColor = _barWords!.BackColor = Color.FromArgb((int)paint.Ring);
+        // Idle it sits on the desktop as the style's tile shows it, the key's name beside it in the
+        // Shortcut style; while talking the bar is the style's ring with the live words.
+        var desk = Color.FromArgb(unchecked((int)(look.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop)));
+        _bar.BackColor = _barWords!.BackColor = Busy ? Color.FromArgb((int)paint.Ring) : desk;
         _barWords.ForeColor = Color.FromArgb((int)paint.Text);
-        if (!Busy) _barWords.Text = "";
-        var size = Busy ? new Size(d.LiveWidth, d.LiveHeight) : new Size(d.Ring, d.Ring);
+        var key = Core.MicButton.StyleOf(S.MicButtonStyle) == Core.MicButton.Shortcut ? KeyName : "";
+        if (!Busy) _barWords.Text = key;
+        var size = Busy ? new Size(d.LiveWidth, d.LiveHeight)
+            : new Size(d.Ring + (key != "" ? TextRenderer.MeasureText(key, _barWords.Font).Width + 8 : 0), d.Ring);
         var work = Screen.PrimaryScreen.WorkingArea;
         var at = new Point(Math.Min(S.MicPanelX ?? work.Right - size.Width - 24, work.Right - size.Width),
                            Math.Min(S.MicPanelY ?? work.Bottom - size.Height - 8, work.Bottom - size.Height));
@@ -483,6 +489,20 @@ internal sealed partial class App
         _bar.Bounds = new Rectangle(Dodge.Place(new Rectangle(at, size), _window is { Visible: true } w ? w.Bounds : null, work, 8), size);
         _barMic.Set(Busy, 0, T(Busy ? "Finish" : "Start dictating"));
         _bar.Show();
+    }
+
+    /// Pressed, moved and let go, any part of the button drags it; where it is let go is where it stays.
+    void DragBy(Control c)
+    {
+        c.MouseDown += (_, e) => { _dragFrom = e.Location; _barFrom = _bar!.Location; _barMoved = false; };
+        c.MouseMove += (_, e) =>
+        {
+            if (e.Button != MouseButtons.Left || e.Location == _dragFrom) return;
+            _bar!.Location = new Point(_bar.Left + e.X - _dragFrom.X, _bar.Top + e.Y - _dragFrom.Y);
+            _barMoved = true;
+        };
+        // A click that did not move it leaves it following the taskbar.
+        c.MouseUp += (_, _) => { if (_bar!.Location != _barFrom) { S.MicPanelX = _bar.Left; S.MicPanelY = _bar.Top; S.Save(); } };
     }
 
     void BarWords(string text)

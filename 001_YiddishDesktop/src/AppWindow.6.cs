@@ -218,7 +218,9 @@ internal sealed partial class AppWindow : Form
             if (!_clearAsked) { _clearAsked = true; clear.Text = T("Yes, clear it all"); clear.Fit(); _toastTimer.Stop(); return; }
             _toastTimer.Stop();
             _app.ClearHistory();
-            ShowToast(T("History cleared."), () => IfPage("history", RefreshPage));
+            // The page shows the cleared history at once; the notice goes on the page built anew.
+            IfPage("history", RefreshPage);
+            ShowToast(T("History cleared."), null);
         };
         // Each rebuild starts the confirmation over.
         _clearAsked = false;

@@ -51,6 +51,34 @@ internal sealed class ButtonPick : Control
 
     static Color C(uint argb) => Color.FromArgb(unchecked((int)argb));
 
+    /// <summary>
+    /// The button itself in one style, its ring in <paramref name="rr"/> at scale <paramref name="s"/>:
+    /// shadow, ring, disc, outline and glyph. The button above the taskbar is drawn by it too, so it
+    /// looks as its tile here shows it.
+    /// </summary>
+    internal static void DrawButton(Graphics g, string style, Core.MicButton.Dims dims, float s, Rectangle rr, bool hover = false)
+    {
+        var p = Core.MicButton.Colors(style);
+        int ring = rr.Width, disc = (int)Math.Round(dims.Disc * s);
+        if (p.Shadow)
+            for (int k = 3; k >= 1; k--)
+                using (var shadow = new SolidBrush(Color.FromArgb(18, 0, 0, 0)))
+                    g.FillEllipse(shadow, rr.X - k, rr.Y - k + (int)Math.Round(s), rr.Width + 2 * k, rr.Height + 2 * k);
+        var dr = Rectangle.Inflate(rr, -(ring - disc) / 2, -(ring - disc) / 2);
+        using (var edge = new Pen(C(p.Edge), p.EdgeWidth * s))
+        {
+            if (p.HasRing)
+            {
+                using (var rb = new SolidBrush(C(p.Ring))) g.FillEllipse(rb, rr);
+                g.DrawEllipse(edge, rr);
+            }
+            using (var db = new SolidBrush(C(hover ? p.DiscHover : p.Disc))) g.FillEllipse(db, dr);
+            // Minimal has no ring; its thin outline goes round the disc instead.
+            if (!p.HasRing) g.DrawEllipse(edge, dr);
+        }
+        Glyphs.Draw(g, Glyphs.Mic, dims.Glyph * s, dr, C(hover ? p.GlyphHover : p.Glyph));
+    }
+
     protected override void OnPaint(PaintEventArgs e)
     {
         Graphics g = e.Graphics;
@@ -65,7 +93,6 @@ internal sealed class ButtonPick : Control
 
         // The desktop the styles are checked against, light or dark as this computer is.
         var art = new Rectangle(_l.P(8), _l.P(8), Width - _l.P(16), _l.P(92));
-        var p = Core.MicButton.Colors(_style);
         using (GraphicsPath ap = Ui.Rounded(art, _l.P(7)))
         using (var desk = new SolidBrush(C(_l.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop)))
             g.FillPath(desk, ap);
@@ -73,30 +100,14 @@ internal sealed class ButtonPick : Control
         g.SetClip(art);
         // The key's name sits beside the button only in the Shortcut style.
         bool key = _style == Core.MicButton.Shortcut && _key != "";
-        int ring = _l.P(_dims.Ring), disc = _l.P(_dims.Disc), gap = _l.P(6);
+        int ring = _l.P(_dims.Ring), gap = _l.P(6);
         int kw = key ? TextRenderer.MeasureText(_key, _k).Width : 0;
         int x = art.X + Math.Max(0, (art.Width - ring - (key ? gap + kw : 0)) / 2), y = art.Y + (art.Height - ring) / 2;
         var rr = new Rectangle(x, y, ring, ring);
-        if (p.Shadow)
-            for (int k = 3; k >= 1; k--)
-                using (var shadow = new SolidBrush(Color.FromArgb(18, 0, 0, 0)))
-                    g.FillEllipse(shadow, rr.X - k, rr.Y - k + _l.P(1), rr.Width + 2 * k, rr.Height + 2 * k);
-        var dr = Rectangle.Inflate(rr, -(ring - disc) / 2, -(ring - disc) / 2);
-        using (var edge = new Pen(C(p.Edge), p.EdgeWidth * _l.S))
-        {
-            if (p.HasRing)
-            {
-                using (var rb = new SolidBrush(C(p.Ring))) g.FillEllipse(rb, rr);
-                g.DrawEllipse(edge, rr);
-            }
-            using (var db = new SolidBrush(C(p.Disc))) g.FillEllipse(db, dr);
-            // Minimal has no ring; its thin outline goes round the disc instead.
-            if (!p.HasRing) g.DrawEllipse(edge, dr);
-        }
-        Glyphs.Draw(g, Glyphs.Mic, _dims.Glyph * _l.S, dr, C(p.Glyph));
+        DrawButton(g, _style, _dims, _l.S, rr);
         if (key)
             TextRenderer.DrawText(g, _key, _k, new Rectangle(rr.Right + gap, art.Y, art.Right - rr.Right - gap, art.Height),
-                C(p.Text), TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+                C(Core.MicButton.Colors(_style).Text), TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
         g.Clip = clip;
 
         bool rtl = RightToLeft == RightToLeft.Yes;

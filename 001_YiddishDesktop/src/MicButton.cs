@@ -11,6 +11,11 @@ internal sealed class MicButton : Control
     private bool _hover;
     private readonly int _d, _r1, _r2;
 
+    /// <summary>Above the taskbar the idle button wears the style picked in Settings, at these
+    /// sizes; null paints the accent.</summary>
+    public string? Style;
+    public Core.MicButton.Dims Dims;
+
     public MicButton(Look l, Action click, bool small = false)
     {
         // Unscaled sizes: disc diameter, soft ring width and idle halo width; each is scaled
@@ -49,6 +54,13 @@ internal sealed class MicButton : Control
     {
         Graphics g = e.Graphics;
         g.SmoothingMode = SmoothingMode.AntiAlias;
+        // Idle in a style, it sits on the desktop as the style's tile in Settings pictures it.
+        if (Style != null && !_busy)
+        {
+            g.Clear(Color.FromArgb(unchecked((int)(_l.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop))));
+            ButtonPick.DrawButton(g, Style, Dims, 1f, new Rectangle(0, 0, Height - 1, Height - 1), _hover);
+            return;
+        }
         // Corners outside the circles are filled with the card colour.
         g.Clear(_l.Card);
 

@@ -227,7 +227,10 @@ public class AppTests
             Assert.Equal(30, app.S.HistoryDays);
             Shown!.ShowPage("history");
             Assert.Contains("א גוטן טאג", Says());
-            app.ClearHistory();
+            Click("Clear history");
+            Click("Yes, clear it all");
+            Assert.DoesNotContain("א גוטן טאג", Says());     // gone from the page at once
+            Assert.Contains("History cleared.", Says());
             Assert.Empty(Restart(app).History.Items);
             Assert.False(File.Exists(Path.Combine(Data, "YiddishDesktop", "history.dat")));
         });

@@ -261,16 +261,47 @@ public class DictationTests(StandInServer server) : IDisposable
     }
 
     [Fact]
-    public void The_mic_above_the_taskbar_shows_as_set_widens_while_talking_and_goes_back_in_place()
+    public void The_mic_above_the_taskbar_shows_as_set_widens_while_talking_is_dragged_and_goes_back_in_place()
     {
         Run(() =>
         {
-            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"MicBarMode\":\"always\",\"MicButtonSize\":\"large\",\"MicPanelX\":40,\"MicPanelY\":50,\"Sounds\":false}");
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"MicBarMode\":\"always\",\"MicButtonSize\":\"large\",\"MicButtonStyle\":\"dark\",\"MicPanelX\":40,\"MicPanelY\":50,\"Sounds\":false}");
             Behind(app);
             var bar = Field<Form>(app, "_bar");
             var large = Core.MicButton.For(Core.MicButton.Large);
             Assert.True(bar.Visible);
             Assert.Equal(new Rectangle(40, 50, large.Ring, large.Ring), bar.Bounds);
+
+            // Painted in its style: the Dark ring, not Blue's white one.
+            Color Ring()
+            {
+                var mic = All(bar).OfType<MicButton>().Single();
+                using var art = new Bitmap(mic.Width, mic.Height);
+                using (var g = Graphics.FromImage(art))
+                    typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(mic, [new PaintEventArgs(g, mic.ClientRectangle)]);
+                return art.GetPixel(mic.Width / 2, large.RingEdge / 2 + 1);
+            }
+            Assert.Equal(Color.FromArgb(unchecked((int)Core.MicButton.Colors(Core.MicButton.Dark).Ring)), Ring());
+            // With the shortcut, the key's name beside it.
+            app.S.MicButtonStyle = Core.MicButton.Shortcut;
+            app.SettingsChanged();
+            Assert.Equal(app.KeyName, All(bar).OfType<Label>().Single().Text);
+            Assert.True(bar.Width > large.Ring);
+            app.S.MicButtonStyle = Core.MicButton.Dark;
+            app.SettingsChanged();
+
+            // Dragged by its button, it stays where it is let go and does not dictate.
+            var button = All(bar).OfType<MicButton>().Single();
+            void Mouse(string what, int x, int y) => typeof(Control).GetMethod("OnMouse" + what, BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(button, [new MouseEventArgs(MouseButtons.Left, what == "Move" ? 0 : 1, x, y, 0)]);
+            Mouse("Down", 10, 10);
+            Mouse("Move", 40, 25);
+            Mouse("Up", 40, 25);
+            Click(button);
+            Pump(300);
+            Assert.False(app.Busy);
+            Assert.Equal((70, 65), (app.S.MicPanelX!.Value, app.S.MicPanelY!.Value));
+            Assert.Equal(new Point(70, 65), bar.Location);
 
             // Its button starts a take and the next click on it finishes it.
             Click(All(bar).OfType<MicButton>().Single());
@@ -445,6 +476,31 @@ public class DictationTests(StandInServer server) : IDisposable
             ClickPill("Keep me posted");
             Until(() => Says().Contains("We'll write to m***@example.com."));
             Assert.DoesNotContain("One moment…", Says());
+        });
+    }
+
+    // Job 25: a double tap listens until the next double tap; a tap the gesture throws away ends quietly.
+    [Fact]
+    public void A_double_tap_dictates_until_the_next_and_a_take_the_gesture_throws_away_ends_quietly()
+    {
+        Run(() =>
+        {
+            var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"KeyDictate\":\"RightCtrl\",\"KeyStyle\":\"double\",\"Sounds\":false}");
+            Behind(app);
+            int ended = 0;
+            app.DictationEnded += () => ended++;
+
+            Keys("down 0xA3\nup 0xA3\n");                 // one tap: waits for a second, then is thrown away
+            Until(() => ended == 1);
+            foreach (var k in new[] { "down", "up", "down", "up" }) { Keys(k + " 0xA3\n"); Pump(k == "down" ? 80 : 150); }
+            Until(() => app.Busy);
+            Pump(4500);
+            Assert.True(app.Busy);
+            Keys("down 0xA3\nup 0xA3\ndown 0xA3\nup 0xA3\n");
+            Until(() => ended >= 2 && !app.Busy);
+            Pump(1000);
+            Assert.Matches("[א-ת]", app.History.Items[0].Text);
+            Assert.DoesNotContain("dictation problem", File.ReadAllText(Log.FilePath));
         });
     }
 }
