@@ -475,8 +475,7 @@ internal sealed partial class App
         var paint = Core.MicButton.Colors(S.MicButtonStyle);
         // Idle it sits on the desktop as the style's tile shows it, the key's name beside it in the
         // Shortcut style; while talking the bar is the style's ring with the live words.
-        var desk = Color.FromArgb(unchecked((int)(look.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop)));
-        _bar.BackColor = _barWords!.BackColor = Busy ? Color.FromArgb((int)paint.Ring) : desk;
+        _bar.BackColor = _barWords!.BackColor = Busy ? Color.FromArgb((int)paint.Ring) : ButtonPick.Desktop(look);
         _barWords.ForeColor = Color.FromArgb((int)paint.Text);
         var key = Core.MicButton.StyleOf(S.MicButtonStyle) == Core.MicButton.Shortcut ? KeyName : "";
         if (!Busy) _barWords.Text = key;

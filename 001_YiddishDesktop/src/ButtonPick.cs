@@ -51,6 +51,9 @@ internal sealed class ButtonPick : Control
 
     static Color C(uint argb) => Color.FromArgb(unchecked((int)argb));
 
+    /// <summary>The desktop the styles are checked against, light or dark as this computer is.</summary>
+    internal static Color Desktop(Look l) => C(l.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop);
+
     /// <summary>
     /// The button itself in one style, its ring in <paramref name="rr"/> at scale <paramref name="s"/>:
     /// shadow, ring, disc, outline and glyph. The button above the taskbar is drawn by it too, so it
@@ -94,7 +97,7 @@ internal sealed class ButtonPick : Control
         // The desktop the styles are checked against, light or dark as this computer is.
         var art = new Rectangle(_l.P(8), _l.P(8), Width - _l.P(16), _l.P(92));
         using (GraphicsPath ap = Ui.Rounded(art, _l.P(7)))
-        using (var desk = new SolidBrush(C(_l.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop)))
+        using (var desk = new SolidBrush(Desktop(_l)))
             g.FillPath(desk, ap);
         Region clip = g.Clip;
         g.SetClip(art);

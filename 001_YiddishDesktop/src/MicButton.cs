@@ -57,7 +57,7 @@ internal sealed class MicButton : Control
         // Idle in a style, it sits on the desktop as the style's tile in Settings pictures it.
         if (Style != null && !_busy)
         {
-            g.Clear(Color.FromArgb(unchecked((int)(_l.Light ? Core.MicButton.LightDesktop : Core.MicButton.DarkDesktop))));
+            g.Clear(ButtonPick.Desktop(_l));
             ButtonPick.DrawButton(g, Style, Dims, 1f, new Rectangle(0, 0, Height - 1, Height - 1), _hover);
             return;
         }
