@@ -96,10 +96,13 @@ public class WindowsTests : IDisposable
         using var hook = new KeyHook();
         hook.Record(r => { got = r; ctrlHeld = Native.IsDown(Native.VK_CONTROL); done.Set(); });
 
-        // Left Ctrl, left Shift, K, and all up again.
-        File.AppendAllText(Environment.GetEnvironmentVariable("YD_KEYS")!, "down 0xA2\ndown 0xA0\ndown 0x4B\nup 0x4B\nup 0xA0\nup 0xA2\n");
+        // Left Ctrl, left Shift, K, and all up again once the recording has its answer: the answer
+        // is posted to the test's context, so the keys are let go only after it ran.
+        var keys = Environment.GetEnvironmentVariable("YD_KEYS")!;
+        File.AppendAllText(keys, "down 0xA2\ndown 0xA0\ndown 0x4B\n");
 
         Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+        File.AppendAllText(keys, "up 0x4B\nup 0xA0\nup 0xA2\n");
         Assert.Equal(new ShortcutSpec(Mods.Ctrl | Mods.Shift, 0x4B), got!.Result);
         Assert.True(ctrlHeld);
     }
