@@ -3,8 +3,8 @@
 # https://127.0.0.1:PORT (first argument, default 8443), after building it and making Mono trust
 # its certificate (cert.sh), and waits until it answers. YD_FEED_DIR (the feed folder, default
 # feed/), YD_SMS_FILE (where sign-in codes go), YD_TEST_PASSWORD and YD_TESTER_DIR (a test build's
-# password and the folder of test builds it downloads from, default tester/) are passed on. Its process id is in run/PORT.pid,
-# its log in run/PORT.log.
+# password and the folder of test builds it downloads from, default tester/) are passed on. Its
+# process id is in run/PORT.pid, its log in run/PORT.log.
 set -euo pipefail
 cd "$(dirname "$0")"
 port="${1:-8443}"
