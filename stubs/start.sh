@@ -33,6 +33,8 @@ with wave.open(sys.argv[1], "wb") as w:
 PY
 fi
 export YD_MIC_DEVICES="${YD_MIC_DEVICES:-Stand-in microphone}"
+# No sound card here: Windows' sounds play into ALSA's null device (stubs/alsa.conf).
+export ALSA_CONFIG_PATH="${ALSA_CONFIG_PATH:-$PWD/stubs/alsa.conf}"
 export YD_KEYS="$run/keys" YD_TYPED="$run/typed.txt" YD_HOTKEYS="$run/hotkeys"
 : >"$YD_KEYS"
 echo "keyboard: write lines like 'down 0x5B' / 'up 0x5B' to $YD_KEYS; typed text: $YD_TYPED"

@@ -33,8 +33,9 @@ internal sealed class MicButton : Control
                         l.P(_d + 2 * (_r1 + _r2)));
         Cursor = Cursors.Hand;
         AccessibleRole = AccessibleRole.PushButton;
-        // BeginInvoke runs the action after the click event has finished unwinding.
-        Click += (_, _) => BeginInvoke(click);
+        // BeginInvoke runs the action after the click event has finished unwinding. Only the left
+        // button clicks it: the right one is for the menu.
+        Click += (_, e) => { if (e is not MouseEventArgs { Button: not MouseButtons.Left }) BeginInvoke(click); };
     }
 
     public void Set(bool busy, float level, string name)

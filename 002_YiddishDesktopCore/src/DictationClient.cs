@@ -213,7 +213,8 @@ public sealed class DictationClient : IAsyncDisposable
                 {
                     Quiet?.Invoke(true);
                 }
-                if (!string.IsNullOrWhiteSpace(ev.Text))
+                // A line break alone is text too: what was said was "new line".
+                if (!string.IsNullOrEmpty(ev.Text))
                 {
                     Heard?.Invoke(ev.Text!);
                 }

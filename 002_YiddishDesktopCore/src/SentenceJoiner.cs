@@ -9,9 +9,8 @@ public sealed class SentenceJoiner {
         if (sentence.Length == 0) return "";
         // Only a sentence with text sets continuing, so blank input never adds a space before the
         // next one.
-        string joined = continuing && !sentence.StartsWith('\n') ? " " + sentence : sentence;
-        // After a line break the next sentence starts the line: no space steps off it.
-        continuing = !sentence.EndsWith('\n');
+        string joined = continuing ? " " + sentence : sentence;
+        continuing = true;
         return joined;
     }
     /// When continuing what is already there, even the first sentence steps off it.

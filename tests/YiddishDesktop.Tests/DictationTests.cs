@@ -47,13 +47,14 @@ public class DictationTests(StandInServer server) : IDisposable
 
     public void Dispose() => _home.Dispose();
 
-    /// Three spoken-like bursts between silences (as stubs/start.sh makes), about four seconds.
-    static string Wav(string path)
+    /// Three spoken-like bursts between silences (as stubs/start.sh makes), about four seconds; with
+    /// longer silences, each burst is a piece of its own.
+    static string Wav(string path, int silence = 8000)
     {
         var s = new List<short>();
         for (int burst = 0; burst < 3; burst++)
         {
-            s.AddRange(new short[8000]);
+            s.AddRange(new short[silence]);
             int n = (int)(16000 * (0.4 + 0.2 * burst));
             for (int i = 0; i < n; i++)
                 s.Add((short)(6000 * Math.Sin(Math.PI * i / n) * Math.Sin(2 * Math.PI * (180 + 40 * burst) * i / 16000)));
@@ -298,6 +299,8 @@ public class DictationTests(StandInServer server) : IDisposable
             Mouse("Move", 40, 25);
             Mouse("Up", 40, 25);
             Click(button);
+            // A right-click is for its menu only.
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(button, [new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0)]);
             Pump(300);
             Assert.False(app.Busy);
             Assert.Equal((70, 65), (app.S.MicPanelX!.Value, app.S.MicPanelY!.Value));
@@ -360,7 +363,7 @@ public class DictationTests(StandInServer server) : IDisposable
 
     // Jobs 7, 13 and 18: what a take types at its end, in Word (a letter: a full stop at the end).
     [Fact]
-    public void A_take_types_all_it_heard_from_the_press_on_then_the_stop_and_the_space_and_no_space_after_a_line_break()
+    public void A_take_types_all_it_heard_from_the_press_on_then_the_stop_and_the_space_and_no_space_after_a_line_break_which_a_scratch_keeps()
     {
         var word = Path.Combine(_home.Dir, "winword");
         File.Copy("/bin/sleep", word);
@@ -392,6 +395,16 @@ public class DictationTests(StandInServer server) : IDisposable
                 app.S.CmdNewLine = said.TrimEnd('.').Split(' ')[2];
                 var broken = Take();
                 Assert.Equal(string.Join(" ", said.Split(' ').Take(2)) + "\n", broken);
+
+                // Three pieces: a line break, words, and the scratch word that erases them; the line
+                // break stays.
+                Wav(Environment.GetEnvironmentVariable("YD_MIC_WAV")!, silence: 12800);
+                app.S.CmdNewLine = app.S.CmdScratch = "x";
+                var pieces = System.Text.RegularExpressions.Regex.Matches(Take(), "[א-ת]+");
+                Assert.Equal(3, pieces.Count);
+                (app.S.CmdNewLine, app.S.CmdScratch) = (pieces[0].Value, pieces[2].Value);
+                var scratched = Take();
+                Assert.Equal("\n", scratched.Aggregate("", (t, c) => c == '\b' ? t[..^1] : t + c));
             });
         }
         finally { other.Kill(); }
