@@ -307,6 +307,7 @@ internal sealed partial class App
             _history.Add(DateTime.Now, said);
             SaveHistory();
             S.Usage.Add(UsageStats.CountWords(said), DateTime.Now);
+            S.FirstUseUtc ??= DateTime.UtcNow;
             // Words came through: this version works here.
             Updater.Current?.Healthy(true);
         }

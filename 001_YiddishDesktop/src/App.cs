@@ -229,6 +229,8 @@ internal sealed partial class App : ApplicationContext, IAppHost
     {
         S.MyWords = lines;
         S.Save();
+        // A change is shared as soon as the syncs' spacing lets it, not only after the next take.
+        Learn.SyncSoon(S, Computer, () => _listeners.ClientForDoors(S.Listener, false));
     }
 
     // ----- what it hears, and better words -----
@@ -471,9 +473,11 @@ internal sealed partial class App : ApplicationContext, IAppHost
 
     public async Task RefreshUsage()
     {
-        if (_listeners.ClientForDoors(S.Listener, true) is { } c) Usage = await c.UsageAsync();
+        // Out of reach there is no answer: the last known usage stays, and no defaults are heard.
+        if (_listeners.ClientForDoors(S.Listener, true) is not { } c || await c.UsageAsync() is not { } usage) return;
+        Usage = usage;
         // The usage answer carries the server's defaults too, as a register's answer does.
-        if (Usage?.Defaults is { } d) DefaultsHeard(d);
+        if (usage.Defaults is { } d) DefaultsHeard(d);
     }
 
     public void OpenPlans() => Ui.Open("https://account.example/login");

@@ -115,11 +115,11 @@ public class DictationTests(StandInServer server) : IDisposable
 
     static Listeners.SplitSlot Slot(App app) => Field<Listeners>(app, "_listeners").SplitOf(app.S.Listener);
 
-    SplitClient Client(Listeners.SplitSlot slot)
+    SplitClient Client(Listeners.SplitSlot slot, string? at = null)
     {
         var device = "test-" + Guid.NewGuid().ToString("n");
         var kind = slot.ServerOnly ? "sound" : "pc";
-        return new SplitClient(server.Base, device, _key.Public, BuildInfo.Version, null,
+        return new SplitClient(at ?? server.Base, device, _key.Public, BuildInfo.Version, null,
             SplitPass.Read(_key.Pass(device, slot.Model, kind), _key.Public), slot.Model, kind);
     }
 
@@ -419,30 +419,49 @@ public class DictationTests(StandInServer server) : IDisposable
         Until(() => !app.Busy);
     }
 
-    // Jobs 40, 16 and 22: the usage asked for after a take: the minutes under the rail, and the
-    // server's defaults that come with it.
+    // Jobs 40, 16 and 22: the usage asked for after a take: the minutes under the rail, kept when
+    // the server is out of reach, and the server's defaults that come with it.
     [Fact]
     public void After_a_take_the_rail_shows_the_minutes_and_the_servers_defaults_offer_what_it_hears_and_share_my_words()
     {
         Run(() =>
         {
             var app = Start("{" + Agreed + ",\"Listener\":\"server\",\"Sounds\":false}", start: "--after-update");
-            Behind(app);
-            Window.ShowPage("words");
-            var boxes = All(Window).OfType<TextBox>().ToList();
-            (boxes[0].Text, boxes[1].Text) = ("סאטמער", "סאטמאר");
-            ClickPill("Add");
+            var reached = Behind(app);
+            void AddWord(string heard, string written)
+            {
+                Window.ShowPage("words");
+                var boxes = All(Window).OfType<TextBox>().ToList();
+                (boxes[0].Text, boxes[1].Text) = (heard, written);
+                ClickPill("Add");
+            }
+            // Learn spaces its syncs two minutes apart in the process: an earlier sync is not this one's.
+            void SyncsFree()
+            {
+                typeof(Learn).GetField("_last", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, DateTime.MinValue);
+                typeof(Learn).GetField("_queued", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, 0);
+            }
+            AddWord("סאטמער", "סאטמאר");
             Window.ShowSettings("writing");
             Assert.DoesNotContain("What it hears", Says());
 
-            // Learn spaces its syncs two minutes apart in the process: an earlier test's is not this one's.
-            typeof(Learn).GetField("_last", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, DateTime.MinValue);
-            typeof(Learn).GetField("_queued", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, 0);
+            SyncsFree();
             Take(app);
             Until(() => app.HearsOffered && app.S.WordsRev > 0);   // the word went to v1/split/words
+            // Once the server lets words be shared, one added with no take after it goes too.
+            var rev = app.S.WordsRev;
+            SyncsFree();
+            AddWord("קיגל", "קוגל");
+            Until(() => app.S.WordsRev > rev);
             Until(() => All(Window).OfType<Label>().Any(l => l.Text.EndsWith(" free minutes left")));
             Click(All(Window).OfType<Label>().First(l => l.Text.EndsWith(" free minutes left")));
             Assert.Contains("free minutes left on this computer", Says());
+            // Refresh with the server out of reach keeps what it last said.
+            Slot(app).Client = Client(Slot(app), "https://127.0.0.1:1/");
+            ClickPill("Refresh");
+            Until(() => !Says().Contains("Checking…"));
+            Assert.Contains("free minutes left on this computer", Says());
+            Slot(app).Client = reached;
             Window.ShowSettings("writing");
             Assert.Contains("What it hears", Says());
             ClickPill("English");
@@ -505,6 +524,7 @@ public class DictationTests(StandInServer server) : IDisposable
 
             Keys("down 0xA3\nup 0xA3\n");                 // one tap: waits for a second, then is thrown away
             Until(() => ended == 1);
+            Assert.Null(app.S.FirstUseUtc);                 // first used at the first take that types words
             foreach (var k in new[] { "down", "up", "down", "up" }) { Keys(k + " 0xA3\n"); Pump(k == "down" ? 80 : 150); }
             Until(() => app.Busy);
             Pump(4500);
@@ -513,6 +533,7 @@ public class DictationTests(StandInServer server) : IDisposable
             Until(() => ended >= 2 && !app.Busy);
             Pump(1000);
             Assert.Matches("[א-ת]", app.History.Items[0].Text);
+            Assert.NotNull(app.S.FirstUseUtc);
             Assert.DoesNotContain("dictation problem", File.ReadAllText(Log.FilePath));
         });
     }
