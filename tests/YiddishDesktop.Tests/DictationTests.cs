@@ -87,8 +87,8 @@ public class DictationTests(StandInServer server) : IDisposable
         Until(() => DateTime.UtcNow > end);
     }
 
-    static void Click(Control c) =>
-        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(c, [EventArgs.Empty]);
+    static void Click(Control c, EventArgs? e = null) =>
+        typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(c, [e ?? EventArgs.Empty]);
 
     static T Field<T>(App app, string name) =>
         (T)typeof(App).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(app)!;
@@ -300,7 +300,7 @@ public class DictationTests(StandInServer server) : IDisposable
             Mouse("Up", 40, 25);
             Click(button);
             // A right-click is for its menu only.
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(button, [new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0)]);
+            Click(button, new MouseEventArgs(MouseButtons.Right, 1, 10, 10, 0));
             Pump(300);
             Assert.False(app.Busy);
             Assert.Equal((70, 65), (app.S.MicPanelX!.Value, app.S.MicPanelY!.Value));
