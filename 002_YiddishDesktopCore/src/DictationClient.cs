@@ -71,10 +71,11 @@ public sealed class DictationClient : IAsyncDisposable
             // the engine may close the socket first; the receive loop says why
         }
         // An engine that ends the session before saying ready, or says nothing in time, counts as
-        // not ready; the delay throws if ct is cancelled.
+        // not ready; a cancelled ct ends the wait with OperationCanceledException.
         var winner = await Task.WhenAny(_ready.Task, _ended.Task, Task.Delay(readyTimeout ?? TimeSpan.FromSeconds(10), ct));
         if (winner != _ready.Task)
         {
+            ct.ThrowIfCancellationRequested();
             RaiseProblem(new DictationProblem("not_ready", 0, null));
             throw new DictationFailed("not_ready");
         }

@@ -443,7 +443,7 @@ public sealed class FixPump
                     // that changed meanwhile.
                     _desk.Answer(e.Item, e.Rev, status, answered, hint, DateTime.UtcNow);
                     if (status == 200) sent++;
-                    else if (status == 0 || status == 409 || status == 429 || status >= 500) kept++;
+                    else if (status is 0 or 409 or 429 or 500 or 502 or 503 or 504) kept++;
                     else dropped++;
                 }
             }

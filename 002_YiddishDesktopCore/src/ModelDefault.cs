@@ -19,8 +19,8 @@ public static class ModelDefault
         chosenByHand ? saved == true : IsHigh(serverDefault);
 
     /// <summary>
-    /// Only a saved true marks a choice by hand. A saved false reads as not chosen, so it falls
-    /// back to the server's default.
+    /// A saved value, true or false, marks a choice by hand; only none falls back to the server's
+    /// default.
     /// </summary>
-    public static bool ChosenByHandFrom(bool? saved) => saved == true;
+    public static bool ChosenByHandFrom(bool? saved) => saved is not null;
 }

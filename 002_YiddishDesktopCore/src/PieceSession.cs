@@ -403,11 +403,15 @@ public sealed class PieceSession(IPieceWriter writer) : IListenSession, IAsyncDi
                 }
 
                 // Read after the removal above, so a piece fully erased no longer counts as typed
-                // before this one.
-                _lastPieceFirst = !_anyTypedBefore(number);
-                // for the scratch: all of this piece's words
-                _lastPieceWords = final.ToList();
-                _lastPieceNumber = number;
+                // before this one. An empty final leaves the last piece with words as the one a
+                // scratch erases.
+                if (final.Length > 0)
+                {
+                    _lastPieceFirst = !_anyTypedBefore(number);
+                    // for the scratch: all of this piece's words
+                    _lastPieceWords = final.ToList();
+                    _lastPieceNumber = number;
+                }
                 await SendWords(number, erase, final[k..]);
                 // An empty final keeps the previous piece's held stop and ending.
                 if (final.Length > 0)
@@ -450,6 +454,8 @@ public sealed class PieceSession(IPieceWriter writer) : IListenSession, IAsyncDi
             erase++;   // the full stop that was released with these words also goes
         }
         _anyTyped = !_lastPieceFirst;
+        // Its words are gone, so later pieces no longer count it as typed before them.
+        _piecesWithWords.Remove(_lastPieceNumber);
         // Emptied so a second scratch in a row erases nothing.
         _lastPieceWords = [];
         _heldStop = releasedStop;

@@ -24,9 +24,9 @@ public static class ServerAddress
     public static bool Fallback(string failed)
     {
         // Only a refusal of Home, while still on Home, moves the address. Anything later returns
-        // false, so no caller retries twice.
-        if (failed != Home || _now != Home) return false;
-        _now = Before;
+        // false, so no caller retries twice; the move is one exchange, so two refusals at once
+        // get true only once.
+        if (failed != Home || Interlocked.CompareExchange(ref _now, Before, Home) != Home) return false;
         return true;
     }
 

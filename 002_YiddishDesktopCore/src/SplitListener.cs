@@ -299,14 +299,15 @@ public sealed class SplitListener : IPieceWriter, IKeptParts, IListener, IAsyncD
     /// <summary>The local front half: int8 codes (D per frame), one scale per frame, and the frame count.</summary>
     public async Task<(sbyte[] q, float[] s, int frames)> RunPcHalf(float[] samples, CancellationToken ct = default)
     {
-        // check on every call, not just at load
-        if (_dropped) throw new ListenerProblem("debugger", "the listener was closed because a debugger is attached");
-        // _pc is null before loading, after Drop and after DisposeAsync.
-        if (_pc is null || _fb is null) throw new InvalidOperationException("split listener not loaded");
-        // One front half at a time, on every path including preview.
+        // One front half at a time, on every path including preview. The checks below are made
+        // inside it, so a Drop cannot come between them and the run.
         await _gate.WaitAsync(ct);
         try
         {
+            // check on every call, not just at load
+            if (_dropped) throw new ListenerProblem("debugger", "the listener was closed because a debugger is attached");
+            // _pc is null before loading, after Drop and after DisposeAsync.
+            if (_pc is null || _fb is null) throw new InvalidOperationException("split listener not loaded");
             return await Task.Run(() => // blocking inference off the caller
             {
                 var (features, w) = Mel.LogMel(samples, _fb!);
@@ -344,8 +345,14 @@ public sealed class SplitListener : IPieceWriter, IKeptParts, IListener, IAsyncD
     public ValueTask DisposeAsync()
     {
         Guard.Dispose();
-        _pc?.Dispose();
-        _pc = null;
+        // As in Drop, a running inference finishes before the session is disposed under it.
+        _gate.Wait();
+        try
+        {
+            _pc?.Dispose();
+            _pc = null;
+        }
+        finally { _gate.Release(); }
         return ValueTask.CompletedTask;
     }
 }
