@@ -265,9 +265,9 @@ internal sealed partial class AppWindow : Form
             var line = E("● " + T("Update ready"), 7.9f, _l.AccentInk, 4);
             line.Click += (_, _) => (_app as App)?.InstallNow();
             col.Controls.Add(line);
-            new ToolTip().SetToolTip(line, "Yiddish Desktop " + update);
+            Tip(line, "Yiddish Desktop " + update);
         }
-        new ToolTip().SetToolTip(hit, T("Minutes & plan"));
+        Tip(hit, T("Minutes & plan"));
         return col;
     }
 
@@ -354,6 +354,15 @@ internal sealed partial class AppWindow : Form
         // Both are one-shot: cleared whether used or not, so a later page change does not scroll
         // to them.
         _scrollTo = null; _focusContact = null;
+    }
+
+    /// <summary>A tooltip that goes with its control: the frame and the pages are built anew often,
+    /// and a tooltip holds a window of its own until it is disposed.</summary>
+    private static void Tip(Control c, string text)
+    {
+        var tip = new ToolTip();
+        tip.SetToolTip(c, text);
+        c.Disposed += (_, _) => tip.Dispose();
     }
 
     /// <summary>

@@ -150,7 +150,7 @@ for (int i = 0; i < tiles.Length; i++)
     num.Location = new Point(Mir(_l.P(14), num.PreferredSize.Width, tw), inner);
     lab.Location = new Point(Mir(_l.P(14), lab.PreferredSize.Width, tw), inner + num.PreferredSize.Height);
     // Only the first tile gets the tooltip.
-    if (i == 0) new ToolTip().SetToolTip(tile, T("Counts only — never your words."));
+    if (i == 0) Tip(tile, T("Counts only — never your words."));
     hp.Controls.Add(tile);
 }
 // Rows are counted with integer division, so a short last row is not added: four tiles at three
@@ -169,7 +169,7 @@ footer.Controls.Add(tick);
 footer.Controls.Add(privacy);
 tick.Location = new Point(Mir(_l.P(4), tick.PreferredSize.Width, reg), (footer.Height - tick.PreferredSize.Height) / 2);
 privacy.Location = new Point(Mir(_l.P(4) + tick.PreferredSize.Width + _l.P(5), privacy.PreferredSize.Width, reg), (footer.Height - privacy.PreferredSize.Height) / 2);
-new ToolTip().SetToolTip(privacy, T("Your words go to our Yiddish engine to be written, and we keep them to make our Yiddish better."));
+Tip(privacy, T("Your words go to our Yiddish engine to be written, and we keep them to make our Yiddish better."));
 hp.Controls.Add(footer);
 int tryTop = bottomBlockTop + _l.P(12);
 // The try card fills what is left between the tiles and the footer notice.
@@ -313,8 +313,8 @@ var stay = new Label { Text = T("Stay in touch"), Font = Ui.Semi(9.4f),
     UseMnemonic = false, BackColor = _l.Bg };
 var no = new Label { Text = "×", Font = Ui.F(10.5f), ForeColor = _l.Ink2,
     AutoSize = true, Cursor = Cursors.Hand, UseMnemonic = false, BackColor = _l.Bg };
-new ToolTip().SetToolTip(stay, T("We'll send news about updates and Yiddish Tools offers."));
-new ToolTip().SetToolTip(no, T("Not now"));
+Tip(stay, T("We'll send news about updates and Yiddish Tools offers."));
+Tip(no, T("Not now"));
 stay.Click += (_, _) => { _contactFocus = true; ShowPage("help"); };
 // Saving before the rebuild means the offer test sees the dismissal and leaves the link out.
 no.Click += (_, _) => { _app.S.ContactDismissed = true; _app.S.Save(); ShowPage("home"); };

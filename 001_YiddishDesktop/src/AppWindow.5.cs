@@ -250,6 +250,8 @@ internal sealed partial class AppWindow : Form
             add.Visible = m.Items[1].Visible = word != null;
         };
         box.ContextMenuStrip = m;
+        // The box does not dispose its menu, and pages with word boxes are built anew often.
+        box.Disposed += (_, _) => { add.Font.Dispose(); m.Dispose(); };
     }
 
     private Framed Field(int width, string placeholder, bool rtl = true, int lines = 1,
@@ -313,7 +315,7 @@ internal sealed partial class AppWindow : Form
         ways.Controls.Add(new WayChip(_l, '\uE70F', T("Remember this spelling?"), "",
             () => ShowPage("home")));
         if (_app.WordbookKey != "")
-            new ToolTip().SetToolTip(ways.Controls[1], string.Format(
+            Tip(ways.Controls[1], string.Format(
                 T("Tip: select a word in any program and press {0} to add it here."),
                 _app.WordbookKey));
         _pageBox.Controls.Add(ways);
@@ -449,10 +451,10 @@ internal sealed partial class AppWindow : Form
             // A highlighted row pads its delete button in by 8, so it clears the tinted edge.
             del.Location = new Point(rtl ? _l.P(isNew ? 8 : 0) : it.Width - del.Width - _l.P(isNew ? 8 : 0),
                                      (it.Height - del.Height) / 2);
-            // Clicking a row opens the add card for typing, and forgets any prefilled pick, so its
-            // origin isn't reused.
-            it.Click += (_, _) => { add.Visible = true; pickedWrong = null; wrong.Box.Focus(); wrong.Box.SelectAll(); };
-            new ToolTip().SetToolTip(it, T("Click to change it"));
+            // Clicking a row opens the add card on this word to change it: the page is built anew
+            // with the word in the fields, as Collided opens it, so Save replaces its line.
+            it.Click += (_, _) => { _editingWrong = entry.Wrong; _focusAdd = true; ShowPage("words"); };
+            Tip(it, T("Click to change it"));
             card.Controls.Add(it);
         }
 

@@ -543,8 +543,7 @@ internal sealed partial class AppWindow : Form
         // where the icon font is missing.
         Label note = _l.Text((Glyphs.Have ? "" : "ⓘ  ") + T("We keep what you dictate to make our Yiddish better."), 9.4f,
             color: _l.Ink2, width: w);
-        ToolTip noteTip = new();
-        noteTip.SetToolTip(note, T("Your words go to our Yiddish engine to be written, and we keep them to make our Yiddish better."));
+        Tip(note, T("Your words go to our Yiddish engine to be written, and we keep them to make our Yiddish better."));
         _pageBox.Controls.Add(note);
     }
 }

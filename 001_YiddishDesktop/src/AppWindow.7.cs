@@ -69,6 +69,8 @@ internal sealed partial class AppWindow : Form
             Text = _logText.Trim() == "" ? T("The log is empty — nothing to send yet.") : _logText.Replace("\n", "\r\n"),
         };
         c.Controls.Add(view);
+        // The box does not dispose the font it was given, and the card is drawn anew often.
+        view.Disposed += (_, _) => view.Font.Dispose();
         // Setting the selection once the handle exists keeps the text box from opening scrolled to
         // the end of the log.
         view.HandleCreated += (_, _) => { view.SelectionStart = 0; view.SelectionLength = 0; };   // open at the top, not half-scrolled to the end
@@ -175,6 +177,8 @@ internal sealed partial class AppWindow : Form
         // The menu follows the app's reading direction.
         var menu = new ContextMenuStrip { RightToLeft = L.Rtl ? RightToLeft.Yes : RightToLeft.No };
         menu.Items.Add(T("Open the log"), null, (_, _) => _app.OpenLog());
+        // Each click makes a new menu; it goes once closed, after its item has run.
+        menu.Closed += (_, _) => BeginInvoke(() => menu.Dispose());
         menu.Show(Cursor.Position);
     }
 

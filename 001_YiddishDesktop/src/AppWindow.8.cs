@@ -80,29 +80,29 @@ internal sealed partial class AppWindow : Form
         var auto = AddCard(w, "Clean-up", null, '\uE70F');
         var tidy = new Toggle(_l, Rec(T("Tidy up as I talk: drop אה and אמ, fix the spaces"), true),
             _app.S.CleanUp, SetCleanUp, auto.Inner);
-        auto.Controls.Add(tidy); new ToolTip().SetToolTip(tidy, T("Off = typed exactly as you said it."));
+        auto.Controls.Add(tidy); Tip(tidy, T("Off = typed exactly as you said it."));
         auto.Controls.Add(new Panel { BackColor = _l.Line, Size = new Size(auto.Inner, 1),
             Margin = new Padding(0, _l.P(4), 0, _l.P(4)) });
         var punct = new Toggle(_l, Rec(T("Full stops, commas and question marks"), true),
             _app.S.Punctuation, SetPunctuation, auto.Inner);
-        auto.Controls.Add(punct); new ToolTip().SetToolTip(punct, T("Off = only the words, for chats that don't need them."));
+        auto.Controls.Add(punct); Tip(punct, T("Off = only the words, for chats that don't need them."));
         auto.Controls.Add(new Panel { BackColor = _l.Line, Size = new Size(auto.Inner, 1),
             Margin = new Padding(0, _l.P(4), 0, _l.P(4)) });
         var style = new Toggle(_l, Rec(T("Fit the writing to the program"), true),
             _app.S.ProgramStyle, SetProgramStyle, auto.Inner);
-        auto.Controls.Add(style); new ToolTip().SetToolTip(style, T("Chats: no full stop at the end. Word and e-mail: a full stop at the end."));
+        auto.Controls.Add(style); Tip(style, T("Chats: no full stop at the end. Word and e-mail: a full stop at the end."));
 
         var after = AddCard(w, "After your words", null, '\uE73E');
         var space = new Toggle(_l, Rec(T("Add a space after the text"), true),
             _app.S.SpaceAfter, SetSpaceAfter, after.Inner);
         after.Controls.Add(space);
-        new ToolTip().SetToolTip(space, T("So the next sentence doesn't stick to this one."));
+        Tip(space, T("So the next sentence doesn't stick to this one."));
         after.Controls.Add(new Panel { BackColor = _l.Line, Size = new Size(after.Inner, 1),
             Margin = new Padding(0, _l.P(4), 0, _l.P(4)) });
         var fix = new Toggle(_l, Rec(T("Show Fix beside the words for a few seconds"), true),
             _app.S.FixButton, SetFixButton, after.Inner);
         after.Controls.Add(fix);
-        new ToolTip().SetToolTip(fix, T("Click Fix to correct a word in our window; your spelling is remembered."));
+        Tip(fix, T("Click Fix to correct a word in our window; your spelling is remembered."));
 
         var talking = AddCard(w, "While you talk", null, '\uE8BD');
         // This toggle is inverted: when it is on, the words are typed at the end, and its starting
@@ -110,7 +110,7 @@ internal sealed partial class AppWindow : Form
         var live = new Toggle(_l, T("Type it all when I finish"), !_app.LiveWordsOn,
             SetTypeAtEnd, talking.Inner);
         talking.Controls.Add(live);
-        new ToolTip().SetToolTip(live, T("Off = your words appear while you talk, and each sentence is checked once more when you pause."));
+        Tip(live, T("Off = your words appear while you talk, and each sentence is checked once more when you pause."));
 
         var cmds = AddCard(w, "Say it to do it", "These words always work. Add your own words for each, if you like.", '\uE8BD');
         (string title, string word, string english, Func<string> current, Action<string> put)[]
@@ -150,7 +150,7 @@ internal sealed partial class AppWindow : Form
             // The field starts with the stored custom words, so saving without edits writes the
             // same values back.
             field.Box.Text = current();
-            new ToolTip().SetToolTip(field.Box, T("Your own words (optional)"));
+            Tip(field.Box, T("Your own words (optional)"));
             foreach (var c in new Control[] { label, ivrit, pron, field })
             {
                 row.Controls.Add(c);

@@ -112,6 +112,8 @@ internal sealed class ButtonPick : Control
             TextRenderer.DrawText(g, _key, _k, new Rectangle(rr.Right + gap, art.Y, art.Right - rr.Right - gap, art.Height),
                 C(Core.MicButton.Colors(_style).Text), TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
         g.Clip = clip;
+        // Setting Clip copies the region, so the one taken from g is let go here.
+        clip.Dispose();
 
         bool rtl = RightToLeft == RightToLeft.Yes;
         int top = art.Bottom + _l.P(8), d = _l.P(16);

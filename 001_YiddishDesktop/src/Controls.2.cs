@@ -245,6 +245,8 @@ internal sealed class ShowCard : Control
             using (var grnd = new SolidBrush(Color.FromArgb(230, 240, 243, 249)))
                 g.FillRectangle(grnd, art.X, art.Bottom - _l.P(12), art.Width, _l.P(12));
             g.Clip = clip;
+            // Setting Clip copies the region, so the one taken from g is let go here.
+            clip.Dispose();
         }
         int cx = art.X + art.Width / 2;
         // The kind selects the picture: 2 a bubble with text lines, 0 a keyboard dot, 1 a wide
@@ -341,6 +343,10 @@ internal sealed class TrayCap : Control
         // with the translated label.
         Size = new Size(l.P(38) + TextRenderer.MeasureText(text, Font).Width, l.P(31));
     }
+
+    // A control does not dispose the font it was given.
+    protected override void Dispose(bool disposing)
+    { if (disposing) Font.Dispose(); base.Dispose(disposing); }
 
     protected override void OnPaint(PaintEventArgs e)
     {

@@ -160,11 +160,13 @@ internal static class Installer
         catch (Exception) { }
         try { File.Delete(DesktopLink); }
         catch (Exception) { }
-        // The current process is skipped so that uninstall does not end itself.
+        // The current process is skipped so that uninstall does not end itself; the program and a
+        // test build both go.
         foreach (var p in Process.GetProcesses())
         {
             if (p.Id == Environment.ProcessId) continue;
-            if (!p.ProcessName.Equals("YiddishDesktop-Test", StringComparison.OrdinalIgnoreCase)) continue;
+            if (!p.ProcessName.Equals("YiddishDesktop", StringComparison.OrdinalIgnoreCase)
+                && !p.ProcessName.Equals("YiddishDesktop-Test", StringComparison.OrdinalIgnoreCase)) continue;
             // Each kill waits up to 3 seconds. Failures are ignored so one stubborn process cannot
             // stop the uninstall.
             try { p.Kill(); p.WaitForExit(3000); } catch (Exception) { }

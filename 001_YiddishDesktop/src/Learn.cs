@@ -56,9 +56,12 @@ static class Learn
     internal static void Deleted(Settings s)
     {
         // Bumping the generation changes every mark; a reset is only due when something was ever
-        // sent.
-        s.WordsMarkGen++;
-        if (s.WordsSent.Count > 0 || s.WordsRev > 0) s.WordsResetDue = true;
+        // sent. Both under the lock Sync takes, so a sync under way keeps the reset (see Sync).
+        lock (s)
+        {
+            s.WordsMarkGen++;
+            if (s.WordsSent.Count > 0 || s.WordsRev > 0) s.WordsResetDue = true;
+        }
         s.Save();
     }
 
@@ -109,7 +112,7 @@ static class Learn
             bool send;
             Dictionary<string, string> sent;
             bool reset;
-            int rev;
+            int rev, gen;
             HashSet<string> refused;
             lock (s)
             {
@@ -117,6 +120,7 @@ static class Learn
                 sent = new(s.WordsSent);
                 reset = s.WordsResetDue;
                 rev = s.WordsRev;
+                gen = s.WordsMarkGen;
                 // Sending is only allowed for 60 minutes after the server last said it may send.
                 send = s.WordsSend && s.WordsSendAt is { } a && DateTime.UtcNow - a < TimeSpan.FromMinutes(60);
                 refused = new HashSet<string>(s.WordsRefused);
@@ -178,7 +182,8 @@ static class Learn
             }
             lock (s)
             {
-                s.WordsSent = sent; s.WordsRev = rev; s.WordsResetDue = reset;
+                // A reset that Deleted asked for while this sync ran is kept for the next one.
+                s.WordsSent = sent; s.WordsRev = rev; s.WordsResetDue = reset || s.WordsResetDue && s.WordsMarkGen != gen;
                 s.WordsRefused = refused.Order(StringComparer.Ordinal).ToList();
             }
             s.Save();

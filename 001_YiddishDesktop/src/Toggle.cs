@@ -47,6 +47,13 @@ internal sealed class Toggle : CheckBox
         CheckedChanged += (_, _) => { Invalidate(); changed(Checked); };
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        // A control does not dispose the font it was given.
+        if (disposing) Font.Dispose();
+        base.Dispose(disposing);
+    }
+
     protected override void OnPaint(PaintEventArgs e)
     {
         var g = e.Graphics;

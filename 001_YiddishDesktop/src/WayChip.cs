@@ -53,7 +53,8 @@ internal sealed class WayChip : Control
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing) _kf?.Dispose();
+        // The chip's own font too: a control does not dispose the font it was given.
+        if (disposing) { _kf?.Dispose(); Font.Dispose(); }
         base.Dispose(disposing);
     }
 

@@ -160,6 +160,13 @@ internal sealed class CardTitle : Control
             text, Font, new Size(width - l.P(27), 0), TextFormatFlags.WordBreak).Height + l.P(2));
     }
 
+    protected override void Dispose(bool disposing)
+    {
+        // A control does not dispose the font it was given.
+        if (disposing) Font.Dispose();
+        base.Dispose(disposing);
+    }
+
     protected override void OnPaint(PaintEventArgs e)
     {
         Graphics g = e.Graphics;
@@ -197,6 +204,13 @@ internal sealed class NumDot : Control
         Size = new Size(l.P(26), l.P(26));
         Font = Ui.F(9.75f, FontStyle.Bold);
         AccessibleName = Text;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        // A control does not dispose the font it was given.
+        if (disposing) Font.Dispose();
+        base.Dispose(disposing);
     }
 
     protected override void OnPaint(PaintEventArgs e)

@@ -80,6 +80,17 @@ public class AppTests
             var old = Directory.CreateDirectory(Path.Combine(Data, "Programs", "Yiddish Desktop")).FullName;
             Assert.Null(Program.Start(["--uninstall"]));
             Assert.False(Directory.Exists(old));
+
+            // Velopack's hook before the uninstall ends the program still running.
+            var running = Path.Combine(Environment.GetEnvironmentVariable("HOME")!, "YiddishDesktop");
+            File.Copy("/bin/sleep", running);
+            using var copy = System.Diagnostics.Process.Start(running, "60")!;
+            try
+            {
+                Installer.BeforeUninstall();
+                Assert.True(copy.WaitForExit(5000));
+            }
+            finally { if (!copy.HasExited) copy.Kill(); }
         });
     }
 
@@ -211,6 +222,12 @@ public class AppTests
             Assert.Equal("סאטמער = סאטמאר", app.S.MyWords);
             Shown!.ShowPage("words");
             Assert.Contains("Your words (1)", Says());
+            // A row clicked opens its word to be changed.
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(UiThread.All(Shown!).OfType<WordRow>().Single(), [EventArgs.Empty]);
+            Application.DoEvents();
+            Assert.Equal(["סאטמער", "סאטמאר"], UiThread.All(Shown!).OfType<TextBox>().Take(2).Select(b => b.Text));
+            Assert.Contains("Save", Says());
         });
     }
 

@@ -475,6 +475,24 @@ public class DictationTests(StandInServer server) : IDisposable
         });
     }
 
+    // Job 22: recordings deleted while a sync waits on the server still reset the words sent.
+    [Fact]
+    public async Task A_reset_asked_for_while_a_sync_is_under_way_is_kept()
+    {
+        var held = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        held.Start();
+        var device = "test-" + Guid.NewGuid().ToString("n");
+        var client = new SplitClient($"https://127.0.0.1:{((System.Net.IPEndPoint)held.LocalEndpoint).Port}/", device, _key.Public,
+            BuildInfo.Version, saved: SplitPass.Read(_key.Pass(device, "v7b"), _key.Public));
+        var s = new Settings { WordsSent = new() { ["סאטמער"] = "סאטמאר" } };
+        var sync = Learn.Sync(s, "pc", client);   // sends the word's remove
+        using (await held.AcceptTcpClientAsync())
+            Learn.Deleted(s);
+        await sync;   // the server hung up: nothing was answered
+        held.Stop();
+        Assert.True(s.WordsResetDue);
+    }
+
     // Job 31: a crash is reported at the next start, once the listener it starts with is up.
     [Fact]
     public void A_crash_is_reported_by_itself_at_the_next_start()
