@@ -475,6 +475,25 @@ public class DictationTests(StandInServer server) : IDisposable
         });
     }
 
+    // Jobs 26 and 27: each microphone's level moves its bar, so a working one is never taken for a
+    // silent one, and three seconds of it are judged and played back as a WAV.
+    [Fact]
+    public void The_microphone_page_shows_the_level_and_its_test_plays_back_what_it_heard()
+    {
+        Run(() =>
+        {
+            Start("{" + Agreed + ",\"Sounds\":false}", start: "--after-update");
+            Window.ShowSettings("microphone");
+            Until(() => All(Window).OfType<LevelBar>().Any(b => b.Value > 0));
+            Pump(5500);
+            Assert.DoesNotContain("We don't hear anything", Says());
+            ClickPill("Test: record 3 seconds");
+            Until(() => Says().Contains("We hear you clearly."));
+            var wav = (byte[])typeof(AppWindow).GetField("_lastTestWav", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(Window)!;
+            Assert.Equal("RIFF", Encoding.ASCII.GetString(wav, 0, 4));
+        });
+    }
+
     // Job 22: recordings deleted while a sync waits on the server still reset the words sent.
     [Fact]
     public async Task A_reset_asked_for_while_a_sync_is_under_way_is_kept()
